@@ -1,0 +1,14 @@
+/*
+ * Reports the app version, the OS version string and the SDK level.
+ */
+using System;
+
+using Xamarin.Forms;
+
+namespace TorlaDex {
+    internal interface IVersionInfo {
+        string Version { get; }
+        string OSVersion { get; }
+        int OSSdkVersion { get; }
+    }
+}

@@ -1,0 +1,11 @@
+/*
+ * Two text kinds; PlainText is zero and so is the default value.
+ */
+namespace TorlaDex.Model
+{
+    public enum TextType
+    {
+        PlainText,
+        DSText
+    }
+}

@@ -1,0 +1,13 @@
+using TorlaDex.Helpers;
+
+namespace TorlaDex.UI.CustomControls
+{
+    public class PELMETRABlackWhiteButton : PELMETRAButton
+    {
+        public PELMETRABlackWhiteButton(string text, bool large = true) : base(text)
+        {
+            Large = large;
+            DarkStyle = !Settings.DarkMode;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using TorlaDex.Model;
+using Xamarin.Forms;
+
+namespace TorlaDex.UI.CustomControls.PELMETRAMenu
+{
+	public class PELMETRAMenuView
+	{
+		public PELMETRAMenuView()
+		{
+		}
+	}
+}

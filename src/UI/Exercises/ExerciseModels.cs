@@ -1,0 +1,25 @@
+/*
+ * Exercise settings: difficulty, session length, and which form a prompt starts from (characters,
+ * pinyin, translation or everything).
+ */
+using TorlaDex.Helpers;
+
+namespace TorlaDex.UI.Exercises {
+    public enum ExerciseDifficulty {
+        Easy,
+        Medium,
+        Hard
+    }
+
+    public enum SessionLength {
+        Standard,
+        Long
+    }
+
+    public enum FromType {
+        FromChars,
+        FromPinyin,
+        FromTranslation,
+        FromEverything
+    }
+}

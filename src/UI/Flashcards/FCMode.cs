@@ -1,0 +1,11 @@
+/*
+ * Flashcard modes: text or review.
+ */
+using TorlaDex.Helpers;
+
+namespace TorlaDex.UI.Flashcards {
+    public enum FCMode {
+        Text,
+        Review
+    }
+}

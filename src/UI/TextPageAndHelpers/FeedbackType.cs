@@ -1,0 +1,13 @@
+/*
+ * Which area of the app a piece of feedback is about.
+ */
+using TorlaDex.Helpers;
+
+
+namespace TorlaDex.UI.TextPageAndHelpers {
+    public enum FeedbackType {
+        Text,
+        Flashcards,
+        Exercises
+    }
+}
