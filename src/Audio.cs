@@ -7,7 +7,6 @@ using TorlaDex.UI.CustomControls;
 using Xamarin.Essentials;
 using Plugin.TextToSpeech.Abstractions;
 using Plugin.TextToSpeech;
-using TorlaDex.UI.ChineseText;
 using TorlaDex.UI.TextPageAndHelpers;
 using TorlaDex.UI;
 using MediaManager;

@@ -3,7 +3,6 @@
  * reading modes. The order of the members fixes their integer values, so reordering them changes
  * those values.
  */
-using TorlaDex.SQLite;
 
 namespace TorlaDex {
     public enum ShowPinyinOptions {

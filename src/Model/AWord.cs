@@ -1,5 +1,4 @@
 using System;
-using TorlaDex.Controls;
 using SQLite;
 
 namespace TorlaDex.Model

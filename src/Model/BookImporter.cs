@@ -1,8 +1,6 @@
 /*
  * Export targets (CSV, text, clipboard), and whether an import adds, replaces or does nothing.
  */
-using TorlaDex.Helpers;
-using TorlaDex.SQLite;
 
 using TorlaDex.UI;
 

@@ -6,7 +6,6 @@
  * lines are logged and skipped so they do not stop the load, and GetEntry likewise logs and
  * returns an empty array on malformed data.
  */
-using TorlaDex.SharedClasses;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,3 @@
-using TorlaDex.Controls;
 using SQLite;
 using System.Text;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using TorlaDex.Controls;
 using XLabs;
 using SQLite;
 using TorlaDex.UI;

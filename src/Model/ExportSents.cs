@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Xamarin.Forms;
-using TorlaDex.Helpers;
 using TorlaDex.UI;
 using TorlaDex.UI.CustomControls;
 using System.Threading.Tasks;

@@ -8,7 +8,6 @@
  * UnderlineColorDefault, which is fixed when the class is first used.
  */
 using FFImageLoading.Forms;
-using TorlaDex.SharedClasses;
 using TorlaDex.UI.CustomControls;
 using TorlaDex.UI.MainMenuPages;
 using System;

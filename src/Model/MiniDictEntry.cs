@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using SQLite;
 using TorlaDex.UI.CustomControls;
-using TorlaDex.Pages;
 using TorlaDex.Model.Annotator;
 
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using Android.Gestures;
 using Xamarin.Forms;
 
 namespace TorlaDex.Model

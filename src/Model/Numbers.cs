@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Android.Icu.Text;
 using Xamarin.Essentials;
 
 namespace TorlaDex.Model

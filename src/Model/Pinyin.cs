@@ -2,7 +2,6 @@ using TorlaDex.Model;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using static TorlaDex.Model.Globals;
 using TorlaDex.UI.CustomControls;
 
 namespace TorlaDex.Model

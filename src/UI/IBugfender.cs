@@ -1,7 +1,6 @@
 /*
  * Logging contract for messages, warnings, errors and titled issues, plus reading the session log.
  */
-using TorlaDex.SQLite;
 
 
 namespace TorlaDex.UI {

@@ -9,12 +9,10 @@ using FFImageLoading.Forms;
 
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
-using TorlaDex.UI.ListHelpers;
 using TorlaDex.UI.MainPageAndHelpers;
 using TorlaDex.UI.SettingsPages;
 using TorlaDex.UI.TextPageAndHelpers;
 using TorlaDex.UI.Flashcards;
-using TorlaDex.UI.MyVocabularyPages;
 
 using FilePicker = Plugin.FilePicker.CrossFilePicker;
 using TorlaDex.UI.MainMenuPages;
@@ -22,9 +20,6 @@ using Plugin.FilePicker.Abstractions;
 
 using Plugin.InAppBilling;
 using TorlaDex.UI.MainMenuPages.Tutorial;
-using TorlaDex.UI.MiscPages;
-using TorlaDex.UI.DictionaryPages;
-using Xamarin.Android.Net;
 
 namespace TorlaDex.UI
 {

@@ -1,7 +1,6 @@
 using System;
 
 using Xamarin.Forms;
-using UniversalChineseDictionary.Extensions;
 using TorlaDex.UI.CustomControls;
 
 namespace TorlaDex.UI

@@ -11,8 +11,6 @@ using XLabs.Ioc;
 using TorlaDex.Model;
 using TorlaDex.Model.Annotator;
 using TorlaDex.UI.CustomControls;
-using TorlaDex.UI.Dialogs;
-using TorlaDex.UI.Popups;
 using TorlaDex.UI.Flashcards;
 
 namespace TorlaDex.UI

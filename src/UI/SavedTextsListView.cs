@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using FFImageLoading.Forms;
 using TorlaDex.Model;
 using TorlaDex.Model.Annotator;
-using TorlaDex.UI.Browser;
 using TorlaDex.UI.CustomControls;
 using TorlaDex.UI.Flashcards;
 using Xamarin.Forms;

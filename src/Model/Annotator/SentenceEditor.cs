@@ -1,5 +1,4 @@
 using TorlaDex.UI.VocabListAndHelpers;
-using TorlaDex.UI.Custom_cells;
 
 #if SERVICE
 using BugfenderSDK;

@@ -1,4 +1,3 @@
-using AndroidApp.Annotator;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using TorlaDex.Helpers;
 
 namespace TorlaDex.UI.CustomControls
 {

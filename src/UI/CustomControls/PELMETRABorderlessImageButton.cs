@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using TorlaDex.Helpers;
 
 namespace TorlaDex.UI.CustomControls
 {

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using TorlaDex.Helpers;
 
 namespace TorlaDex.UI.CustomControls
 {

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using WebAPI;
 using static TorlaDex.UI.CustomControls.PELMETRAToast;
 
 namespace TorlaDex.UI.Exercises

@@ -2,7 +2,6 @@
  * Exercise settings: difficulty, session length, and which form a prompt starts from (characters,
  * pinyin, translation or everything).
  */
-using TorlaDex.Helpers;
 
 namespace TorlaDex.UI.Exercises {
     public enum ExerciseDifficulty {

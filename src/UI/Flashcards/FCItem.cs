@@ -1,4 +1,3 @@
-using Android.Graphics;
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
 using TorlaDex.UI.Flashcards.Config;

@@ -1,7 +1,6 @@
 /*
  * Flashcard modes: text or review.
  */
-using TorlaDex.Helpers;
 
 namespace TorlaDex.UI.Flashcards {
     public enum FCMode {

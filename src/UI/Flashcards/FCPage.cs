@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using TorlaDex.Helpers;
 using TorlaDex.UI.CustomControls;
 using TorlaDex.UI.Flashcards.Config;
 using System.Threading.Tasks;
@@ -8,7 +7,6 @@ using TorlaDex.Model;
 using TorlaDex.UI.Flashcards.Data;
 using System;
 using Plugin.Settings.Abstractions;
-using TorlaDex.Model.HTTPService;
 using TorlaDex.UI.SettingsPages;
 using TorlaDex.UI.TextPageAndHelpers;
 using TorlaDex.UI.MainMenuPages.Tutorial;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using TorlaDex.Helpers;
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
 using TorlaDex.UI.Flashcards.Config;

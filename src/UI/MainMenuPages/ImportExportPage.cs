@@ -1,4 +1,3 @@
-using TorlaDex.Helpers;
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
 using TorlaDex.UI.MainMenuPages.Tutorial;

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Plugin.CurrentActivity;
 
 using Xamarin.Forms;
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
-using Android.Content;
-using Android.App;
-using Android.OS;
 using Plugin.InAppBilling;
 using Plugin.InAppBilling.Abstractions;
 using XLabs.Ioc;

@@ -6,7 +6,6 @@ using Xamarin.Essentials;
 
 using TorlaDex.UI.CustomControls;
 using TorlaDex.Model;
-using TorlaDex.Model.APIs;
 
 using XLabs.Forms.Controls;
 using System.Text;

@@ -6,7 +6,6 @@ using TorlaDex.Model;
 
 using XLabs.Forms.Controls;
 using Xamarin.Forms.PlatformConfiguration;
-using TorlaDex.Model.APIs;
 
 namespace TorlaDex.UI.MainMenuPages
 {

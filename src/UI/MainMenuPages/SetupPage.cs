@@ -7,9 +7,7 @@ using TorlaDex.UI.CustomControls;
 using TorlaDex.Model;
 using Xamarin.Essentials;
 using TorlaDex.UI.VocabListAndHelpers;
-using LEX;
 using TorlaDex.UI.MainMenuPages.Tutorial;
-using TorlaDex.UI.PagesInfrastructure;
 
 namespace TorlaDex.UI.MainMenuPages
 {

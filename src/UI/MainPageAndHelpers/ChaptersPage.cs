@@ -6,7 +6,6 @@ using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
 using TorlaDex.UI.TextPageAndHelpers;
 using Xamarin.Forms;
-using static TorlaDex.Model.Licensing;
 
 namespace TorlaDex.UI.MainPageAndHelpers;
 

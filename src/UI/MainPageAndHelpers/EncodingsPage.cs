@@ -13,7 +13,6 @@ using TorlaDex.UI.CustomControls;
 using Xamarin.Essentials;
 using XLabs.Forms.Controls;
 
-using TorlaDex.Helpers;
 
 namespace TorlaDex.UI.MainPageAndHelpers
 {

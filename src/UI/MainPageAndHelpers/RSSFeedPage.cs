@@ -1,4 +1,3 @@
-using TorlaDex.Controller.DictionaryAndPopup;
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
 using TorlaDex.UI.MainPageAndHelpers.RSSFeed;

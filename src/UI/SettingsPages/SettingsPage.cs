@@ -2,8 +2,6 @@ using System;
 using FFImageLoading.Forms;
 using MediaManager;
 using Plugin.FilePicker;
-using TorlaDex.Constants;
-using TorlaDex.Helpers;
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
 using TorlaDex.UI.Exercises;

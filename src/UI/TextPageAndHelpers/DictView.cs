@@ -5,15 +5,10 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using TorlaDex.Model;
-using TorlaDex.Helpers;
 using TorlaDex.UI.CustomControls;
-using TorlaDex.Resources;
-using TorlaDex.UI.Popups;
 using Xamarin.Essentials;
 using FFImageLoading.Forms;
 using System.Windows.Input;
-using static TorlaDex.UI.TextPageAndHelpers.ExtensionMethods;
-using TorlaDex.DataAccess;
 
 namespace TorlaDex.UI.TextPageAndHelpers
 {

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using TorlaDex.UI.CustomControls;
 using XLabs.Forms.Controls;
 using XLabs.Forms;
-using NickBuhro.Translit;
 
 namespace TorlaDex.UI.TextPageAndHelpers {
     public class FeedbackPage : PELMETRAContentPage {

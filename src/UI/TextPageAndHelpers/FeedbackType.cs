@@ -1,7 +1,6 @@
 /*
  * Which area of the app a piece of feedback is about.
  */
-using TorlaDex.Helpers;
 
 
 namespace TorlaDex.UI.TextPageAndHelpers {

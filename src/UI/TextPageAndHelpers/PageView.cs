@@ -7,8 +7,6 @@ using FFImageLoading.Forms;
 using TorlaDex.UI.CustomControls;
 using TorlaDex.UI.VocabListAndHelpers;
 using TorlaDex.Model;
-using TorlaDex.UI.Subscription;
-using TorlaDex.UI.SettingsUI;
 
 namespace TorlaDex.UI.TextPageAndHelpers
 {

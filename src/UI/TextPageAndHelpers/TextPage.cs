@@ -10,7 +10,6 @@
  */
 using TorlaDex.UI.Exercises;
 using TorlaDex.UI.TextPageAndHelpers;
-using TorlaDex.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,16 +18,13 @@ using TorlaDex.UI.Flashcards;
 using TorlaDex.Model;
 using Xamarin.Forms;
 using TextPageToolbar = TorlaDex.UI.TextPageAndHelpers.TextPageToolbar;
-using TorlaDex.Translators;
 using TorlaDex.UI.MainMenuPages;
 using System.Threading;
-using TorlaDex.Controls;
 using TorlaDex.UI.CustomControls;
 using static TorlaDex.UI.TextPageAndHelpers.TextPageToolbar;
 using Plugin.Settings;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Acr.UserDialogs.Infrastructure;
 
 namespace TorlaDex.UI.TextPageAndHelpers
 {

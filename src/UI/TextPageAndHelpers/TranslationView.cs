@@ -1,5 +1,3 @@
-using Android.App;
-using Android.Content;
 using FFImageLoading.Forms;
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
-using TorlaDex.UI.NonModalPopups;
 
 namespace TorlaDex.UI.VocabListAndHelpers
 {

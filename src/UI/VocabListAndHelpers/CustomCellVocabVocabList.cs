@@ -1,7 +1,6 @@
 using System;
 
 using Xamarin.Forms;
-using UniversalChineseDictionary.Helpers;
 
 namespace TorlaDex.UI.VocabListAndHelpers
 {

@@ -4,11 +4,9 @@
  * writes it back. Nothing is cached, so every read goes to the store.
  */
 using TorlaDex.Model;
-using TorlaDex.Model.Translation;
 using TorlaDex.UI;
 using System;
 using TorlaDex.UI.CustomControls;
-using TorlaDex.UI.DictionaryViews;
 using Xamarin.Forms;
 
 namespace TorlaDex.UI.VocabListAndHelpers

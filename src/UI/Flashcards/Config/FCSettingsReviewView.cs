@@ -1,5 +1,4 @@
 using TorlaDex.UI.CustomControls;
-using TorlaDex.UI.FSRSScheduling;
 using System.Collections.Generic;
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using TorlaDex.Helpers;
 using TorlaDex.Model;
 using TorlaDex.UI.Flashcards.Config;
 using TorlaDex.UI.VocabListAndHelpers;

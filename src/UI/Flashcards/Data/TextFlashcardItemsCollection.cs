@@ -1,4 +1,3 @@
-using Android.Views;
 using TorlaDex.Model;
 using TorlaDex.UI.Flashcards.Config;
 using SQLite;

@@ -6,8 +6,6 @@
  * FeedConfigViewModel pairs a FeedInfo with its list index and a copy of its title and URL.
  */
 using System;
-using PPAShared;
-using TorlaDex.Services;
 using TorlaDex.UI.CustomControls;
 using Xamarin.Forms;
 
