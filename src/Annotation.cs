@@ -289,7 +289,7 @@ namespace TorlaDex
                 }
             }
 
-            var ti = new Annotator.TextInfo(annWords);
+            var ti = new Model.Annotator.TextInfo(annWords);
             return ti.Difficulty;
         }
 
@@ -381,7 +381,7 @@ namespace TorlaDex
 
                     if (SavedText.Difficulty == 0)
                     {
-                        SavedText.Difficulty = new Annotator.TextInfo(GetAnnWords(false)).Difficulty;
+                        SavedText.Difficulty = new Model.Annotator.TextInfo(GetAnnWords(false)).Difficulty;
                     }
                     if (loadPages)
                         await SavedText.SaveEdit(null, null);

@@ -50,7 +50,7 @@ namespace TorlaDex
         {
             try
             {
-                Annotator.Trans.Init();
+                Model.Annotator.Trans.Init();
 
                 Hanzi.FrequencyListSimpl = DependencyService.Get<IAssetsFileHelper>().ReadText("CharFrequencyList.txt");
                 Hanzi.FrequencyListTrad = DependencyService.Get<IAssetsFileHelper>().ReadText("CharFrequencyListTrad.txt");
@@ -436,7 +436,7 @@ namespace TorlaDex
             {
 
                 string source = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), filename);
-                string destination = Android.OS.Environment.ExternalStorageDirectory.Path + "/" + filename;
+                string destination = OsDepHelpers.GetExternalFilesDir() + "/" + filename;
                 File.Copy(source, destination);
             }
             catch (Exception ex)

@@ -165,7 +165,7 @@ namespace TorlaDex
 				}
 				catch (Exception ex)
 				{
-					Logger.LogException(ex, context: nameof(StartAsync));
+					Logger.LogException(ex, callerName: nameof(StartAsync));
 				}
 			});
 		}
@@ -180,7 +180,7 @@ namespace TorlaDex
 				}
 				catch (Exception ex)
 				{
-					Logger.LogException(ex, context: nameof(StartDelayed));
+					Logger.LogException(ex, callerName: nameof(StartDelayed));
 				}
 				return false;
 			});
@@ -198,7 +198,7 @@ namespace TorlaDex
 			}
 			catch (Exception ex)
 			{
-				Logger.LogException(ex, context: nameof(StartAsyncAfterConditionTrue));
+				Logger.LogException(ex, callerName: nameof(StartAsyncAfterConditionTrue));
 			}
 		}
 
@@ -214,7 +214,7 @@ namespace TorlaDex
 			}
 			catch (Exception ex)
 			{
-				Logger.LogException(ex, context: nameof(StartOnMainThreadAfterConditionTrue));
+				Logger.LogException(ex, callerName: nameof(StartOnMainThreadAfterConditionTrue));
 			}
 		}
 

@@ -6,7 +6,7 @@ using System;
 using Xamarin.Forms;
 
 namespace TorlaDex {
-    internal interface IVersionInfo {
+    public interface IVersionInfo {
         string Version { get; }
         string OSVersion { get; }
         int OSSdkVersion { get; }

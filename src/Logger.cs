@@ -141,10 +141,10 @@ namespace TorlaDex
         /// <summary>
         /// send issue reports
         /// </summary>
-        public static void LogIssue(string title, string msg, bool force = false)
+        public static void LogIssue(string title, string msg, bool enableReset = false)
         {
             msg = Settings.DeviceID + msg;
-            if ((Settings.DoLogUsageData) || (force))
+            if ((Settings.DoLogUsageData) || (enableReset))
             {
                 DependencyService.Get<IBugfender>().LogIssue(title, msg);
             }

@@ -8,7 +8,7 @@ using XLabs.Platform.Device;
 using System.Linq;
 using Newtonsoft.Json;
 using TorlaDex.UI.VocabListAndHelpers;
-using TorlaDex.UI.MainPageAndHelpers;
+using RSSFeed = TorlaDex.UI.MainPageAndHelpers.RSSFeed;
 using TorlaDex.Model;
 
 namespace TorlaDex
@@ -165,7 +165,7 @@ namespace TorlaDex
 
         public static ShowPinyinOptions ShowPinyin
         {
-            get => (ShowPinyinOptions)Load("ShowPinyin", (int)ShowPinyinOptions.Adaptive);
+            get => (ShowPinyinOptions)Load("ShowPinyin", (int)ShowPinyinOptions.UnkownChars);
             set { Save("ShowPinyin", (int)value); }
         }
 
@@ -372,6 +372,12 @@ namespace TorlaDex
         {
             get => Load("SystemLanguage", System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
             set { Save("SystemLanguage", value); }
+        }
+
+        public static string TranslationServiceURL
+        {
+            get => Load("TranslationServiceURL", "https://translate.googleapis.com");
+            set { Save("TranslationServiceURL", value); }
         }
 
         public static bool ShowNonEngDictTrans =>

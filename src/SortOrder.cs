@@ -1,5 +1,6 @@
 /*
- * Sort choices: Alphabetical is 0 and DateOpened is 1; the trailing comma adds no member.
+ * Sort choices: Alphabetical is 0 and DateOpened is 1; Text, Frequency and HSK are the vocabulary
+ * picker positions 0 to 2.
  */
 namespace TorlaDex
 {
@@ -7,5 +8,8 @@ namespace TorlaDex
 	{
 		Alphabetical,
 		DateOpened,
+		Text = 0,
+		Frequency,
+		HSK,
 	}
 }

@@ -16,6 +16,7 @@ using Android.App;
 using Android.OS;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorlaDex.Droid.AssetsFileHelperDroid))]
 namespace TorlaDex.Droid
 {
 	public class AssetsFileHelperDroid : IAssetsFileHelper

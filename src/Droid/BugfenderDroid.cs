@@ -8,6 +8,7 @@ using Com.Bugfender.Sdk;
 using System;
 using TorlaDex.UI;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorlaDex.Droid.BugfenderDroid))]
 namespace TorlaDex.Droid
 {
     public class BugfenderDroid : IBugfender

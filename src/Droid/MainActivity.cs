@@ -33,7 +33,7 @@ namespace TorlaDex.Droid
 	/// Rotation and screen size changes don't recreate the activity, so OnCreate and
 	/// LoadApplication run once per activity instance.
 	/// </summary>
-	[Activity(Label = "DuShu", Icon = "@drawable/icon", ConfigurationChanges=ConfigChanges.Orientation|ConfigChanges.ScreenSize)]
+	[Activity(Label = "DuShu", Icon = "@drawable/icon", MainLauncher = true, ConfigurationChanges=ConfigChanges.Orientation|ConfigChanges.ScreenSize)]
 	public class MainActivity : FormsApplicationActivity
 	{
 		public static ClipboardManager MyClipboardManager { get; private set; }

@@ -6,6 +6,7 @@ using Android.Widget;
 using Java.Net;
 using TorlaDex.UI;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorlaDex.Droid.MessageDroid))]
 namespace TorlaDex.Droid
 {
 	public class MessageDroid: IMessage {

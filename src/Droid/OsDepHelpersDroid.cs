@@ -18,6 +18,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using AltActivity = Plugin.CurrentActivity.CrossCurrentActivity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorlaDex.Droid.OsDepHelpersDroid))]
 namespace TorlaDex.Droid
 {
     class OsDepHelpersDroid : IOsDepHelpers
@@ -108,6 +109,12 @@ namespace TorlaDex.Droid
 			};
 			return types;
 		}
+
+        public System.Threading.Tasks.Task<bool> ExportFile(string fileContent) {
+            // Only iOS exports through here; on Android ExportData saves the file to the downloads
+            // folder itself.
+            return System.Threading.Tasks.Task.FromResult(false);
+        }
 
         public string GetExternalFilesDir() {
             // Passing null asks for the root of the app-specific external files folder.

@@ -10,6 +10,8 @@ using TorlaDex.UI.CustomControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(PELMETRAAbsoluteLayout), typeof(TorlaDex.Droid.PELMETRAAbsoluteLayoutRenderer))]
+[assembly: ExportRenderer(typeof(PELMETRAAbsoluteSwipeableLayout), typeof(TorlaDex.Droid.PELMETRAAbsoluteLayoutRenderer))]
 namespace TorlaDex.Droid
 {
 	public class PELMETRAAbsoluteLayoutRenderer : ViewRenderer

@@ -8,6 +8,7 @@ using TorlaDex.UI.CustomControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(PELMETRAImageButton), typeof(TorlaDex.Droid.PELMETRAImageButtonRenderer))]
 namespace TorlaDex.Droid
 {
 	public class PELMETRAImageButtonRenderer : ButtonRenderer

@@ -9,6 +9,7 @@ using TorlaDex.UI.CustomControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(PELMETRAPicker), typeof(TorlaDex.Droid.PELMETRAPickerRendererDroid))]
 namespace TorlaDex.Droid
 {
 	public class PELMETRAPickerRendererDroid : PickerRenderer

@@ -14,6 +14,7 @@ using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 using View = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(PELMETRATapableLabel), typeof(TorlaDex.Droid.PELMETRATapableLabelRendererDroid))]
 namespace TorlaDex.Droid
 {
     public class PELMETRATapableLabelRendererDroid : LabelRenderer

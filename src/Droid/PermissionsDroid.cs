@@ -9,6 +9,7 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Support.V4.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorlaDex.Droid.PermissionsDroid))]
 namespace TorlaDex.Droid
 {
 	public class PermissionsDroid: TorlaDex.UI.IE2KPermissions
@@ -31,7 +32,7 @@ namespace TorlaDex.Droid
 			ActivityCompat.RequestPermissions(Xamarin.Forms.Forms.Context as Android.App.Activity, new string[] { permissionString }, 1);
 		}
 		private string GetPermissionString(UI.PELMETRAPermissionTypes permission) {
-			if (permission == UI.PELMETRAPermissionTypes.Read) {
+			if (permission == UI.PELMETRAPermissionTypes.ReadExternalStorage) {
 				return Android.Manifest.Permission.ReadExternalStorage;
 			}
 			else {

@@ -15,6 +15,7 @@ using Android.Speech.Tts;
 using Android.Widget;
 using Java.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TorlaDex.Droid.TextToSpeechDroid))]
 namespace TorlaDex.Droid {
 
     public class TextToSpeechDroid : Java.Lang.Object, IAudioPlayer, TextToSpeech.IOnInitListener, TextToSpeech.IOnUtteranceCompletedListener {

@@ -19,6 +19,8 @@ namespace TorlaDex.Model
         public string Link { get; set; }
         public string NoteTrad { get { return _noteTrad ?? Note; } set { _noteTrad = value; } }
         private string _noteTrad;
+        public string NoteSimpl { get; set; }
+        public string Sent { get; set; }
 
         public string CreateFullLine()
         {
@@ -55,7 +57,7 @@ namespace TorlaDex.Model
         {
             FullLine = line;
             HasTrans = false;
-            Simpl = Trad = Pinyin = Translation = Note = _noteTrad = ID = Link = null;
+            Simpl = Trad = Pinyin = Translation = Note = _noteTrad = ID = Link = NoteSimpl = Sent = null;
 
             try
             {
@@ -109,6 +111,12 @@ namespace TorlaDex.Model
                         if (Settings.DeveloperMode || (!value.StartsWith("xx") && !value.StartsWith("Grammar Pattern")))
                             NoteTrad = value.ReplaceAll("<>", "");
                         else;
+                    else if (key == "ntsimpl")
+                        if (Settings.DeveloperMode || (!value.StartsWith("xx") && !value.StartsWith("Grammar Pattern")))
+                            NoteSimpl = value.ReplaceAll("<>", "");
+                        else;
+                    else if (key == "sent")
+                        Sent = value;
                     else if (key == "li")
                         Link = value;
                     else;

@@ -166,6 +166,17 @@ namespace TorlaDex.Model
             }
         }
 
+        /// <summary>
+        /// Punctuation marks are not held apart from the key: the segmenter puts them into the Key
+        /// of non-Hanzi entries, so the key with its punctuation marks is Key.
+        /// </summary>
+        public string KeyWithPM {
+            get
+            {
+                return Key;
+            }
+        }
+
         [SQLite.Indexed]
         public string KeyTrad
         {
@@ -612,6 +623,16 @@ namespace TorlaDex.Model
         public bool IsFixedExpression()
         {
             return MainWordType == "l";
+        }
+
+        public bool IsStarred()
+        {
+            return StarredWordsList.DefInst.IsInListSync(KeyForList);
+        }
+
+        public bool IsKnown()
+        {
+            return KnownWordsList.DefInst.IsInListSync(KeyForList);
         }
 
         public string GetPinyinChar(int index, bool originalPinyin = false)

@@ -66,7 +66,7 @@ namespace TorlaDex.Model
             {
                 if (o > 0 && words[o].KeyTS == words[o - 1].KeyTS)
                 {
-                    if (type == ExportTypes.Html)
+                    if (type == ExportTypes.Csv)
                         sb.Append(ExportToCsv(words[o], true));
                     else if (type == ExportTypes.Clipboard)
                         sb.Append("; " + words[o].PrettyPinyin + "\t" + words[o].Definition);
@@ -76,7 +76,7 @@ namespace TorlaDex.Model
                     if (o > 0)
                         sb.AppendLine();
                     
-                    if (type == ExportTypes.Html)
+                    if (type == ExportTypes.Csv)
                         sb.Append(ExportToCsv(words[o]));
                     else if (type == ExportTypes.Clipboard)
                         sb.Append(words[o].KeyTS + "\t" + words[o].PrettyPinyin + "\t" + words[o].Definition);
@@ -97,7 +97,7 @@ namespace TorlaDex.Model
             {
                 IAssetsFileHelper fileHelper = DependencyService.Get<IAssetsFileHelper>();
 
-                if (type == ExportTypes.Html)
+                if (type == ExportTypes.Csv)
                 {
                     string path = fileHelper.SaveTextFileToDownloads(DateTime.Now.ToString("yyyyMMdd_HHmmss")+".csv", export);
                     await caller.DisplayAlert("Exported", "The file was saved to " + path, "OK");

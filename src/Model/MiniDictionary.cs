@@ -190,7 +190,7 @@ namespace TorlaDex.Model
         {
             string[] lines;
 
-            if (Settings.CurrDict == Globals.Dicts.ShuangDianSimp)
+            if (Settings.CurrDict == Dicts.ShuangDianSimp)
                 lines = aFile.ReadLines(Settings.Traditional ? "TonePinyinWordDictTrad.txt" : "TonePinyinWordDict.txt");
             else
                 lines = PersonalFileIO.ReadFile(Settings.Traditional?Settings.CurrDictWordsTradFilename:Settings.CurrDictWordsSimplFilename).Replace("\r\n", "\n").Split('\n');
@@ -233,7 +233,7 @@ namespace TorlaDex.Model
         {
             string[] lines;
 
-            if (Settings.CurrDict == Globals.Dicts.ShuangDianSimp)
+            if (Settings.CurrDict == Dicts.ShuangDianSimp)
             {
                 if (Settings.Traditional)
                     lines = aFile.ReadLines("TonePinyinCharDictTrad.txt");

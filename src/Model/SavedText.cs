@@ -523,7 +523,7 @@ namespace TorlaDex.Model
                 {
                     bi?.ShowProgressIndicator("Initializing Flashcards\r\n(will be done once for each text)", 
                                             i, Annotation.AnnSentences.Length);
-                    MiniDictEntry[] sen = Annotation.GetAnnSentence(i);
+                    List<MiniDictEntry> sen = Annotation.GetAnnSentence(i);
                     foreach (MiniDictEntry wt in sen)
                     {
                         if (wt.IsHanziEntry && !wordList.Contains(wt.OriginalKey))

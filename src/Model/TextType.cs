@@ -3,7 +3,7 @@
  */
 namespace TorlaDex.Model
 {
-    public enum TextType
+    public enum DSTextType
     {
         PlainText,
         DSText

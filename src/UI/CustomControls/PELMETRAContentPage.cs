@@ -238,7 +238,7 @@ namespace TorlaDex.UI.CustomControls
                 if (busyMsg)
                     BusyIndicator.Show("Loading...");
 
-                await HSK.LoadDefInst();
+                await HSK.LoadDefInst(false);
 
                 await Task.Run(() =>
                 {

@@ -200,7 +200,7 @@ namespace TorlaDex.UI.CustomControls
         {
             var f = new Frame
             {
-                BackgroundColor = TorlaDex.UI.Settings.BackgroundLightGray, // works better for translate Frame; works well normally too actually
+                BackgroundColor = Settings.BackgroundLightGray, // works better for translate Frame; works well normally too actually
                 HeightRequest = 32,
                 
                 Padding = new Thickness(1, 0, 3, 0),
@@ -220,7 +220,7 @@ namespace TorlaDex.UI.CustomControls
 
             f.SetTapRecognizer(async () =>
             {
-                f.BorderColor = TorlaDex.UI.Settings.TextColor;
+                f.BorderColor = Settings.TextColor;
 
                 var sw = new Stopwatch();
                 sw.Start();
@@ -234,8 +234,8 @@ namespace TorlaDex.UI.CustomControls
                 {
                     // Border and background both go back to the light grey the frame was created
                     // with.
-                    f.BorderColor = TorlaDex.UI.Settings.BackgroundLightGray;
-                    f.BackgroundColor = TorlaDex.UI.Settings.BackgroundLightGray;
+                    f.BorderColor = Settings.BackgroundLightGray;
+                    f.BackgroundColor = Settings.BackgroundLightGray;
                 }, duration);
             });
 

@@ -81,10 +81,10 @@ namespace TorlaDex.UI.CustomControls
                         break;
 
                     case Icons.NotStarred:
-                        img = Model.Settings.DarkMode ? "notstarred_light.png" : "notstarred.png";
+                        img = Settings.DarkMode ? "notstarred_light.png" : "notstarred.png";
                         break;
                     case Icons.Starred:
-                        img = Model.Settings.DarkMode ? "starred_light.png" : "starred.png";
+                        img = Settings.DarkMode ? "starred_light.png" : "starred.png";
                         break;
                 }
 
@@ -230,7 +230,7 @@ namespace TorlaDex.UI.CustomControls
             // The base size is 50 on large screens and 36 otherwise. The multiplication reads
             // WidthRequest back through the getter, so a large button is 66.5 (radius 33) on a
             // large screen and 47.88 (radius 23) on a small one.
-            RadiusRequest = (Model.Settings.IsLargeScreenTmp) ? 50 : 36;
+            RadiusRequest = (Settings.IsLargeScreenTmp) ? 50 : 36;
             if (largeButton)
             {
                 RadiusRequest *= 1.33;
@@ -329,7 +329,7 @@ namespace TorlaDex.UI.CustomControls
         {
             // The colour is read once, at construction, so a later change to
             // Model.Settings.TextColor does not recolour existing labels.
-            TextColor = Model.Settings.TextColor;
+            TextColor = Settings.TextColor;
             Text = "";
         }
 
@@ -397,10 +397,10 @@ namespace TorlaDex.UI.CustomControls
                         // The setting is flipped before onSwitch runs, so the callback already
                         // sees the new value; the icon and the toast text are then chosen from
                         // that new value.
-                        Model.Settings.Traditional = !Model.Settings.Traditional;
-                        PELMETRAToast.Show("Switching to " + (Model.Settings.Traditional ? "traditional" : "simplified") + " characters", true);
+                        Settings.Traditional = !Settings.Traditional;
+                        PELMETRAToast.Show("Switching to " + (Settings.Traditional ? "traditional" : "simplified") + " characters", true);
                         onSwitch();
-                        mnu.Icon = (Model.Settings.Traditional ? "traditional.png" : "simplified.png");
+                        mnu.Icon = (Settings.Traditional ? "traditional.png" : "simplified.png");
                         page.RefreshMenuItem(mnu);
                     }
                 }
@@ -415,7 +415,7 @@ namespace TorlaDex.UI.CustomControls
                     --_switching;
                 }
             },
-            Model.Settings.Traditional ? "traditional.png" : "simplified.png"
+            Settings.Traditional ? "traditional.png" : "simplified.png"
             )
         {
             IconLightVersionInIOSHeader = true;
@@ -444,9 +444,9 @@ namespace TorlaDex.UI.CustomControls
                     {
                         Logger.LogMessage("Switched to Traditional");
                         ++_switching;
-                        Model.Settings.Traditional = !Model.Settings.Traditional;
-                        PELMETRAToast.Show("Switching to " + (Model.Settings.Traditional ? "traditional" : "simplified") + " characters", true);
-                        mnu.Icon = (Model.Settings.Traditional ? "traditional.png" : "simplified.png");
+                        Settings.Traditional = !Settings.Traditional;
+                        PELMETRAToast.Show("Switching to " + (Settings.Traditional ? "traditional" : "simplified") + " characters", true);
+                        mnu.Icon = (Settings.Traditional ? "traditional.png" : "simplified.png");
                         page.RefreshMenuItem(mnu);
                     }
                 }
@@ -459,7 +459,7 @@ namespace TorlaDex.UI.CustomControls
                     --_switching;
                 }
             },
-            Model.Settings.Traditional ? "traditional.png" : "simplified.png"
+            Settings.Traditional ? "traditional.png" : "simplified.png"
             )
         {
             IconLightVersionInIOSHeader = true;
@@ -487,8 +487,8 @@ namespace TorlaDex.UI.CustomControls
             // The header-icon flag is stored in Model.Settings under the item's Name, so two items
             // with the same Name share one stored value. Until a value is saved, the getter
             // returns ShowIconInHeaderDefaultVal.
-            get => Model.Settings.Load<bool>(Name, ShowIconInHeaderDefaultVal); 
-            set => Model.Settings.Save(Name, value); 
+            get => Settings.Load(Name, ShowIconInHeaderDefaultVal); 
+            set => Settings.Save(Name, value); 
         }
 
         public const string MIS_SETTINGS = "mm_settings";

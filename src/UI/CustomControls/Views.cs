@@ -400,14 +400,14 @@ namespace TorlaDex.UI.CustomControls
             {
                 ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
                 // Both label and info are passed through the GUI string translator before display.
-                label = Annotator.Trans.GUIString(label);
+                label = Model.Annotator.Trans.GUIString(label);
                 this.AddChild(new Label { Text = label, TextColor = Xamarin.Forms.Color.White, VerticalOptions = LayoutOptions.Center }, 1);
             }
 
             if (!string.IsNullOrEmpty(info))
             {
                 ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-                info = Annotator.Trans.GUIString(info);
+                info = Model.Annotator.Trans.GUIString(info);
                 this.AddChild(new PELMETRAInfoButton("Info", info, parentPage) { VerticalOptions = LayoutOptions.Center }, 2);
             }
 

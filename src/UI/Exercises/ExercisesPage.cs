@@ -211,10 +211,10 @@ namespace TorlaDex.UI.Exercises
         PELMETRAMenuItem mSettings = new PELMETRAMenuItem("mm_settings", "Settings", async () =>
         {
           await Navigation.PushAsync(new SettingsPages.SettingsPage(
-            parametersAreTexts: false,
-            showRepeatedWords: false,
-            showForExercises: true,
-            showForFlashcards: false
+            openGeneral: false,
+            openVocab: false,
+            openExercises: true,
+            openFlashcards: false
                       ));
         });
 

@@ -122,7 +122,7 @@ namespace TorlaDex.UI.Exercises
                     var idx = Globals.GetRandomInt(SentsRes.Count - 1, usedIdxs);
                     usedIdxs.Add(idx);
 
-                    var btnRes = new PELMETRABlackWhiteButton(SentsRes[i], darkStyle: true) { Large = true };
+                    var btnRes = new PELMETRABlackWhiteButton(SentsRes[i]) { Large = true };
                     btnRes.FontSize = HeightLabelsRes[i].FontSize;
                     btnRes.DarkStyle = !Settings.DarkMode;
                     slRes.AddChild(btnRes);

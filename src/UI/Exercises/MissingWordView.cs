@@ -67,7 +67,7 @@ namespace TorlaDex.UI.Exercises
 
 			if (possCorrWrd.Count > 0 && Words.Count >= 4)
 			{
-				CorrWord = possCorrWrd [ Globals.GetRandomInt ((possCorrWrd.Count - 1), null) ];
+				CorrWord = possCorrWrd [ Globals.GetRandomInt ((possCorrWrd.Count - 1)) ];
 				DrawGui ();
 				CanDo = true;
 			}
@@ -102,7 +102,7 @@ namespace TorlaDex.UI.Exercises
 
 			int iCorr = Words.IndexOf (CorrWord);
 			List<int> alreadyUsedIdxs = new List<int> () { iCorr };
-			int corrIdx = Globals.GetRandomInt (3, null);
+			int corrIdx = Globals.GetRandomInt (3);
 
 			for (int i = 0; i < 4; i++)
 			{

@@ -242,7 +242,7 @@ namespace TorlaDex.UI.Flashcards
                         !(await KnownWordsList.DefInst.IsInListAsync(CurrItem.KeyTrad)))
                     {
                         await (new KnownWord(CurrItem.KeyTrad, CurrItem.KeySimpl, 
-                            CurrItem.SampleSent)).AddToList(addCopyrights:true);
+                            CurrItem.SampleSent)).AddToList(addKnownChar:true);
                         stats.WordsSetKnown.Add(CurrItem.Key);
                         stats.CntSetKnown++;
                     }

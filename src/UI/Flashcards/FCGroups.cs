@@ -3,7 +3,7 @@
  */
 namespace TorlaDex.UI.Flashcards
 {
-	public enum FCGroups
+	public enum FlashcardGroups
 	{
 		Pinyin,
 		Radicals,

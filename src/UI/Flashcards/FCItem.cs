@@ -144,7 +144,7 @@ namespace TorlaDex.UI.Flashcards
                     if (mde == null)
                         return false;
 
-                    if (mode == FCMode.Normal)
+                    if (mode == FCMode.Text)
                     {
 
                         if (FCSettings.Text.DontShowAboveHSK > 0 &&

@@ -28,7 +28,7 @@ namespace TorlaDex.UI.Flashcards
 
         #region Misc
 
-        public FCPage(SavedText st) : base(includeSafeAreaInsets: true)
+        public FCPage(SavedText st) : base(true)
         {
             TheText = st;
             Mode = FCMode.Text;
@@ -36,7 +36,7 @@ namespace TorlaDex.UI.Flashcards
         }
 
 
-        public FCPage() : base(includeSafeAreaInsets: true)
+        public FCPage() : base(true)
         {
             Mode = FCMode.Review;
             Init();
@@ -323,7 +323,7 @@ namespace TorlaDex.UI.Flashcards
                             if (Mode == FCMode.Review && ItemColl.Items.Count <= 5)
                             {
                                 string msg;
-                                if (FCSettings.Review.ItemsToShow == Settings.ItemToShowOptions.All)
+                                if (FCSettings.Review.ItemsToShow == FCSettings.ShowItemsMode.All)
                                 {
                                     msg = "This is for reviewing words you've already learned. Please learn a few more words first. You can do this while reading (remove an items from the vocab list), or via flashcards for the text you're reading (tap the icon on the right side in the text-list)";
                                 }
@@ -494,7 +494,7 @@ namespace TorlaDex.UI.Flashcards
 
                     if (allKnown)
                     {
-                        if (FCSettings.Text.ItemsToShow == Settings.ItemToShowOptions.All)
+                        if (FCSettings.Text.ItemsToShow == FCSettings.ShowItemsMode.All)
                         {
                             if (Annotation.CurrSentenceIdx >= Annotation.Sentences.Length - 1)
                             {

@@ -138,7 +138,7 @@ namespace TorlaDex.UI.Flashcards
         private Color GetHanziColor(int i)
         {
             if (!Mde.HasMultiplePronunciations())
-                return Model.Hanzi.GetToneColor(Mde, i);
+                return Model.Hanzi.GetToneColor(Mde, i, false);
 
             return Settings.TextColor;
         }

@@ -2,7 +2,7 @@ using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
 using System;
 using Xamarin.Forms;
-using XLabs.Forms.Controls;
+using CheckBox = XLabs.Forms.Controls.CheckBox;
 
 namespace TorlaDex.UI.MainMenuPages
 {

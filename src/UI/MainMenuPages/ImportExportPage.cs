@@ -50,7 +50,7 @@ namespace TorlaDex.UI.MainMenuPages
 
         private async void BtnTut_PELMETRAClicked(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new TutorialPage(whatsNew: false, liveTutorial: false, tutorial: Tutorials.Export));
+            await Navigation.PushAsync(new TutorialPage(false, false, Tutorials.Export));
         }
 
         private async void BtnDelete_PELMETRAClicked(object sender, EventArgs e)
@@ -90,7 +90,7 @@ namespace TorlaDex.UI.MainMenuPages
                 return;
 
             BusyIndicator.Show("Importing...");
-            string output = await ExportData.Import(fileContent, pImportType.SelectedIndex == 1 ? ImportType.Replace : ImportType.Append);
+            string output = await ExportData.Import(fileContent, pImportType.SelectedIndex == 1 ? ImportType.Replace : ImportType.Add);
             BusyIndicator.Hide();
             await DisplayAlert("", output, "OK");
         }

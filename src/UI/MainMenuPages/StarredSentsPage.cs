@@ -187,7 +187,7 @@ namespace TorlaDex.UI.MainMenuPages
     public class CustomCellStarredSentsPage : ViewCell
     {
         TapGestureRecognizer tgr { get; set; } = new TapGestureRecognizer();
-        PELMETRAStarIcon imgStar = new PELMETRAStarIcon() { Margin = new Thickness(4,0,0,0) };
+        PELMETRAStarIcon imgStar = new PELMETRAStarIcon(true) { Margin = new Thickness(4,0,0,0) };
         PELMETRALabel lblKeyString = new PELMETRALabel();
         PELMETRALabel lblLearnedAt = new PELMETRALabel();
 

@@ -153,7 +153,7 @@ namespace TorlaDex.UI.MainMenuPages
 
                     if (chkTestData.IsChecked)
                     {
-                        count = Globals.GetRandomInt(10, null) * GetInterval();
+                        count = Globals.GetRandomInt(10) * GetInterval();
                     }
                     else
                     {

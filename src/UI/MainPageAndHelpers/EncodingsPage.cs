@@ -23,7 +23,7 @@ namespace TorlaDex.UI.MainPageAndHelpers
 
 		public EncodingsPage(List<string> variants) : base(false)
 		{
-			BackgroundColor = TorlaDex.UI.CustomControls.Settings.BackgroundColor;
+			BackgroundColor = Settings.BackgroundColor;
 
 			var layout = new StackLayout();
 
@@ -33,7 +33,7 @@ namespace TorlaDex.UI.MainPageAndHelpers
 			{
 				// Math.Min keeps Substring in range: a 12-character variant shows in full, while a
 				// 200-character one shows its first 50.
-				var radioButton = new CustomRadioButton { Checked = false, Text = variant.Substring(0, Math.Min(50, variant.Length)), TextColor = TorlaDex.UI.CustomControls.Settings.TextColor };
+				var radioButton = new CustomRadioButton { Checked = false, Text = variant.Substring(0, Math.Min(50, variant.Length)), TextColor = Settings.TextColor };
 				layout.AddChild(radioButton);
 
 				radioButtons.Add(radioButton);
@@ -42,7 +42,7 @@ namespace TorlaDex.UI.MainPageAndHelpers
 			}
 
 
-			layout.AddChild(new PELMETRAButton("Continue", TorlaDex.UI.CustomControls.Settings.DarkMode));
+			layout.AddChild(new PELMETRAButton("Continue", Settings.DarkMode));
 			layout.AddChild(new PELMETRALabel("If none of these looks correct please convert the file to UTF-8 encoding."));
 
 			this.Content = new ScrollView

@@ -50,7 +50,7 @@ namespace TorlaDex.UI.MainPageAndHelpers
 
             if(stories.Where(st => st.CurrPosCharIdx > 0).Count() > 0)
             {
-                Func<PELMETRAAccordionV2.SortOrder, View> calcStories = so =>
+                Func<PELMETRAAccordionV2.SortOrder, View> calcLastStory = so =>
                 {
                     return GetStoriesStackLayout(stories.Where(st => st.CurrPosCharIdx > 0).Take(1).ToList(), 
                         PELMETRAAccordionV2.SortOrder.Chonological);
@@ -62,7 +62,7 @@ namespace TorlaDex.UI.MainPageAndHelpers
                         PELMETRAAccordionV2.SortOrder.Chonological);
                     };
 
-                sl.AddChild(new PELMETRAAccordionV2(calcStories1, calcStories, "Continue reading",
+                sl.AddChild(new PELMETRAAccordionV2(calcStories1, calcLastStory, "Continue reading",
                     Settings.AccRecentlyIsExpanded, false, PELMETRAAccordionV2.SortOrder.NotReSortable)
                 {
                     OnOpenClose = isOpen => Settings.AccRecentlyIsExpanded = isOpen

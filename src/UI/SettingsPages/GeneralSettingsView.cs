@@ -4,7 +4,7 @@ using System.Linq;
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
 using Xamarin.Forms;
-using static TorlaDex.Model.Settings;
+using static TorlaDex.Settings;
 
 namespace TorlaDex.UI.SettingsPages
 {
@@ -103,7 +103,7 @@ namespace TorlaDex.UI.SettingsPages
             slMain.Children.Add(slColorScheme);
 
             if (DependencyService.Get<IVersionInfo>().OSSdkVersion < 10 && Globals.OnAndriod)
-                slMain.AddChild(new PELMETRACheckBox("Dark Mode", "Good for reading in dark environments. Also saves battery.", Settings.DarkMode, ParentPage, val => { Settings.DarkModeSetting = val ? DarkModes.On : DarkModes.Off; SetColorSchemeGrid(); }));
+                slMain.AddChild(new PELMETRACheckBox("Dark Mode", "Good for reading in dark environments. Also saves battery.", Settings.DarkMode, ParentPage, val => { Settings.DarkModeSetting = val ? DarkModes.Dark : DarkModes.Light; SetColorSchemeGrid(); }));
             else
             {
                 Grid g = PELMETRAGrid.GetColumnsGrid(GridLength.Auto, PELMETRAGridLength.Star, GridLength.Auto);

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using FFImageLoading.Forms;
 using TorlaDex.UI.CustomControls;
-using TorlaDex.UI.MainPageAndHelpers;
+using RSSFeed = TorlaDex.UI.MainPageAndHelpers.RSSFeed;
 using Xamarin.Forms;
 
 namespace TorlaDex.UI.SettingsPages

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Diagnostics;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using TorlaDex.Model;
@@ -731,7 +730,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                 {
                     foreach (var DBDef in DBDefs)
                     {
-                        await Audio.PlayText(Pinyin.GetCharForSound(DBDef.Pinyin, DBDef.Tones).ToString(), ParentPage);
+                        await Audio.PlayText(Pinyin.GetCharForSound(DBDef.Pinyin, DBDef.Tones, true).ToString(), ParentPage);
                         await Task.Delay(800);
                     }
                 }

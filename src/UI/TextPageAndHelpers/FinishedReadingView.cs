@@ -14,9 +14,9 @@ namespace TorlaDex.UI.TextPageAndHelpers
             var formattedText = new Xamarin.Forms.FormattedString();
             formattedText.Spans.Add(new Xamarin.Forms.Span() { Text = "Congratulations!", FontSize = 30 });
             formattedText.Spans.Add(new Xamarin.Forms.Span() { Text = "\r\n\r\nYou've finished reading this text - but there's probably still a lot you could learn from it. Things you might want to do now:" });
-            AddChild(new CustomControls.PELMETRALabel() { FormattedText = formattedText });
+            this.AddChild(new CustomControls.PELMETRALabel() { FormattedText = formattedText });
 
-            AddChild(new PELMETRASimpleLinkLabel("* Create a new text with all starred sentences from this text",
+            this.AddChild(new PELMETRASimpleLinkLabel("* Create a new text with all starred sentences from this text",
                     async () =>
                     {
                         var starredSentences = Annotation.GetStarredSents();
@@ -33,7 +33,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                             await parent.DisplayAlert("No starred sentences", "You didn't star any sentences in this text!", "OK");
                         }
                     }));
-            AddChild(new PELMETRASimpleLinkLabel("* Create a new text with all starred sentences and all sentences that contain unknown words/characters from this text",
+            this.AddChild(new PELMETRASimpleLinkLabel("* Create a new text with all starred sentences and all sentences that contain unknown words/characters from this text",
                                    async () =>
                                    {
                                        try
@@ -58,7 +58,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                                        }
                                    }));
 
-            AddChild(new PELMETRASimpleLinkLabel("* Review the vocab list for the entire text",
+            this.AddChild(new PELMETRASimpleLinkLabel("* Review the vocab list for the entire text",
                     async () =>
                     {
                         await parent.ShowVocabPage();
@@ -66,14 +66,14 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
             if (Annotation.Sentences.Length >= 4)
             {
-                AddChild(new PELMETRASimpleLinkLabel("* Do exercises",
+                this.AddChild(new PELMETRASimpleLinkLabel("* Do exercises",
                         async () =>
                         {
                             await parent.ShowExercises(true);
                         }));
             }
 
-            AddChild(new PELMETRASimpleLinkLabel("* Do flashcards for this text",
+            this.AddChild(new PELMETRASimpleLinkLabel("* Do flashcards for this text",
                     async () =>
                     {
                         var canDo = await FCPage.CheckIfCanDoAndShowMsgIfNot(parent, Annotation.SavedText);
@@ -84,7 +84,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                         }
                     }));
 
-            AddChild(new PELMETRASimpleLinkLabel("* Restart from the beginning",
+            this.AddChild(new PELMETRASimpleLinkLabel("* Restart from the beginning",
                     async () =>
                     {
                         Annotation.CurrPageIdx = 0;

@@ -102,7 +102,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 		/// </summary>
 		public static PageFromTo GetNextPage(PageModes mode, PageFromTo lastPage = null, int sentenceIdx = -1)
 		{
-			var guid = PerformanceTools.LogStart();
+			var guid = PerformanceTools.LogStart(nameof(GetNextPage));
 
 			int currSentenceIdx = 0;
 			int currWordIdx = 0;

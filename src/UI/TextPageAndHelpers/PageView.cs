@@ -307,7 +307,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                             var currKey = vmVocab.Entries[i].DictEntry.IsGrammarPoint ? vmVocab.Entries[i].DictEntry.GrammarPointName : vmVocab.Entries[i].KeyTrad;
                             var currKey2 = vmVocab.Entries[i].DictEntry.IsGrammarPoint ? vmVocab.Entries[i].DictEntry.GrammarPointName : vmVocab.Entries[i].KeySimpl;
 
-                            await vmVocab.ToggleKnown(currKey, currKey2, vmVocab.Entries[i].Sentence, setKnown ? PELMETRAKnownIcon.KnownStates.Known : PELMETRAKnownIcon.KnownStates.Unknown, true);
+                            await vmVocab.ToggleKnown(currKey, currKey2, vmVocab.Entries[i].Sentence, setKnown ? PELMETRAKnownIcon.KnownStates.Known : PELMETRAKnownIcon.KnownStates.NotKnown, true);
                         }
                     }
 
@@ -747,7 +747,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
             //...update the UI
             try
             {
-                if (Settings.ShowPinyin != ShowPinyinOptions.Unknown)
+                if (Settings.ShowPinyin != ShowPinyinOptions.UnkownChars)
                 {
                     PELMETRAToast.Show("You need to set Pinyin display to \"For unknown chars\" to toggle Pinyin by tapping");
                     return;
@@ -785,7 +785,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                 //...update the dict VM
                 if (vmVocab != null)
                 {
-                    await vmVocab.ToggleKnown(hanzi.ToString(), hanzi.ToString(), Annotation.Sentences[_currIndex], vis ? PELMETRAKnownIcon.KnownStates.Known : PELMETRAKnownIcon.KnownStates.Unknown, true);
+                    await vmVocab.ToggleKnown(hanzi.ToString(), hanzi.ToString(), Annotation.Sentences[_currIndex], vis ? PELMETRAKnownIcon.KnownStates.Known : PELMETRAKnownIcon.KnownStates.NotKnown, true);
                 }
             }
             catch (Exception ex)

@@ -123,7 +123,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                     BackgroundColor = PinyinInvisibleBackgroundColor;
                 }
                 string txt = Pinyin.GetPrettyPinyin(annWord.GetPinyinCharForAnnotation(posInWord), annWord.GetToneForAnnotation(posInWord)).ToLowerInvariant();
-                if (this.AnnWord.IsDuoYin && !Settings.AnnotateDuoYinCi && TorlaDex.UI.TextPageAndHelpers.Annotation.SavedText.CanBeEdited) {
+                if (this.AnnWord.IsDuoYin && !Settings.AnnotateDuoYinCi && Annotation.SavedText.CanBeEdited) {
                     txt = "?";
                 }
 

@@ -130,6 +130,45 @@ namespace TorlaDex.UI.TextPageAndHelpers
 		}
 
 		/// <summary>
+		/// Builds the grid with the toolbar in its last row, the dictionary and the other views,
+		/// and attaches the handlers. The toolbar's size change then adds alMain, whose first size
+		/// change annotates Annotation's current text; AnnotationFinished draws it at the saved
+		/// position.
+		/// </summary>
+		public TextPage() : base(true)
+		{
+			PageViews = new ObservableCollection<PageView>();
+			vToolbar = new TextPageToolbar();
+			vSaveText = new SaveTextView();
+			_vocabPage = new VocabPage();
+
+			InitMainGrid();
+			gMain.Children.Add(vToolbar, 0, gMain.RowDefinitions.Count - 1);
+			InitDict();
+
+			vToolbar.PrevClicked += VToolbar_PrevClicked;
+			vToolbar.NextClicked += VToolbar_NextClicked;
+			vToolbar.PlayClicked += VToolbar_PlayClicked;
+			vToolbar.StopClicked += VToolbar_PauseClicked;
+			vToolbar.PercentClicked += VToolbar_PercentClicked;
+			vToolbar.ModeSwitched += VToolbar_ModeSwitched;
+			vToolbar.ModeComboButtonOpened += VToolbar_ModeComboButtonOpened;
+			vToolbar.SelectedPageChanged += VToolbar_SelectedPageChanged;
+			vToolbar.SelectedSentenceChanged += VToolbar_SelectedSentenceChanged;
+			vToolbar.SizeChanged += VToolbar_SizeChanged;
+
+			Appearing += TextPage_Appearing;
+			Disappearing += TextPage_Disappearing;
+			OrientationChanged += TextPage_OrientationChanged;
+			SizeChanged += InputPage_SizeChanged;
+			App.AppGoingToSleep += App_AppGoingToSleep;
+			Annotation.FirstPageFinishedEvent += Annotation_FirstPageFinishedEvent;
+			Annotation.OnAnnotationFinishedTextPage = AnnotationFinished;
+
+			doStartAlMainSizeChangedAction = true;
+		}
+
+		/// <summary>
 		/// Going through the setters also overwrites the Prev values. In either mode, the active
 		/// Prev index ends up 0, so the first draw after a reset compares 0 with 0 and shows the
 		/// page without sliding.
@@ -186,7 +225,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 		protected override async void OnDisappearing()
 		{
 			//Automatically save text-page if not already done
-			if (!Annotation.SavedText.IsSaved && Settings.AutoSaveTexts.Value)
+			if (!Annotation.SavedText.IsSaved && Settings.AutoSaveTexts)
 			{
 				try
 				{
@@ -360,7 +399,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 				&& !Globals.InDebugMode 
 				&& Settings.AnnotationCount > 0
 				&& Settings.AnnotationCount % 20 == 0 
-				&& Settings.ShowRateReminder.Value)
+				&& Settings.ShowRateReminder)
 			{
 				_rateMeReminderShown = true;
 				var answer = await DisplayAlert("", "Do you enjoy using DuShu?", "Yes", "No");
@@ -733,13 +772,13 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
 			// Maps the three pinyin options to their icons: Always, unknown characters only, and
 			// everything else.
-			Func<string> getPinyinIcon = () => Settings.ShowPinyin.Value == ShowPinyinOptions.Always ?
+			Func<string> getPinyinIcon = () => Settings.ShowPinyin == ShowPinyinOptions.Always ?
 				"pinyin_on.png" :
-				(Settings.ShowPinyin.Value == ShowPinyinOptions.UnkownChars ?
+				(Settings.ShowPinyin == ShowPinyinOptions.UnkownChars ?
 				"pinyin_pt.png" : "pinyin_off.png");
             var pinyin = new PELMETRAMenuItem("pinyin", "Toggle Pinyin", async (mnu) =>
             {
-                var oldPinyin = Settings.ShowPinyin.Value;
+                var oldPinyin = Settings.ShowPinyin;
                 var res = await DisplayActionSheet("Display Pinyin", "Cancel", null, "Always", "For unknown chars", "Never");
                 if (res == "Always") Settings.ShowPinyin = ShowPinyinOptions.Always;
                 else if (res == "For unknown chars") Settings.ShowPinyin = ShowPinyinOptions.UnkownChars;
@@ -748,8 +787,8 @@ namespace TorlaDex.UI.TextPageAndHelpers
                 // Only a change to or from Never re-annotates; switching between Always and
                 // unknown characters only redraws through ResetView. Cancel leaves the setting
                 // unchanged, so nothing is re-annotated.
-                if (oldPinyin == ShowPinyinOptions.Never && Settings.ShowPinyin.Value != ShowPinyinOptions.Never
-                    || (oldPinyin != ShowPinyinOptions.Never && Settings.ShowPinyin.Value == ShowPinyinOptions.Never))
+                if (oldPinyin == ShowPinyinOptions.Never && Settings.ShowPinyin != ShowPinyinOptions.Never
+                    || (oldPinyin != ShowPinyinOptions.Never && Settings.ShowPinyin == ShowPinyinOptions.Never))
                 {
                     // Saved pages are cleared and the visible view is removed before
                     // re-annotating. charIdxTradSimplSwitch is set so that AnnotationFinished
@@ -1177,7 +1216,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 		/// </summary>
 		async Task SlidePageViewInRightToLeft(PageView pv)
 		{
-			if (Globals.OnIOS || Settings.NoAnimations.Value)
+			if (Globals.OnIOS || Settings.NoAnimations)
 			{
 				pv.SetVisible(true);
 			}
@@ -1206,7 +1245,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 		/// </summary>
 		async Task SlidePageViewOutRightToLeft(PageView pv)
 		{
-			if (Globals.OnIOS || Settings.NoAnimations.Value)
+			if (Globals.OnIOS || Settings.NoAnimations)
 			{
 				pv.IsVisible = false;
 			}
@@ -1234,7 +1273,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 		/// </summary>
 		async Task SlidePageViewInLeftToRight(PageView pv)
 		{
-			if (Globals.OnIOS || Settings.NoAnimations.Value)
+			if (Globals.OnIOS || Settings.NoAnimations)
 			{
 				pv.IsVisible = true;
 			}
@@ -1264,7 +1303,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 		/// </summary>
 		async Task SlidePageViewOutLeftToRight(PageView pv)
 		{
-			if (Globals.OnIOS || Settings.NoAnimations.Value)
+			if (Globals.OnIOS || Settings.NoAnimations)
 			{
 				pv.IsVisible = false;
 			}
@@ -1407,7 +1446,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 			var slWidth = alMain.Width;
 			if (Globals.InLandscapeMode)
 			{
-				if (Settings.DictAlwaysVisibleMode.Value)
+				if (Settings.DictAlwaysVisibleMode)
 				{
 					var dictWidthFactor = 0.4;
 					var charInfoWidthFactor = 1 - dictWidthFactor;
@@ -1483,7 +1522,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 			}
 			InitMenu();
 
-			if (Settings.PageMode == PageModeOptions.sentencepage)
+			if (Settings.PageMode == PageModes.Sentence)
 			{
 				BusyIndicator.Show("Loading...");
 				var si = CurrSentenceIdx;
@@ -1495,7 +1534,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
 			// Switching into or out of sentence-page mode redraws from scratch. Otherwise, in
 			// auto-play or continue mode, audio starts only when the user made the switch.
-			if (e.PrevMode == PageModeOptions.sentencepage || Settings.PageMode == PageModeOptions.sentencepage)
+			if (e.PrevMode == PageModes.Sentence || Settings.PageMode == PageModes.Sentence)
 			{
 				PageViews.Clear();
 				alMain.Children.Clear();

@@ -35,7 +35,7 @@ namespace TorlaDex.UI.Flashcards.Data
                 // Only rows of the current group are read, and each goes through the same
                 // AddItemIfAppropriate filter as generated items. An error is logged and keeps the
                 // items loaded before it.
-                var result = await DB.dbConn.Table<FCItem>().Where(n => n.Group == (int)Group && n.TextID == Guid.Empty).ToListAsync();
+                var result = await DB.dbConn.Table<FCItem>().Where(n => n.Group == Group && n.TextID == Guid.Empty).ToListAsync();
                 foreach (var item in result)
                     await AddItemIfAppropriate(item);
             }

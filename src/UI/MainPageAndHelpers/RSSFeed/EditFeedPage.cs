@@ -85,7 +85,7 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
             root.AddChild(grid3);
             root.AddChild(txtLinkURL);
 
-            lblError.SetMargin(marginTop: 20.0);
+            lblError.SetMargin(top: 20.0);
             root.AddChild(lblError);
 
             Content = root;

@@ -174,7 +174,7 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
                         string content = HtmlToText.ConvertHtml(vm.Item.Content);
                         if (Hanzi.ContainsHanzi(content))
                         {
-                            SavedText st = new SavedText(vm.Title, 0, DSTextType.PlainText, onlySimplToTrad: true);
+                            SavedText st = new SavedText(vm.Title, 0, DSTextType.PlainText, canBeEdited: true);
                             st.SetText(content);
                             st.Difficulty = TextInfo.GetCharBasedDifficulty(content);
 
@@ -215,7 +215,7 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
                     SavedText st = await SavedText.GetSavedText(item.Item.ID);
                     if (st == null)
                     {
-                        st = new SavedText(item.Title, 0, DSTextType.PlainText, onlySimplToTrad: true);
+                        st = new SavedText(item.Title, 0, DSTextType.PlainText, canBeEdited: true);
                         st.ID = item.Item.ID;
                         string text = await item.Item.GetContent();
                         if (Hanzi.ContainsHanzi(text))
