@@ -85,6 +85,9 @@ namespace TorlaDex
                 if (!Settings.DictInstalled)
                 {
                     Settings.CurrDict = Dicts.CCCE;
+                    AssetFile.CopyFromAssetsToAppDataFolder(Settings.CurrDictCharsSimplFilename);
+                    AssetFile.CopyFromAssetsToAppDataFolder(Settings.CurrDictWordsSimplFilename);
+                    AssetFile.CopyFromAssetsToAppDataFolder(Settings.CurrDictWordsTradFilename);
                 }
 
                 Settings.InitParsingCulture();

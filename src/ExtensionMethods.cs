@@ -117,7 +117,7 @@ namespace TorlaDex
         /// </summary>
         public static string GetUTF8HexCode(this string s)
         {
-            return char.ConvertToUtf32(s, 0).ToString("X4");
+            return BitConverter.ToString(Encoding.UTF8.GetBytes(char.ConvertFromUtf32(char.ConvertToUtf32(s, 0)))).Replace("-", "");
         }
 
         public static string RemoveDiacritics(this string s)

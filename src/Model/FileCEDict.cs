@@ -133,7 +133,7 @@ namespace TorlaDex.Model
         public async Task<bool> CreateSQLiteDBCCCE()
         {
             ReadCCCeDict();
-            return await CreateSQLiteDB(DSDatabase.Database);
+            return await CreateSQLiteDB(DSDatabase.CurrDictDB);
         }
 
         private async Task<bool> CreateSQLiteDB(DSDatabase db)

@@ -59,17 +59,20 @@ namespace TorlaDex.AndroidHost
 		public void Settle(int quietMs = 300)
 		{
 			for (int round = 0; round < 3; round++) {
-				if (app.MainPage == null)
-					break;
-				HostPlatform.LayOut(app.MainPage);
-				foreach (Page modal in app.NavigationProxy.ModalStack)
-					HostPlatform.LayOut(modal);
-				var shown = Chain(Root(), false).ToList();
-				foreach (Page page in shownPages.Where(p => !shown.Contains(p)).Reverse())
-					page.SendDisappearing();
-				foreach (Page page in shown)
-					page.SendAppearing();
-				shownPages = shown;
+				HostPlatform.Loop.Enqueue(() => {
+					if (app.MainPage == null)
+						return;
+					HostPlatform.LayOut(app.MainPage);
+					foreach (Page modal in app.NavigationProxy.ModalStack)
+						HostPlatform.LayOut(modal);
+					var shown = Chain(Root(), false).ToList();
+					var hidden = shownPages.Where(p => !shown.Contains(p)).Reverse().ToList();
+					shownPages = shown;
+					foreach (Page page in hidden)
+						page.SendDisappearing();
+					foreach (Page page in shown)
+						page.SendAppearing();
+				});
 				HostPlatform.RunUntilIdle(quietMs, MaxWaitMs);
 			}
 		}
@@ -156,18 +159,18 @@ namespace TorlaDex.AndroidHost
 					Add(sb, new ScreenItem { Text = FileOf(imageButton.Source), Line = $"[image {FileOf(imageButton.Source)}]", Tap = () => ((IButtonController)imageButton).SendClicked() });
 					return;
 				case Entry entry:
-					Add(sb, new ScreenItem { Text = entry.Text, Line = $"entry: \"{entry.Text}\"" + (string.IsNullOrEmpty(entry.Placeholder) ? "" : $" ({entry.Placeholder})"), Type = t => Typed(entry, t, () => ((IEntryController)entry).SendCompleted()) });
+					Add(sb, new ScreenItem { Text = (entry.Placeholder + " " + entry.Text).Trim(), Line = $"entry: \"{entry.Text}\"" + (string.IsNullOrEmpty(entry.Placeholder) ? "" : $" ({entry.Placeholder})"), Type = t => Typed(entry, t, () => ((IEntryController)entry).SendCompleted()) });
 					return;
 				case Editor editor:
-					Add(sb, new ScreenItem { Text = editor.Text, Line = $"editor: \"{Shorten(editor.Text)}\"" + (string.IsNullOrEmpty(editor.Placeholder) ? "" : $" ({editor.Placeholder})"), Type = t => Typed(editor, t, () => ((IEditorController)editor).SendCompleted()) });
+					Add(sb, new ScreenItem { Text = (editor.Placeholder + " " + editor.Text).Trim(), Line = $"editor: \"{Shorten(editor.Text)}\"" + (string.IsNullOrEmpty(editor.Placeholder) ? "" : $" ({editor.Placeholder})"), Type = t => Typed(editor, t, () => ((IEditorController)editor).SendCompleted()) });
 					return;
 				case SearchBar search:
-					Add(sb, new ScreenItem { Text = search.Text, Line = $"search: \"{search.Text}\"" + (string.IsNullOrEmpty(search.Placeholder) ? "" : $" ({search.Placeholder})"), Type = t => Typed(search, t, () => ((ISearchBarController)search).OnSearchButtonPressed()) });
+					Add(sb, new ScreenItem { Text = (search.Placeholder + " " + search.Text).Trim(), Line = $"search: \"{search.Text}\"" + (string.IsNullOrEmpty(search.Placeholder) ? "" : $" ({search.Placeholder})"), Type = t => Typed(search, t, () => ((ISearchBarController)search).OnSearchButtonPressed()) });
 					return;
 				case Picker picker:
 					var options = picker.Items.ToList();
 					Add(sb, new ScreenItem {
-						Text = picker.SelectedItem?.ToString() ?? picker.Title,
+						Text = (picker.Title + " " + picker.SelectedItem).Trim(),
 						Line = $"picker{(string.IsNullOrEmpty(picker.Title) ? "" : " \"" + picker.Title + "\"")}: {picker.SelectedItem?.ToString() ?? "-"}  {{{string.Join(" | ", options.Take(30))}{(options.Count > 30 ? " | …" : "")}}}",
 						Pick = choice => picker.SelectedIndex = IndexOf(options, choice) });
 					return;
@@ -208,10 +211,12 @@ namespace TorlaDex.AndroidHost
 					}
 					return;
 			}
+			// Check boxes and radio buttons of the packages' stand-ins show their state in their text.
 			var check = element.GetType().GetProperty("Checked");
 			if (check?.PropertyType == typeof(bool) && check.CanWrite) {
-				string checkText = element.GetType().GetProperty("Text")?.GetValue(element) as string;
-				Add(sb, new ScreenItem { Text = checkText, Line = $"check: {((bool)check.GetValue(element) ? "[x]" : "[ ]")} {checkText}", Toggle = () => check.SetValue(element, !(bool)check.GetValue(element)) });
+				string checkText = string.Join(" ", Descendants(element).OfType<Label>().Select(TextOf));
+				Action toggle = () => check.SetValue(element, !(bool)check.GetValue(element));
+				Add(sb, new ScreenItem { Text = checkText, Line = "check: " + checkText, Tap = ownTap ?? toggle, Toggle = toggle });
 				return;
 			}
 			// A tappable picture or area that has no text of its own to tap by.
@@ -460,7 +465,7 @@ namespace TorlaDex.AndroidHost
 			return index;
 		}
 
-		static readonly BindablePropertyKey isFocusedKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		static readonly BindablePropertyKey isFocusedKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
 
 		/// <summary>As a person types: the view gets the focus, takes the text, is done, and loses the focus.</summary>
 		static void Typed(InputView view, string text, Action done)

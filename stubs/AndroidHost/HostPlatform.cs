@@ -27,6 +27,8 @@ namespace TorlaDex.AndroidHost
 
 		public static UiLoop Loop { get; private set; }
 
+		static bool initialized;
+
 		public static string DataDir { get; private set; }
 
 		/// <summary>
@@ -39,8 +41,9 @@ namespace TorlaDex.AndroidHost
 			Directory.CreateDirectory(DataDir);
 			Loop = new UiLoop();
 			SynchronizationContext.SetSynchronizationContext(Loop);
-			if (Device.PlatformServices is HostPlatformServices)
+			if (initialized)
 				return;
+			initialized = true;
 			Device.PlatformServices = new HostPlatformServices();
 			Device.Info = new HostDeviceInfo();
 			Device.SetIdiom(TargetIdiom.Phone);

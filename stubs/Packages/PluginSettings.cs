@@ -1,5 +1,6 @@
 // Stand-in for Xam.Plugins.Settings (Plugin.Settings): a key-value store kept in a text file,
-// one "key<TAB>type<TAB>value" line per setting, written again on every change.
+// one "key<TAB>type<TAB>=value" line per setting (nothing after the type for null; \\, tab and line ends
+// escaped), written again on every change.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

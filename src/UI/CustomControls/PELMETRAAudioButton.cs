@@ -23,7 +23,7 @@ namespace TorlaDex.UI.CustomControls
 		{
 			this.SetTapRecognizer(async () =>
 			{
-				await Audio.Play(text, parent);
+				await Audio.PlayText(text, parent as PELMETRAContentPage);
 			});
 		}
 

@@ -34,7 +34,7 @@ namespace TorlaDex.UI.CustomControls
             if (!string.IsNullOrEmpty(label))
             {
                 ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-                label = label.GUIString();
+                label = Trans.GUIString(label);
                 this.AddChild(new Label { Text = label, TextColor = Color.White, VerticalOptions = LayoutOptions.Center }, 0);
             }
             ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
@@ -45,7 +45,7 @@ namespace TorlaDex.UI.CustomControls
             if (!string.IsNullOrEmpty(info))
             {
                 ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-                info = info.GUIString();
+                info = Trans.GUIString(info);
                 this.AddChild(new PELMETRAInfoButton("Info", info, parentPage) { VerticalOptions = LayoutOptions.Center }, ColumnDefinitions.Count - 1);
             }
 
