@@ -47,6 +47,7 @@ namespace TorlaDex.AndroidHost
 		{
 			this.app = app;
 			this.output = output;
+			HostPlatform.Show(app);
 			MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => alerts.Add(args));
 			MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => alerts.Add(args));
 			MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, args) => alerts.Add(args));
@@ -105,7 +106,7 @@ namespace TorlaDex.AndroidHost
 			Page shown = chain.LastOrDefault();
 			if (shown == null)
 				return "== (no page)\n";
-			sb.AppendLine($"== {shown.GetType().Name} \"{shown.Title}\"   [{string.Join(" > ", chain.Select(Describe))}]");
+			sb.AppendLine($"== {shown.GetType().Name} \"{shown.Title}\"{(chain.Any(p => p.IsBusy) ? " (busy)" : "")}   [{string.Join(" > ", chain.Select(Describe))}]");
 			foreach (TabbedPage tabs in chain.OfType<TabbedPage>())
 				foreach (Page tab in tabs.Children)
 					Add(sb, new ScreenItem { Text = tab.Title, Line = "tab: " + tab.Title + (tab == tabs.CurrentPage ? " (shown)" : ""), Tap = () => tabs.CurrentPage = tab });
@@ -145,6 +146,8 @@ namespace TorlaDex.AndroidHost
 			Action ownTap = OwnTap(element);
 			switch (element) {
 				case Label label:
+					if (label.TextColor.A == 0)
+						return;
 					string text = TextOf(label);
 					if ((!inCell || ownTap != null) && (!string.IsNullOrWhiteSpace(text) || ownTap != null)) {
 						Action tap = ownTap ?? AncestorTap(label);
@@ -412,11 +415,17 @@ namespace TorlaDex.AndroidHost
 		public const string Help = "commands: tap <n|text>, type <n|text> <text>, pick <n|text> <item|index>, toggle <n>, slide <n> <value>, "
 			+ "clip <text>, file <path>, menu, back, alerts, wait [seconds], show, quit";
 
-		/// <summary>The hardware back key: the page on top may handle it, else a modal page closes.</summary>
+		/// <summary>
+		/// The hardware back key: an open drawer closes (as Android's drawer renderer does), else the
+		/// page on top may handle it, else a modal page closes.
+		/// </summary>
 		void Back()
 		{
 			Page modal = app.NavigationProxy.ModalStack.LastOrDefault();
-			if (modal != null) {
+			var flyout = Chain(Root(), true).OfType<MasterDetailPage>().LastOrDefault();
+			if (flyout != null && flyout.IsPresented && ((IMasterDetailPageController)flyout).CanChangeIsPresented) {
+				flyout.IsPresented = false;
+			} else if (modal != null) {
 				if (!modal.SendBackButtonPressed())
 					app.MainPage.Navigation.PopModalAsync();
 			} else if (!app.MainPage.SendBackButtonPressed()) {

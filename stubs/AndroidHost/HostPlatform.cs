@@ -66,6 +66,13 @@ namespace TorlaDex.AndroidHost
 				EnableTree(child);
 		}
 
+		/// <summary>Shows each element that joins the app's pages, as renderers are made on a phone.</summary>
+		public static void Show(Application app)
+		{
+			app.DescendantAdded += (sender, e) => EnableTree(e.Element);
+			EnableTree(app);
+		}
+
 		/// <summary>Gives the page the whole screen, as the activity window does.</summary>
 		public static void LayOut(Page page)
 		{
@@ -255,7 +262,7 @@ namespace TorlaDex.AndroidHost
 			double maxWidth = double.IsInfinity(widthConstraint) ? HostPlatform.ScreenSize.Width : widthConstraint;
 			string text;
 			switch (view) {
-				case Label label: text = label.FormattedText?.ToString() ?? label.Text; break;
+				case Label label: text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text; break;
 				case Button button: text = button.Text; break;
 				case Entry _: case Editor _: case SearchBar _: case Picker _: case DatePicker _: case TimePicker _:
 					return new SizeRequest(new Size(maxWidth, view is Editor ? 80 : 40));
