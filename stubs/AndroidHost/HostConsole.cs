@@ -392,6 +392,9 @@ namespace TorlaDex.AndroidHost
 					case "wait":
 						HostPlatform.RunUntilIdle(1000 * int.Parse(rest == "" ? "5" : rest), 1000 * int.Parse(rest == "" ? "5" : rest));
 						break;
+					case "tree":
+						PrintTree(Chain(Root(), true).Last(), 0);
+						break;
 					case "help":
 						output.WriteLine(Help);
 						break;
@@ -412,8 +415,18 @@ namespace TorlaDex.AndroidHost
 			return true;
 		}
 
+		/// <summary>Every element below the shown page with its bounds, hidden ones too: for finding what the screen leaves out.</summary>
+		void PrintTree(Element element, int depth)
+		{
+			var visual = element as VisualElement;
+			string text = element is Label label ? " \"" + Shorten(TextOf(label)) + "\"" : element is Button button ? " [" + button.Text + "]" : "";
+			output.WriteLine($"{new string(' ', depth * 2)}{element.GetType().Name}{text}" + (visual == null ? "" : $" {visual.Bounds}{(visual.IsVisible ? "" : " hidden")}{(visual.Opacity > 0 ? "" : " transparent")}{(visual.IsPlatformEnabled ? "" : " !PE")}{(visual.IsNativeStateConsistent ? "" : " !NSC")}"));
+			foreach (Element child in OrderedChildren(element))
+				PrintTree(child, depth + 1);
+		}
+
 		public const string Help = "commands: tap <n|text>, type <n|text> <text>, pick <n|text> <item|index>, toggle <n>, slide <n> <value>, "
-			+ "clip <text>, file <path>, menu, back, alerts, wait [seconds], show, quit";
+			+ "clip <text>, file <path>, menu, back, alerts, wait [seconds], show, tree, quit";
 
 		/// <summary>
 		/// The hardware back key: an open drawer closes (as Android's drawer renderer does), else the
