@@ -55,11 +55,11 @@ namespace TorlaDex.AndroidHost
 
 		/// <summary>
 		/// Lets posted work, timers and awaits finish, gives the shown pages the screen's size and
-		/// sends Appearing/Disappearing as the shown pages change.
+		/// sends Appearing/Disappearing as the shown pages change; again while that brings more work.
 		/// </summary>
 		public void Settle(int quietMs = 300)
 		{
-			for (int round = 0; round < 3; round++) {
+			for (int round = 0; round < 5; round++) {
 				HostPlatform.Loop.Enqueue(() => {
 					if (app.MainPage == null)
 						return;
@@ -74,7 +74,8 @@ namespace TorlaDex.AndroidHost
 					foreach (Page page in shown)
 						page.SendAppearing();
 				});
-				HostPlatform.RunUntilIdle(quietMs, MaxWaitMs);
+				if (HostPlatform.RunUntilIdle(quietMs, MaxWaitMs) <= 1)
+					break;
 			}
 		}
 

@@ -51,8 +51,8 @@ namespace TorlaDex.AndroidHost
 			HostServices.Register(DataDir);
 		}
 
-		/// <summary>Runs posted work and timers until nothing has run for quietMs (at most maxMs).</summary>
-		public static void RunUntilIdle(int quietMs = 300, int maxMs = 60000) => Loop.RunUntilIdle(quietMs, maxMs);
+		/// <summary>Runs posted work and timers until nothing has run for quietMs (at most maxMs); returns how many ran.</summary>
+		public static int RunUntilIdle(int quietMs = 300, int maxMs = 60000) => Loop.RunUntilIdle(quietMs, maxMs);
 
 		/// <summary>
 		/// Marks an element and everything below it as shown by the platform: Forms lays out, measures
@@ -177,27 +177,30 @@ namespace TorlaDex.AndroidHost
 		/// Pumps until nothing ran for quietMs while no thread-pool work was pending or running, or
 		/// until maxMs have passed.
 		/// </summary>
-		public void RunUntilIdle(int quietMs = 300, int maxMs = 60000)
+		public int RunUntilIdle(int quietMs = 300, int maxMs = 60000)
 		{
 			long start = clock.ElapsedMilliseconds, lastWork = start;
+			int ran = 0;
 			while (clock.ElapsedMilliseconds - start < maxMs) {
 				if (RunOne()) {
+					ran++;
 					lastWork = clock.ElapsedMilliseconds;
 					continue;
 				}
 				if (ThreadPoolBusy())
 					lastWork = clock.ElapsedMilliseconds;
 				else if (clock.ElapsedMilliseconds - lastWork >= quietMs)
-					return;
+					return ran;
 				signal.WaitOne(10);
 			}
+			return ran;
 		}
 
 		static bool ThreadPoolBusy()
 		{
 			ThreadPool.GetAvailableThreads(out int available, out _);
 			ThreadPool.GetMaxThreads(out int max, out _);
-			return ThreadPool.PendingWorkItemCount > 0 || max - available > 0;
+			return ThreadPool.PendingWorkItemCount > 0 || max - available > (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
 		}
 	}
 
@@ -276,7 +279,7 @@ namespace TorlaDex.AndroidHost
 			foreach (string line in (text ?? "").Split('\n')) {
 				double lineWidth = line.Sum(c => c >= 0x2E80 ? fontSize : fontSize * 0.55);
 				width = Math.Max(width, Math.Min(lineWidth, maxWidth));
-				height += Math.Max(1, Math.Ceiling(lineWidth / maxWidth)) * fontSize * 1.3;
+				height += (maxWidth > 0 ? Math.Max(1, Math.Ceiling(lineWidth / maxWidth)) : 1) * fontSize * 1.3;
 			}
 			if (view is Button)
 				return new SizeRequest(new Size(Math.Min(width + 32, maxWidth), Math.Max(height + 16, 40)));

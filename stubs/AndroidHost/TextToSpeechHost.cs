@@ -17,7 +17,7 @@ namespace TorlaDex.AndroidHost
 		public bool Speak(string text, float speed)
 		{
 			int id = ++utterance;
-			Console.WriteLine($"speak: {text} @{speed}");
+			Console.WriteLine($"speak: {text?.Trim()} @{speed}");
 			Device.StartTimer(TimeSpan.FromMilliseconds(100), () => {
 				if (id == utterance)
 					OnCompleted?.Invoke();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -43,9 +44,22 @@ namespace TorlaDex.Tests
 				return Task.CompletedTask;
 			});
 			Run(async () => {
+				await MeasureTextWidths();
 				await new FileCEDict().CreateSQLiteDBCCCE();
 				await SavedText.InitializeDB();
 			});
+		}
+
+		/// <summary>The tutorial's initialisation: the widths of pinyin and Latin text, measured by the platform.</summary>
+		static async Task MeasureTextWidths()
+		{
+			var measuring = new InitializationView(true);
+			var ended = new TaskCompletionSource<bool>();
+			measuring.InitializationCompleted += (sender, e) => ended.TrySetResult(true);
+			var page = new ContentPage { Content = measuring };
+			page.DescendantAdded += (sender, e) => HostPlatform.EnableTree(e.Element);
+			HostPlatform.LayOut(page);
+			await ended.Task;
 		}
 
 		/// <summary>
@@ -67,10 +81,7 @@ namespace TorlaDex.Tests
 							task = Task.FromException(exc);
 						}
 					});
-					var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-					do
-						HostPlatform.RunUntilIdle(100, timeoutMs);
-					while ((task == null || !task.IsCompleted) && DateTime.UtcNow < deadline);
+					Pump(() => task != null && task.IsCompleted, timeoutMs);
 					if (task == null || !task.IsCompleted)
 						throw new TimeoutException("the step did not end within " + timeoutMs + " ms");
 					task.GetAwaiter().GetResult();
@@ -84,6 +95,28 @@ namespace TorlaDex.Tests
 			});
 			done.Wait();
 			error?.Throw();
+		}
+
+		/// <summary>
+		/// Runs the UI thread's posts and timers until the step has ended and neither they nor the
+		/// thread pool had work for a while. (HostPlatform.RunUntilIdle counts the test runner's
+		/// own waiting pool threads as work, so it would always run to its end here.)
+		/// </summary>
+		static void Pump(Func<bool> ended, int timeoutMs, int quietMs = 200)
+		{
+			var clock = Stopwatch.StartNew();
+			long lastWork = 0;
+			while (clock.ElapsedMilliseconds < timeoutMs) {
+				if (HostPlatform.Loop.RunOne()) {
+					lastWork = clock.ElapsedMilliseconds;
+					continue;
+				}
+				if (ThreadPool.PendingWorkItemCount > 0)
+					lastWork = clock.ElapsedMilliseconds;
+				else if (ended() && clock.ElapsedMilliseconds - lastWork >= quietMs)
+					return;
+				Thread.Sleep(2);
+			}
 		}
 
 		public void Dispose()

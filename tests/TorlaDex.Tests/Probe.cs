@@ -17,13 +17,20 @@ namespace TorlaDex.Tests
 		public void Show()
 		{
 			app.Run(async () => {
-				foreach (var s in new[] { "我是中国人，我家在北京。", "他跑得很快。", "我得走了。", "他慢慢地走。", "我在地上。", "你为什么不去？", "我只有一个。", "我是學生。", "你好！我姓王。我喜欢看书，也喜欢喝茶。" }) {
-					var seg = new Segmenter(false).Segment(s);
-					o.WriteLine(s + " => " + string.Join("|", seg.Select(w => w.Key + "/" + w.Pinyin + "/" + w.Tones + "/" + w.IsHanziEntry)));
+				int same = 0, diff = 0;
+				foreach (var st in await SavedText.GetList()) {
+					await Annotation.AnnotateText(true, false, st);
+					for (int i = 0; i < Annotation.Sentences.Length; i++) {
+						var a = string.Join(" ", Annotation.GetAnnSentence(i).Select(w => w.Key.Trim()));
+						var p1 = Annotation.GetToneMarkedPinyin(i);
+						var segs = new Segmenter(false).Segment(Annotation.Sentences[i].Trim());
+						var b = string.Join(" ", segs.Select(w => w.Key.Trim()));
+						var p2 = string.Join(" ", segs.Select(w => w.IsHanziEntry ? Pinyin.GetToneMarkedPinyin(w.AnnotationPinyin, w.Tones) : w.Key));
+						if (a == b) same++; else { diff++; o.WriteLine(st.Title + " " + i + ": " + a + "  <>  " + b); }
+						if (a == b && p1.Trim() != p2.Trim()) o.WriteLine("py " + p1 + " <> " + p2);
+					}
 				}
-				foreach (var st in await SavedText.GetList())
-					o.WriteLine(st.Title + " " + st.TType + " " + st.SentenceCnt + " " + st.CanBeEdited);
-				o.WriteLine("known " + Settings.KnownChars + " simpl " + Settings.Simplified + " prem " + Licensing.HasPremiumBundle);
+				o.WriteLine(same + " same, " + diff + " differ");
 			});
 		}
 	}

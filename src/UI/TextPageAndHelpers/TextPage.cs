@@ -1511,7 +1511,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
 		/// <summary>
 		/// Stops audio unless auto-play or continue mode is active, and rebuilds the menu for the
-		/// new mode. Entering sentence-page mode repaginates, restores the sentence index that
+		/// new mode. Entering full-page mode repaginates, restores the sentence index that
 		/// GetPages may have changed, and clamps the page index to 0.
 		/// </summary>
 		private async void VToolbar_ModeSwitched(object sender, ModeSwitchedEventArgs e)
@@ -1522,7 +1522,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 			}
 			InitMenu();
 
-			if (Settings.PageMode == PageModes.Sentence)
+			if (Settings.PageMode == PageModes.FullPage)
 			{
 				BusyIndicator.Show("Loading...");
 				var si = CurrSentenceIdx;
@@ -1532,9 +1532,9 @@ namespace TorlaDex.UI.TextPageAndHelpers
 				if (CurrPageIdx < 0) CurrPageIdx = 0;
 			}
 
-			// Switching into or out of sentence-page mode redraws from scratch. Otherwise, in
+			// Switching into or out of full-page mode redraws from scratch. Otherwise, in
 			// auto-play or continue mode, audio starts only when the user made the switch.
-			if (e.PrevMode == PageModes.Sentence || Settings.PageMode == PageModes.Sentence)
+			if (e.PrevMode == PageModes.FullPage || Settings.PageMode == PageModes.FullPage)
 			{
 				PageViews.Clear();
 				alMain.Children.Clear();
