@@ -55,11 +55,13 @@ namespace TorlaDex.AndroidHost
 
 		/// <summary>
 		/// Lets posted work, timers and awaits finish, gives the shown pages the screen's size and
-		/// sends Appearing/Disappearing as the shown pages change; again while that brings more work.
+		/// sends Appearing/Disappearing as the shown pages change; again while that brings more work
+		/// or a shown page is busy, for MaxWaitMs at most.
 		/// </summary>
 		public void Settle(int quietMs = 300)
 		{
-			for (int round = 0; round < 5; round++) {
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (clock.ElapsedMilliseconds < MaxWaitMs) {
 				HostPlatform.Loop.Enqueue(() => {
 					if (app.MainPage == null)
 						return;
@@ -74,7 +76,8 @@ namespace TorlaDex.AndroidHost
 					foreach (Page page in shown)
 						page.SendAppearing();
 				});
-				if (HostPlatform.RunUntilIdle(quietMs, MaxWaitMs) <= 1)
+				int ran = HostPlatform.RunUntilIdle(quietMs, MaxWaitMs - (int)clock.ElapsedMilliseconds);
+				if (ran <= 1 && !Chain(Root(), false).Any(p => p.IsBusy))
 					break;
 			}
 		}

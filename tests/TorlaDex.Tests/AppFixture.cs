@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using TorlaDex.AndroidHost;
 using TorlaDex.Model;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace TorlaDex.Tests
@@ -28,6 +29,9 @@ namespace TorlaDex.Tests
 
 		public App App { get; private set; }
 
+		/// <summary>How the user answers an alert: true for its first (accept) button.</summary>
+		public Func<AlertArguments, bool> AnswerAlert { get; set; } = alert => true;
+
 		public AppFixture()
 		{
 			Environment.SetEnvironmentVariable("TORLADEX_DATA", DataDir);
@@ -39,6 +43,7 @@ namespace TorlaDex.Tests
 			}) { IsBackground = true, Name = "UI" };
 			uiThread.Start();
 			Run(() => {
+				MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => alert.SetResult(AnswerAlert(alert)));
 				App = new App();
 				App.SendStart();
 				return Task.CompletedTask;
@@ -47,7 +52,7 @@ namespace TorlaDex.Tests
 				await MeasureTextWidths();
 				await new FileCEDict().CreateSQLiteDBCCCE();
 				await SavedText.InitializeDB();
-			});
+			}, 180000);
 		}
 
 		/// <summary>The tutorial's initialisation: the widths of pinyin and Latin text, measured by the platform.</summary>
@@ -67,7 +72,7 @@ namespace TorlaDex.Tests
 		/// settle after it; rethrows what the step throws or what the app's posted work throws (it
 		/// would end the app on a phone), and fails when the step doesn't end in time.
 		/// </summary>
-		public void Run(Func<Task> step, int timeoutMs = 60000)
+		public void Run(Func<Task> step, int timeoutMs = 30000)
 		{
 			ExceptionDispatchInfo error = null;
 			var done = new ManualResetEventSlim();
@@ -99,21 +104,26 @@ namespace TorlaDex.Tests
 
 		/// <summary>
 		/// Runs the UI thread's posts and timers until the step has ended and neither they nor the
-		/// thread pool had work for a while. (HostPlatform.RunUntilIdle counts the test runner's
-		/// own waiting pool threads as work, so it would always run to its end here.)
+		/// thread pool had work for a while, or for at most settleMs after the end. (The host's
+		/// RunUntilIdle counts the test runner's own waiting pool threads as work, so it would
+		/// always run to its limit here.)
 		/// </summary>
-		static void Pump(Func<bool> ended, int timeoutMs, int quietMs = 200)
+		static void Pump(Func<bool> ended, int timeoutMs, int quietMs = 200, int settleMs = 3000)
 		{
 			var clock = Stopwatch.StartNew();
-			long lastWork = 0;
+			long lastWork = 0, endedAt = -1;
 			while (clock.ElapsedMilliseconds < timeoutMs) {
+				if (endedAt < 0 && ended())
+					endedAt = clock.ElapsedMilliseconds;
+				if (endedAt >= 0 && clock.ElapsedMilliseconds - endedAt >= settleMs)
+					return;
 				if (HostPlatform.Loop.RunOne()) {
 					lastWork = clock.ElapsedMilliseconds;
 					continue;
 				}
 				if (ThreadPool.PendingWorkItemCount > 0)
 					lastWork = clock.ElapsedMilliseconds;
-				else if (ended() && clock.ElapsedMilliseconds - lastWork >= quietMs)
+				else if (endedAt >= 0 && clock.ElapsedMilliseconds - lastWork >= quietMs)
 					return;
 				Thread.Sleep(2);
 			}
