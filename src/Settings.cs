@@ -1008,10 +1008,9 @@ namespace TorlaDex
             if (!KnownChars.Contains(hanzi.ToString()) && Model.Hanzi.ContainsHanzi(hanzi.ToString()))
             {
                 added = true;
+                KnownChars = KnownChars + hanzi;
                 if (dbInsert)
                     await (new KnownWord(hanzi)).AddToList();
-
-                KnownChars = KnownChars + hanzi;
             }
 
             return added;

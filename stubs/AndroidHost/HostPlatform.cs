@@ -41,6 +41,7 @@ namespace TorlaDex.AndroidHost
 			Directory.CreateDirectory(DataDir);
 			Loop = new UiLoop();
 			SynchronizationContext.SetSynchronizationContext(Loop);
+			HostServices.Register(DataDir);
 			if (initialized)
 				return;
 			initialized = true;
@@ -48,7 +49,6 @@ namespace TorlaDex.AndroidHost
 			Device.Info = new HostDeviceInfo();
 			Device.SetIdiom(TargetIdiom.Phone);
 			DependencyService.Register<ISystemResourcesProvider, HostSystemResourcesProvider>();
-			HostServices.Register(DataDir);
 		}
 
 		/// <summary>Runs posted work and timers until nothing has run for quietMs (at most maxMs); returns how many ran.</summary>

@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using TorlaDex.Model;
+using TorlaDex.UI.Flashcards;
+using TorlaDex.UI.Flashcards.Config;
+using TorlaDex.UI.Flashcards.Data;
+using Xunit;
+
+namespace TorlaDex.Tests
+{
+	[Collection(AppCollection.Name)]
+	public class FlashcardTests
+	{
+		readonly AppFixture app;
+
+		public FlashcardTests(AppFixture app)
+		{
+			this.app = app;
+		}
+
+		/// <summary>
+		/// A starred word comes to the review deck as a new card. Its first answer only makes it
+		/// a learned card; each further correct answer counts, and when the count reaches the
+		/// known threshold the word is known; a wrong answer halves the count and, below the
+		/// threshold, takes the word off the known list again.
+		/// </summary>
+		[Fact]
+		public void CorrectAnswersMakeAWordKnown()
+		{
+			app.Run(async () => {
+				await StarredWordsList.DefInst.DeleteAll();
+				await new StarredWord("朋友", "朋友", "他是我的朋友。").AddToList();
+				var deck = new ReviewFlashcardItemsCollection();
+				await deck.InitList();
+				var (card, _) = await deck.GetNext();
+				Assert.Equal("朋友", card.Key);
+				Assert.True(card.IsNewItem);
+
+				var stats = new FCStats();
+				for (int answer = 0; answer <= FCSettings.KnownTreshold; answer++) {
+					Assert.False(await KnownWordsList.DefInst.IsInListAsync("朋友"), "known before answer " + (answer + 1));
+					await deck.UpdateCurrItem(true, stats);
+					Assert.Equal(answer, card.CorrectAnswersCount);
+				}
+				Assert.True(await KnownWordsList.DefInst.IsInListAsync("朋友"));
+				Assert.Equal(new[] { "朋友" }, stats.WordsSetKnown);
+
+				await deck.UpdateCurrItem(false, stats);
+				Assert.Equal(FCSettings.KnownTreshold / 2, card.CorrectAnswersCount);
+				Assert.False(await KnownWordsList.DefInst.IsInListAsync("朋友"));
+				Assert.Equal(new[] { "朋友" }, stats.WordsSetUnknown);
+				Assert.Equal(card.CorrectAnswersCount, (await FCItem.GetList()).Single(n => n.KeyTrad == "朋友").CorrectAnswersCount);
+			});
+		}
+	}
+}
