@@ -204,6 +204,30 @@ namespace TorlaDex.AndroidHost
 		}
 	}
 
+	/// <summary>The app's isolated storage (Forms keeps the image cache of Uri pictures there): a folder.</summary>
+	public class HostStorageFile : IIsolatedStorageFile
+	{
+		readonly string root;
+
+		public HostStorageFile(string root)
+		{
+			this.root = root;
+			Directory.CreateDirectory(root);
+		}
+
+		public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Path.Combine(root, path)));
+
+		public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Path.Combine(root, path)));
+
+		public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Path.Combine(root, path)));
+
+		public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Path.Combine(root, path))));
+
+		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Path.Combine(root, path), mode, access, share));
+	}
+
 	/// <summary>Device.PlatformServices: what Forms asks of the platform.</summary>
 	public class HostPlatformServices : IPlatformServices
 	{
@@ -248,7 +272,7 @@ namespace TorlaDex.AndroidHost
 
 		public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
 
-		public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage on the host");
+		public IIsolatedStorageFile GetUserStoreForApplication() => new HostStorageFile(Path.Combine(HostPlatform.DataDir, "isolated"));
 
 		public void OpenUriAction(Uri uri) => Console.WriteLine("open: " + uri);
 

@@ -23,7 +23,7 @@ namespace TorlaDex.Tests
 			this.app = app;
 		}
 
-		INavigation Navigation => ((MasterDetailPage)app.App.MainPage).Detail.Navigation;
+		INavigation Navigation => ((FlyoutPage)app.App.MainPage).Detail.Navigation;
 
 		static IEnumerable<Element> All(Element element)
 		{
@@ -83,11 +83,14 @@ namespace TorlaDex.Tests
 		[Fact]
 		public void PurchaseRestoreAndWrongCodeLeaveItUnpaid()
 		{
+			int attempts = PremiumVersionPage.PurchaseAttemptsCount;
 			app.Run(async () => {
-				await Navigation.PushAsync(new PremiumVersionPage());
+				var page = new PremiumVersionPage();
+				await Navigation.PushAsync(page);
+				((IPageController)page).SendAppearing(); // as the phone does when it shows the page
 			});
 			app.Run(async () => {
-				var list = (ListView)((ContentPage)Navigation.NavigationStack.Last()).Content;
+				var list = All(Navigation.NavigationStack.Last()).OfType<ListView>().Single();
 				Assert.Contains("restrictions of the free version", ((Label)list.Header).Text);
 				var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
 				Assert.Equal(new[] { Modules.Monthly, Modules.PremiumBundle },
@@ -95,9 +98,9 @@ namespace TorlaDex.Tests
 				list.NotifyRowTapped(1, rows[1]);
 			});
 			app.Run(async () => {
+				Assert.Equal(attempts + 1, PremiumVersionPage.PurchaseAttemptsCount);
 				await Globals.RestorePurchases();
-				var page = (PremiumVersionPage)Navigation.NavigationStack.Last();
-				All((View)((ListView)page.Content).Footer).OfType<Entry>().Single().Text = "ABCD-1234-NOTVALID";
+				All((View)All(Navigation.NavigationStack.Last()).OfType<ListView>().Single().Footer).OfType<Entry>().Single().Text = "ABCD-1234-NOTVALID";
 				Assert.False(Licensing.HasPremiumBundle);
 				Assert.False(Licensing.HasModule(Modules.Monthly));
 				await Navigation.PopAsync();
