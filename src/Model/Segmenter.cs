@@ -33,7 +33,7 @@ namespace TorlaDex.Model
             {
                 string dd = weiTone.Dequeue().ToString();
                 words[index].Tones = dd;
-                words[index].Pinyin = "wei" + dd;
+                words[index].Pinyin = "wei";
             }
             else if (words[index].Key == "得")
             {

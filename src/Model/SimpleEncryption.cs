@@ -189,9 +189,10 @@ namespace TorlaDex.Model
             byte[] plainTextBytes = new byte[cipherTextBytes.Length];
 
             // Start decrypting.
-            int decryptedByteCount = cryptoStream.Read(plainTextBytes,
-                                                       0,
-                                                       plainTextBytes.Length);
+            int decryptedByteCount = 0, read;
+            while ((read = cryptoStream.Read(plainTextBytes, decryptedByteCount,
+                                             plainTextBytes.Length - decryptedByteCount)) > 0)
+                decryptedByteCount += read;
 
             // Close both streams.
             memoryStream.Close();

@@ -76,15 +76,18 @@ namespace TorlaDex.Model
 
         public bool IsInListSync(string key)
         {
+            key = key.RemoveNewLine();
             lock (_keys)
                 return _keys.ContainsKey(key) || _keys.ContainsValue(key);
         }
 
         /// <summary>
-        /// Returns the entry whose Key or KeySimpl is the key, or null.
+        /// Returns the entry whose Key or KeySimpl is the key, or null. Line breaks in the key are
+        /// dropped, as AWord drops them from the keys it stores (a sentence of a text ends with one).
         /// </summary>
         public async Task<T> GetIfInList(string key)
         {
+            key = key.RemoveNewLine();
             await CreateTable();
             return await DBConn.Table<T>().Where(n => n.Key == key || n.KeySimpl == key).FirstOrDefaultAsync();
         }

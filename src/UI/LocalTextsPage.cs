@@ -346,6 +346,7 @@ namespace TorlaDex.UI
 						}
 					}
 					var toOpen = await SavedText.GetExistingOrCreateNew(title, text);
+					NavigationDisabled = false;
 					NavigateToTextPage(toOpen);
 				}
 				else

@@ -45,6 +45,8 @@ namespace TorlaDex.AndroidHost
 			if (initialized)
 				return;
 			initialized = true;
+			// Android's runtime knows the Chinese code pages ("gbk") that the file reader asks for
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 			Device.PlatformServices = new HostPlatformServices();
 			Device.Info = new HostDeviceInfo();
 			Device.SetIdiom(TargetIdiom.Phone);

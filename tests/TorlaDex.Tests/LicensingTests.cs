@@ -1,5 +1,4 @@
 using System;
-using System.Threading.Tasks;
 using TorlaDex.Model;
 using TorlaDex.UI.MainMenuPages;
 using Xunit;
@@ -51,7 +50,7 @@ namespace TorlaDex.Tests
 
 		/// <summary>
 		/// Flashcards, exercises and links are free for a number of uses in all; the next one is
-		/// refused. (This uses them up for the rest of the run.)
+		/// refused.
 		/// </summary>
 		[Theory]
 		[InlineData(Modules.Flashcards)]
@@ -76,9 +75,23 @@ namespace TorlaDex.Tests
 				use = () => Count(Licensing.IncrementTotalLinkCount) && Licensing.CanOpenLink;
 				break;
 			}
-			for (int i = 0; i < left; i++)
-				Assert.True(use(), "use " + (i + 1) + " of " + left);
-			Assert.False(use());
+			KeepCount("Total" + (module == Modules.Links ? "Link" : module == Modules.Flashcards ? "Flashcard" : "Exercise") + "Count", () => {
+				for (int i = 0; i < left; i++)
+					Assert.True(use(), "use " + (i + 1) + " of " + left);
+				Assert.False(use());
+			});
+		}
+
+		/// <summary>Runs the body, then puts the count of free uses back, so that the other tests' jobs still have theirs.</summary>
+		static void KeepCount(string countProperty, Action body)
+		{
+			var count = typeof(Licensing).GetProperty(countProperty);
+			object before = count.GetValue(null);
+			try {
+				body();
+			} finally {
+				count.SetValue(null, before);
+			}
 		}
 
 		static bool Count(Action increment)
@@ -103,6 +116,7 @@ namespace TorlaDex.Tests
 					lastAlert = alert.Title;
 					return accept && alert.Title == "Premium trial";
 				};
+				object before = Licensing.TotalExportsCount;
 				try {
 					Assert.False(await Licensing.CanExport(page));
 					Assert.Equal("Premium trial", lastAlert);
@@ -113,6 +127,7 @@ namespace TorlaDex.Tests
 					Assert.Equal("Premium Feature", lastAlert);
 				} finally {
 					app.AnswerAlert = alert => true;
+					typeof(Licensing).GetProperty(nameof(Licensing.TotalExportsCount)).SetValue(null, before);
 				}
 			});
 		}

@@ -1,4 +1,3 @@
-using System.Threading.Tasks;
 using TorlaDex.Model;
 using Xunit;
 

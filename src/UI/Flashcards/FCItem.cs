@@ -19,7 +19,7 @@ namespace TorlaDex.UI.Flashcards
             set { _dbKey = value; } }
 
         // Returns traditional if user settings say traditional or the key is a single character. Otherwise returns simplified.
-        [Ignore]
+        [Ignore, Newtonsoft.Json.JsonIgnore]
         public string Key
         {
             get
