@@ -133,13 +133,14 @@ namespace TorlaDex.Model
         }
 
         /// <summary>
-        /// Deletes the single-character entries.
+        /// Deletes the single-character entries; the known characters in memory (Settings.KnownChars) follow.
         /// </summary>
         public async Task DeleteAllChars()
         {
             foreach (T item in (await LoadList()).Where(n => n.Key.Length == 1))
                 await DBConn.DeleteAsync(item);
             RemoveKeys(k => k.Key.Length == 1);
+            Settings.ReadKnownChars();
         }
 
         private void RemoveKeys(System.Func<KeyValuePair<string, string>, bool> match)

@@ -346,7 +346,7 @@ namespace TorlaDex.UI
 						}
 					}
 					var toOpen = await SavedText.GetExistingOrCreateNew(title, text);
-					NavigationDisabled = false;
+					//MUT
 					NavigateToTextPage(toOpen);
 				}
 				else

@@ -173,7 +173,7 @@ namespace TorlaDex.UI.Exercises
         {
             base.OnSizeAllocated(width, height);
             // to fix double keyboard problem
-            txtInput.Focus();
+            txtInput?.Focus();
             lblTranslation?.ShowText(false);
             if (WhatToType == ToType.CharsFromChars || WhatToType == ToType.CharsFromPinyin)
                 PELMETRATutorialToast.Show("TypeCharacters", "Type \"？\" to get a hint for the next character");

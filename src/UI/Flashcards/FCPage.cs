@@ -797,6 +797,7 @@ namespace TorlaDex.UI.Flashcards
                             {
                                 await KnownWord.RemoveFromList(VM.Mde.KeyTrad, VM.Mde.KeySimpl);
                                 VM.FCItem.CorrectAnswersCount = 1;
+                                Stats.WordsSetKnown.Remove(VM.Key);
                                 Stats.CntSetKnown--;
                                 undoneMsg();
                             }
@@ -817,6 +818,7 @@ namespace TorlaDex.UI.Flashcards
                             {
                                 await Settings.RemoveKnownChar(VM.Key);
                                 VM.FCItem.CorrectAnswersCount = 1;
+                                Stats.CharsSetKnown.Remove(lastChar);
                                 Stats.CntSetKnown--;
                                 undoneMsg();
                             }

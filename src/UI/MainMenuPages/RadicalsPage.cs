@@ -42,13 +42,13 @@ namespace TorlaDex.UI.MainMenuPages
             {
 
                 await ExportVocab.Export(
-                    Globals.CharAnalysis.Radicals.Select(n => new DictEntry() { Key = n.Key, Definition = n.Value.Item1 }).ToList(),
+                    Globals.CharAnalysis.Radicals.Select(n => new DictEntry() { Key = n.Key, KeySimpl = n.Key, KeyTrad = n.Key, Definition = n.Value.Item1 }).ToList(),
                     ExportTypes.Txt, this);
             };
             Action actionCSV = async () =>
             {
                 await ExportVocab.Export(
-                    Globals.CharAnalysis.Radicals.Select(n => new DictEntry() { Key = n.Key, Definition = n.Value.Item1 }).ToList(),
+                    Globals.CharAnalysis.Radicals.Select(n => new DictEntry() { Key = n.Key, KeySimpl = n.Key, KeyTrad = n.Key, Pinyin = "", Tones = "", Definition = n.Value.Item1 }).ToList(),
                     ExportTypes.Csv, this);
             };
 

@@ -104,7 +104,7 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
 		public async Task<string> GetContent()
 		{
 			if (Content != null)
-				return Content;
+				return HtmlToText.ConvertHtml(Content);
 
 			return (await TextInDB.GetFromID(ID)).Text;
 		}

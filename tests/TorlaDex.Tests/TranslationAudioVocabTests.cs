@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using TorlaDex.AndroidHost;
+using TorlaDex.Model;
+using TorlaDex.UI.TextPageAndHelpers;
+using TorlaDex.UI.VocabListAndHelpers;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace TorlaDex.Tests
+{
+	/// <summary>Sentence translation, audio and the vocabulary list of the reading page.</summary>
+	[Collection(AppCollection.Name)]
+	public class TranslationAudioVocabTests
+	{
+		readonly AppFixture app;
+
+		public TranslationAudioVocabTests(AppFixture app)
+		{
+			this.app = app;
+		}
+
+		INavigation Navigation => ((FlyoutPage)app.App.MainPage).Detail.Navigation;
+
+		static IEnumerable<Element> All(Element element, bool shownOnly = true)
+		{
+			if (shownOnly && element is VisualElement visual && !visual.IsVisible)
+				yield break;
+			yield return element;
+			var children = ((IElementController)element).LogicalChildren.ToList();
+			if (element is ListView list && list.Header is View header)
+				children.Insert(0, header);
+			foreach (Element child in children)
+				foreach (Element descendant in All(child, shownOnly))
+					yield return descendant;
+		}
+
+		static string Text(Label label) => label.FormattedText?.ToString() ?? label.Text;
+
+		static string Screen(Page page) => string.Join("\n", All(page).OfType<Label>().Select(Text));
+
+		static void Tap(Element element)
+		{
+			if (element is Button button) {
+				((IButtonController)button).SendClicked();
+				return;
+			}
+			for (Element e = element; !(e is Page); e = e.Parent) {
+				var recognizers = ((View)e).GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+				if (recognizers.Count > 0) {
+					recognizers.ForEach(r => r.SendTapped((View)e));
+					return;
+				}
+			}
+		}
+
+		static Element Picture(Page page, string file) =>
+			All(page).First(e => (e.GetType().GetProperty("Source")?.GetValue(e) ?? (e as Button)?.ImageSource) is FileImageSource f && f.File == file);
+
+		/// <summary>Opens HSK 1 Sentences in sentence mode as My Texts does and waits for its first sentence.</summary>
+		async Task<TextPage> OpenHsk1()
+		{
+			Settings.PageMode = PageModes.Sentence;
+			Annotation.SavedText = (await SavedText.GetList()).First(t => t.Title == "HSK 1 Sentences");
+			var page = new TextPage();
+			page.DescendantAdded += (sender, e) => HostPlatform.EnableTree(e.Element);
+			await Navigation.PushAsync(page);
+			await Until(() => Screen(page).Contains("Tap to show"));
+			return page;
+		}
+
+		static async Task Until(Func<bool> condition)
+		{
+			for (var clock = Stopwatch.StartNew(); !condition(); await Task.Delay(50))
+				if (clock.ElapsedMilliseconds > 20000)
+					throw new TimeoutException();
+		}
+
+		static string SourceFolder([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
+
+		void Close() => app.Run(() => Navigation.PopToRootAsync());
+
+		/// <summary>
+		/// On a new day the free user has 10 more free sentences; a tap shows the stored English and
+		/// the translation stand-in's answer in the native language; with no server the app's error.
+		/// </summary>
+		[Fact]
+		public void SentenceTranslatesThroughServiceOrShowsError()
+		{
+			string language = Settings.SystemLanguage, url = Settings.TranslationServiceURL;
+			TransTypes type = Settings.TransType;
+			PageModes mode = Settings.PageMode;
+			var port = new TcpListener(IPAddress.Loopback, 0);
+			port.Start();
+			int portNumber = ((IPEndPoint)port.LocalEndpoint).Port;
+			port.Stop();
+			string project = Path.GetFullPath(Path.Combine(SourceFolder(), "..", "..", "stubs", "TranslationServer"));
+			var server = Process.Start(new ProcessStartInfo("dotnet", $"run --project \"{project}\" -- {portNumber}") { RedirectStandardOutput = true });
+			TextPage page = null;
+			try {
+				Task<string> started = server.StandardOutput.ReadLineAsync();
+				Assert.True(started.Wait(120000), "the translation stand-in did not start");
+				Settings.SystemLanguage = "de";
+				Settings.TransType = TransTypes.Both;
+				Settings.TranslationServiceURL = "http://127.0.0.1:" + portNumber;
+				Licensing.SetLastUsedDateToYesterday();
+				app.Run(async () => page = await OpenHsk1());
+				Assert.Contains("Free translations for the next 10 sentences available", Screen(page));
+
+				app.Run(async () => {
+					Tap(All(page).OfType<Label>().First(l => Text(l).StartsWith("Tap to show")));
+					await Until(() => Screen(page).Contains("[DE]"));
+				});
+				Assert.Contains("I am a student.\r\n-----\r\n[DE] 我是学生。", Screen(page));
+
+				server.Kill(true);
+				server.WaitForExit();
+				app.Run(async () => {
+					Tap(Picture(page, "next.png"));
+					await Until(() => Screen(page).Contains("Tap to show"));
+					Tap(All(page).OfType<Label>().First(l => Text(l).StartsWith("Tap to show")));
+					await Until(() => Screen(page).Contains(Translation.TRANSLATION_ERROR));
+				});
+			} finally {
+				if (!server.HasExited)
+					server.Kill(true);
+				Settings.SystemLanguage = language;
+				Settings.TransType = type;
+				Settings.TranslationServiceURL = url;
+				Settings.PageMode = mode;
+				Close();
+			}
+		}
+
+		/// <summary>
+		/// Play speaks the sentence at the set speed; a sentence with a recording link goes to the
+		/// media player at the recording speed, and with no network the player fails and play ends.
+		/// </summary>
+		[Fact]
+		public void PlaySpeaksSentenceAtSpeedOrPlaysRecording()
+		{
+			TextWriter console = Console.Out;
+			var output = new StringWriter();
+			Settings.AudioSpeeds speed = Settings.GetAudioSpeed(1);
+			PageModes mode = Settings.PageMode;
+			TextPage page = null;
+			try {
+				Console.SetOut(output);
+				Settings.SetAudioSpeed(1, Settings.AudioSpeeds.Fast);
+				app.Run(async () => page = await OpenHsk1());
+				app.Run(async () => Tap(Picture(page, "play.png")));
+				Assert.Contains("speak: 我是学生。\n @0.75", output.ToString());
+
+				bool ended = false;
+				app.Run(async () => {
+					await Audio.PlaySentence(1, "http://127.0.0.1:9/001002.mp3", null, () => ended = true, page);
+					await Until(() => ended);
+				});
+				Assert.Contains("HSK 1 Sentences/0001.mp3 @1.25", output.ToString());
+			} finally {
+				Console.SetOut(console);
+				Settings.SetAudioSpeed(1, speed);
+				Settings.PageMode = mode;
+				Close();
+			}
+		}
+
+		/// <summary>
+		/// The reading page menu's Vocab List shows the words the vocabulary filters let through,
+		/// sorted by frequency or by HSK, and exports them to a .csv file.
+		/// </summary>
+		[Fact]
+		public void VocabListFiltersSortsAndExports()
+		{
+			PageModes mode = Settings.PageMode;
+			VocabOptions options = Settings.VocabOptions;
+			Func<AlertArguments, bool> answer = app.AnswerAlert;
+			string saved = null;
+			VocabPage vocab = null;
+			object shown = null;
+			List<string> Words() => ((IEnumerable<FormattedDictEntry>)All(vocab).OfType<ListView>().First().ItemsSource).Select(e => e.DictEntry.KeyTS).Where(k => k.Length > 1).ToList();
+			async Task Loaded()
+			{
+				await Until(() => All(vocab).OfType<ListView>().FirstOrDefault()?.ItemsSource is object items && items != shown);
+				shown = All(vocab).OfType<ListView>().First().ItemsSource;
+			}
+			try {
+				Settings.VocabOptions = new VocabOptions { ByFreq = true, MaxFreq = 80, SortOrder = SortOrder.Frequency };
+				app.AnswerAlert = alert => { saved = alert.Message; return true; };
+				app.Run(async () => {
+					TextPage page = await OpenHsk1();
+					page.GetMenuItems(true).First(m => m.Text == "Vocab List").OnClicked();
+					await Until(() => Navigation.NavigationStack.Last() is VocabPage);
+					vocab = (VocabPage)Navigation.NavigationStack.Last();
+					vocab.DescendantAdded += (sender, e) => HostPlatform.EnableTree(e.Element);
+					await Loaded();
+				});
+				Assert.Equal(new[] { "下雨", "商店", "水果", "饭馆" }, Words());
+
+				Settings.VocabOptions.IncludeNotInHSK = true;
+				app.Run(async () => {
+					All(vocab).OfType<Picker>().First(p => p.Items.Contains("frequency")).SelectedIndex = 2;
+					await Loaded();
+				});
+				Assert.Equal(new[] { "下雨", "商店", "水果", "饭馆", "吃饭" }, Words());
+
+				app.Run(async () => Tap(All(vocab, false).OfType<Button>().First(b => b.Text == "Export to .csv (for Anki)")));
+				string path = saved.Substring("The file was saved to ".Length);
+				Assert.StartsWith("下雨,xià yŭ - to rain", File.ReadAllLines(path).First().TrimStart('\uFEFF'));
+			} finally {
+				app.AnswerAlert = answer;
+				Settings.VocabOptions = options;
+				Settings.PageMode = mode;
+				Close();
+			}
+		}
+	}
+}
