@@ -346,7 +346,7 @@ namespace TorlaDex.UI
 						}
 					}
 					var toOpen = await SavedText.GetExistingOrCreateNew(title, text);
-					//MUT
+					NavigationDisabled = false;
 					NavigateToTextPage(toOpen);
 				}
 				else

@@ -73,7 +73,10 @@ namespace TorlaDex.Tests
 			var page = new TextPage();
 			page.DescendantAdded += (sender, e) => HostPlatform.EnableTree(e.Element);
 			await Navigation.PushAsync(page);
-			await Until(() => Screen(page).Contains("Tap to show"));
+			await Until(() => {
+				HostPlatform.LayOut(app.App.MainPage);
+				return Screen(page).Contains("Tap to show");
+			});
 			return page;
 		}
 
@@ -112,6 +115,7 @@ namespace TorlaDex.Tests
 				Settings.TransType = TransTypes.Both;
 				Settings.TranslationServiceURL = "http://127.0.0.1:" + portNumber;
 				Licensing.SetLastUsedDateToYesterday();
+				Assert.Equal(0, Licensing.TodaysTranslationCount);
 				app.Run(async () => page = await OpenHsk1());
 				Assert.Contains("Free translations for the next 10 sentences available", Screen(page));
 
@@ -201,6 +205,8 @@ namespace TorlaDex.Tests
 					await Until(() => Navigation.NavigationStack.Last() is VocabPage);
 					vocab = (VocabPage)Navigation.NavigationStack.Last();
 					vocab.DescendantAdded += (sender, e) => HostPlatform.EnableTree(e.Element);
+					HostPlatform.EnableTree(vocab);
+					vocab.SendAppearing();
 					await Loaded();
 				});
 				Assert.Equal(new[] { "下雨", "商店", "水果", "饭馆" }, Words());
@@ -212,9 +218,10 @@ namespace TorlaDex.Tests
 				});
 				Assert.Equal(new[] { "下雨", "商店", "水果", "饭馆", "吃饭" }, Words());
 
-				app.Run(async () => Tap(All(vocab, false).OfType<Button>().First(b => b.Text == "Export to .csv (for Anki)")));
+				app.Run(async () => Tap(All(vocab).OfType<Label>().First(l => Text(l) == "Export")));
+				app.Run(async () => Tap(All(vocab).OfType<Button>().First(b => b.Text == "Export to .csv (for Anki)")));
 				string path = saved.Substring("The file was saved to ".Length);
-				Assert.StartsWith("下雨,xià yŭ - to rain", File.ReadAllLines(path).First().TrimStart('\uFEFF'));
+				Assert.Contains("\n下雨,xià yŭ - to rain", File.ReadAllText(path));
 			} finally {
 				app.AnswerAlert = answer;
 				Settings.VocabOptions = options;

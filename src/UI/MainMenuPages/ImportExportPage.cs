@@ -41,6 +41,7 @@ namespace TorlaDex.UI.MainMenuPages
             .AddChild(btnTut)
             .AddChild(btnExportMr)
             .AddChild(btnDelete)
+            .AddChild(pImportType)
             .AddChild(btnImportMr);
 
             Content = PELMETRAGrid.GetRowsGrid(new GridLength[] { GridLength.Star, GridLength.Auto })
