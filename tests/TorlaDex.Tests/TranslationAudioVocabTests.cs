@@ -132,6 +132,7 @@ namespace TorlaDex.Tests
 					await Until(() => Screen(page).Contains("Tap to show"));
 					Tap(All(page).OfType<Label>().First(l => Text(l).StartsWith("Tap to show")));
 					await Until(() => Screen(page).Contains(Translation.TRANSLATION_ERROR));
+					Tap(Picture(page, "previous.png"));
 				});
 			} finally {
 				if (!server.HasExited)
