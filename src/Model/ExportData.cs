@@ -92,6 +92,7 @@ namespace TorlaDex.Model
                     {
                         await KnownWordsList.DefInst.Insert(w);
                     }
+                    //TMPX Settings.ReadKnownChars();
                 }
                 if(itStarredWords==ImportType.Replace)
                 {

@@ -30,7 +30,16 @@ namespace TorlaDex.Tests
 
 		INavigation Navigation => ((FlyoutPage)app.App.MainPage).Detail.Navigation;
 
-		static IEnumerable<Element> All(Element element) => ((IElementController)element).LogicalChildren.ToList().SelectMany(All).Prepend(element);
+		/// <summary>The element and all below it, with a list's header, footer and rows, as the host walks them.</summary>
+		static IEnumerable<Element> All(Element element) => ((IElementController)element).LogicalChildren.ToList()
+			.Concat(element is ListView list ? Rows(list).Append(list.Header as Element).Append(list.Footer as Element).OfType<Element>() : Enumerable.Empty<Element>())
+			.SelectMany(All).Prepend(element);
+
+		static IEnumerable<Cell> Rows(ListView list)
+		{
+			var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+			return Enumerable.Range(0, rows.Count).Select(i => rows[i]).ToList();
+		}
 
 		async Task<T> Open<T>(T page) where T : Page
 		{
@@ -58,6 +67,9 @@ namespace TorlaDex.Tests
 			foreach (TapGestureRecognizer recognizer in ((View)view).GestureRecognizers)
 				recognizer.SendTapped((View)view);
 		}
+
+		/// <summary>Whether the page's list has rows (the vocabulary pages fill it a moment after they appear).</summary>
+		static bool Filled(Page page) => All(page).OfType<ListView>().Any(list => list.ItemsSource?.Cast<object>().Any() == true);
 
 		static async Task Until(Func<bool> done)
 		{
@@ -161,9 +173,11 @@ namespace TorlaDex.Tests
 				await Until(() => !StarredSentsList.DefInst.IsInListSync("今天天气很好。"));
 
 				var words = await Open(new KnownWordsPage());
-				await Until(() => All(words).OfType<Label>().Any(l => l.Text?.Contains("park") == true));
+				await Until(() => Filled(words));
+				Tap(words, "Export");
 				Tap(words, "Copy to clipboard");
-				await Until(() => ClipboardService.GetClipboard().Contains("公园\tgōng yuán\tpark"));
+				await Until(() => ClipboardService.GetClipboard().Contains("公园\t"));
+				Assert.Contains("park (for public recreation)", ClipboardService.GetClipboard());
 				Tap(words, "Menu");
 				Tap(words, "Clear Known Words");
 				await Until(() => !KnownWordsList.DefInst.IsInListSync("公园"));
@@ -178,13 +192,15 @@ namespace TorlaDex.Tests
 
 		/// <summary>
 		/// The starred words go to .txt and .csv files; all data goes to an .rlx file that the
-		/// import page reads back with "Replace existing data", dropping what came after the export.
+		/// import page reads back with "Replace existing data", dropping what came after the export
+		/// and knowing the imported characters.
 		/// </summary>
 		[Fact]
 		public void VocabularyFilesAndReplacingImport()
 		{
 			app.Run(async () => {
 				await new StarredWord("天氣", "天气", "今天天气很好。").AddToList();
+				await new KnownWord('杯').AddToList();
 				string documents = Path.Combine(app.DataDir, "sdcard", "Documents");
 				Directory.CreateDirectory(documents);
 				var before = Directory.GetFiles(documents, "*", SearchOption.AllDirectories);
@@ -192,7 +208,8 @@ namespace TorlaDex.Tests
 					File.Delete(file);
 				string NewFile(string pattern) => Directory.GetFiles(documents, pattern, SearchOption.AllDirectories).Except(before).SingleOrDefault();
 				var starred = await Open(new StarredWordsPage());
-				await Until(() => All(starred).OfType<Label>().Any(l => l.Text?.Contains("weather") == true));
+				await Until(() => Filled(starred));
+				Tap(starred, "Export");
 				Tap(starred, "Export to .txt");
 				Tap(starred, "Export to .csv (for Anki)");
 				await Until(() => NewFile("*.txt") != null && NewFile("*.csv") != null);
@@ -213,6 +230,7 @@ namespace TorlaDex.Tests
 				app.AnswerAlert = alert => true;
 				Assert.True(StarredWordsList.DefInst.IsInListSync("天气"));
 				Assert.False(StarredWordsList.DefInst.IsInListSync("茶"));
+				Assert.True(Settings.IsCharKnown('杯'));
 			});
 		}
 	}
