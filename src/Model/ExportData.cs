@@ -92,7 +92,7 @@ namespace TorlaDex.Model
                     {
                         await KnownWordsList.DefInst.Insert(w);
                     }
-                    //TMPX Settings.ReadKnownChars();
+                    Settings.ReadKnownChars();
                 }
                 if(itStarredWords==ImportType.Replace)
                 {

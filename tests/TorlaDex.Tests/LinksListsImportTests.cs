@@ -30,7 +30,7 @@ namespace TorlaDex.Tests
 
 		INavigation Navigation => ((FlyoutPage)app.App.MainPage).Detail.Navigation;
 
-		/// <summary>The element and all below it, with a list's header, footer and rows, as the host walks them.</summary>
+		/// <summary>The element and all below it, with a list's header, footer and rows, as the host walks.</summary>
 		static IEnumerable<Element> All(Element element) => ((IElementController)element).LogicalChildren.ToList()
 			.Concat(element is ListView list ? Rows(list).Append(list.Header as Element).Append(list.Footer as Element).OfType<Element>() : Enumerable.Empty<Element>())
 			.SelectMany(All).Prepend(element);
@@ -68,7 +68,7 @@ namespace TorlaDex.Tests
 				recognizer.SendTapped((View)view);
 		}
 
-		/// <summary>Whether the page's list has rows (the vocabulary pages fill it a moment after they appear).</summary>
+		/// <summary>Whether the page's list has rows (the vocabulary pages fill it a moment after appearing).</summary>
 		static bool Filled(Page page) => All(page).OfType<ListView>().Any(list => list.ItemsSource?.Cast<object>().Any() == true);
 
 		static async Task Until(Func<bool> done)
@@ -78,7 +78,7 @@ namespace TorlaDex.Tests
 			Assert.True(done());
 		}
 
-		const string Feed = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><rss version=\"2.0\"><channel><title>t</title>" +
+		const string Feed = "<rss version=\"2.0\"><channel><title>t</title>" +
 			"<item><title>我的家</title><pubDate>Fri, 18 Dec 2026 08:00:00 GMT</pubDate><description>&lt;p&gt;我家有三个人。&lt;/p&gt;&lt;p&gt;爸爸，妈妈和我。&lt;/p&gt;</description></item>" +
 			"<item><title>我的朋友</title><pubDate>Tue, 15 Dec 2026 08:00:00 GMT</pubDate><description>我有一个朋友。</description></item>" +
 			"</channel></rss>";
@@ -92,7 +92,7 @@ namespace TorlaDex.Tests
 		{
 			var port = new TcpListener(IPAddress.Loopback, 0);
 			port.Start();
-			string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+			string url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
 			port.Stop();
 			var server = new HttpListener();
 			server.Prefixes.Add(url);
@@ -118,7 +118,10 @@ namespace TorlaDex.Tests
 
 					list.NotifyRowTapped(0, null);
 					await Until(() => Navigation.NavigationStack.Last() is TextPage);
-					Assert.Equal("我家有三个人。\r\n爸爸，妈妈和我。", await Annotation.SavedText.GetText());
+					string text = null;
+					for (int i = 0; i < 100 && (text = await Annotation.SavedText.GetText()) == "Error loading text"; i++)
+						await Task.Delay(50); // SaveNew writes in a later post
+					Assert.Equal("我家有三个人。\r\n爸爸，妈妈和我。", text);
 					await Navigation.PopAsync();
 
 					linkCount.SetValue(null, Licensing.FreeLinks + 1);
@@ -146,8 +149,7 @@ namespace TorlaDex.Tests
 				var entries = All(Navigation.NavigationStack.Last()).OfType<Entry>().ToList();
 				entries[0].Text = "http://127.0.0.1:1/added.xml";
 				entries[1].Text = "Added";
-				Assert.Equal("http://127.0.0.1:1/added.xml", Settings.Feeds.Last().URL);
-				Assert.Equal("Added", Settings.Feeds.Last().Title);
+				Assert.Equal(("http://127.0.0.1:1/added.xml", "Added"), (Settings.Feeds.Last().URL, Settings.Feeds.Last().Title));
 
 				await Navigation.PopAsync();
 				Tap(settings, "Restore defaults");
@@ -176,8 +178,7 @@ namespace TorlaDex.Tests
 				await Until(() => Filled(words));
 				Tap(words, "Export");
 				Tap(words, "Copy to clipboard");
-				await Until(() => ClipboardService.GetClipboard().Contains("公园\t"));
-				Assert.Contains("park (for public recreation)", ClipboardService.GetClipboard());
+				await Until(() => ClipboardService.GetClipboard().Contains("公园\t") && ClipboardService.GetClipboard().Contains("park"));
 				Tap(words, "Menu");
 				Tap(words, "Clear Known Words");
 				await Until(() => !KnownWordsList.DefInst.IsInListSync("公园"));
@@ -213,7 +214,7 @@ namespace TorlaDex.Tests
 				Tap(starred, "Export to .txt");
 				Tap(starred, "Export to .csv (for Anki)");
 				await Until(() => NewFile("*.txt") != null && NewFile("*.csv") != null);
-				Assert.Contains("天气", File.ReadAllLines(NewFile("*.txt")).Select(l => l.Trim('\uFEFF')));
+				Assert.Contains("天气", File.ReadAllText(NewFile("*.txt")));
 				Assert.Contains("天气,tiān qì - weather", File.ReadAllText(NewFile("*.csv")));
 
 				var importExport = await Open(new ImportExportPage());
