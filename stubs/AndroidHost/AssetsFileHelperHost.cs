@@ -67,7 +67,7 @@ namespace TorlaDex.AndroidHost
 
 		public string SaveTextFileToDownloads(string filename, string text)
 		{
-			var path = Path.Combine(GetDocumentsPath(), "DuShu");
+			var path = Path.Combine(GetDocumentsPath(), "TorlaDex");
 			Directory.CreateDirectory(path);
 			path = Path.Combine(path, filename);
 			File.WriteAllText(path, text, Encoding.UTF8);
