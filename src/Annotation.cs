@@ -350,7 +350,7 @@ namespace TorlaDex
                         // if it is a new text (incl. new lines) only then convert
                         DsText = new DSText(Text);
                         Sentences = DsText.GetCharLines();
-                        SentencesOrig = DsText.TradLines.ToArray();
+                        SentencesOrig = DsText.TradLines.Select((n, i) => string.IsNullOrEmpty(n) ? Sentences[i] : n).ToArray();
                         SentenceTranslationsEn = DsText.TranslationLines.ToArray();
                         SentenceNotes = DsText.NotesLines.ToArray();
                         SentenceNotesTrad = DsText.NotesLinesTrad.ToArray();
