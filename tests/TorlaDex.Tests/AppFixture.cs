@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -148,5 +150,32 @@ namespace TorlaDex.Tests
 	public class AppCollection : ICollectionFixture<AppFixture>
 	{
 		public const string Name = "App";
+	}
+
+	/// <summary>What the tests read and tap on a page, as the host does.</summary>
+	static class Views
+	{
+		/// <summary>The elements on screen: those of hidden views are left out.</summary>
+		public static IEnumerable<Element> Shown(Element element) => element is VisualElement visual && !visual.IsVisible ? Enumerable.Empty<Element>()
+			: Enumerable.Prepend(((IElementController)element).LogicalChildren.ToList().SelectMany(Shown), element);
+
+		public static string Text(Label label) => label.FormattedText?.ToString() ?? label.Text;
+
+		/// <summary>A tap as the phone gives it: to the element's own tap recognizers or else to those of the nearest view around it.</summary>
+		public static void Tap(Element element)
+		{
+			if (element is Button button) {
+				((IButtonController)button).SendClicked();
+				return;
+			}
+			for (Element e = element; !(e is Page); e = e.Parent) {
+				var recognizers = ((View)e).GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+				if (recognizers.Count > 0) {
+					recognizers.ForEach(r => r.SendTapped((View)e));
+					return;
+				}
+			}
+			throw new InvalidOperationException("nothing reacts to a tap on " + element);
+		}
 	}
 }

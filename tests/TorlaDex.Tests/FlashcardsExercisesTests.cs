@@ -11,6 +11,7 @@ using TorlaDex.UI.Flashcards;
 using TorlaDex.UI.Flashcards.Config;
 using Xamarin.Forms;
 using Xunit;
+using static TorlaDex.Tests.Views;
 
 namespace TorlaDex.Tests
 {
@@ -26,9 +27,6 @@ namespace TorlaDex.Tests
 		}
 
 		INavigation Navigation => ((FlyoutPage)app.App.MainPage).Detail.Navigation;
-
-		static IEnumerable<Element> Shown(Element element) => element is VisualElement visual && !visual.IsVisible ? Enumerable.Empty<Element>()
-			: ((IElementController)element).LogicalChildren.ToList().SelectMany(Shown).Prepend(element);
 
 		/// <summary>Pushes the page and shows it as the host does (laid out, its views shown, Appearing sent).</summary>
 		async Task Open(Page page)
@@ -51,7 +49,7 @@ namespace TorlaDex.Tests
 
 		static Button ButtonOf(Page page, Func<Button, bool> match) => Shown(page).OfType<Button>().FirstOrDefault(b => b.IsEnabled && match(b));
 
-		static Label LabelOf(Page page, string text) => Shown(page).OfType<Label>().FirstOrDefault(l => (l.FormattedText?.ToString() ?? l.Text) == text);
+		static Label LabelOf(Page page, string text) => Shown(page).OfType<Label>().FirstOrDefault(l => Text(l) == text);
 
 		static string CardKey(FCPage page) => ((FlashcardViewModel)typeof(FCPage).GetProperty("VM", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page))?.Key;
 

@@ -8,6 +8,7 @@ using TorlaDex.Model;
 using TorlaDex.UI.TextPageAndHelpers;
 using Xamarin.Forms;
 using Xunit;
+using static TorlaDex.Tests.Views;
 
 namespace TorlaDex.Tests
 {
@@ -24,42 +25,12 @@ namespace TorlaDex.Tests
 
 		INavigation Navigation => ((FlyoutPage)app.App.MainPage).Detail.Navigation;
 
-		/// <summary>The elements on screen: those of hidden views are left out.</summary>
-		static IEnumerable<Element> Shown(Element element)
-		{
-			if (element is VisualElement visual && !visual.IsVisible)
-				yield break;
-			yield return element;
-			foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
-				foreach (Element descendant in Shown(child))
-					yield return descendant;
-		}
-
-		static string Text(Label label) => label.FormattedText?.ToString() ?? label.Text;
-
 		static string Screen(Page page) => string.Join("\n", Shown(page).OfType<Label>().Select(Text));
 
 		static Label LabelOf(Page page, string text) => Shown(page).OfType<Label>().First(l => Text(l) == text);
 
 		static Element Picture(Page page, string file) =>
 			Shown(page).First(e => (e.GetType().GetProperties().FirstOrDefault(p => p.Name == "Source")?.GetValue(e) ?? (e as Button)?.ImageSource) is FileImageSource f && f.File == file);
-
-		/// <summary>A tap as the phone gives it: to the element's own tap recognizers or else to those of the nearest view around it.</summary>
-		static void Tap(Element element)
-		{
-			if (element is Button button) {
-				((IButtonController)button).SendClicked();
-				return;
-			}
-			for (Element e = element; !(e is Page); e = e.Parent) {
-				var recognizers = ((View)e).GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
-				if (recognizers.Count > 0) {
-					recognizers.ForEach(r => r.SendTapped((View)e));
-					return;
-				}
-			}
-			throw new InvalidOperationException("nothing reacts to a tap on " + element);
-		}
 
 		static void Menu(TextPage page, string item) => page.GetMenuItems(true).First(m => m.Text == item).OnClicked();
 

@@ -14,6 +14,7 @@ using TorlaDex.UI.MainPageAndHelpers;
 using TorlaDex.UI.TextPageAndHelpers;
 using Xamarin.Forms;
 using Xunit;
+using static TorlaDex.Tests.Views;
 
 namespace TorlaDex.Tests
 {
@@ -32,9 +33,6 @@ namespace TorlaDex.Tests
 
 		Page Top => Navigation.NavigationStack.Last();
 
-		static IEnumerable<Element> Shown(Element element) => element is VisualElement visual && !visual.IsVisible ? Enumerable.Empty<Element>()
-			: ((IElementController)element).LogicalChildren.ToList().SelectMany(Shown).Prepend(element);
-
 		/// <summary>A click on the button, else a tap on the nearest view around the text that has recognizers.</summary>
 		static void Tap(Page page, string text)
 		{
@@ -42,7 +40,7 @@ namespace TorlaDex.Tests
 				button.SendClicked();
 				return;
 			}
-			Element view = Shown(page).OfType<Label>().First(l => (l.FormattedText?.ToString() ?? l.Text) == text);
+			Element view = Shown(page).OfType<Label>().First(l => Text(l) == text);
 			while (!((View)view).GestureRecognizers.Any())
 				view = view.Parent;
 			foreach (TapGestureRecognizer recognizer in ((View)view).GestureRecognizers)

@@ -14,6 +14,7 @@ using TorlaDex.UI.VocabListAndHelpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static TorlaDex.Tests.Views;
 
 namespace TorlaDex.Tests
 {
@@ -43,24 +44,7 @@ namespace TorlaDex.Tests
 					yield return descendant;
 		}
 
-		static string Text(Label label) => label.FormattedText?.ToString() ?? label.Text;
-
 		static string Screen(Page page) => string.Join("\n", All(page).OfType<Label>().Select(Text));
-
-		static void Tap(Element element)
-		{
-			if (element is Button button) {
-				((IButtonController)button).SendClicked();
-				return;
-			}
-			for (Element e = element; !(e is Page); e = e.Parent) {
-				var recognizers = ((View)e).GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
-				if (recognizers.Count > 0) {
-					recognizers.ForEach(r => r.SendTapped((View)e));
-					return;
-				}
-			}
-		}
 
 		static Element Picture(Page page, string file) =>
 			All(page).First(e => (e.GetType().GetProperty("Source")?.GetValue(e) ?? (e as Button)?.ImageSource) is FileImageSource f && f.File == file);
