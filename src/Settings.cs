@@ -1010,7 +1010,7 @@ namespace TorlaDex
                 added = true;
                 KnownChars = KnownChars + hanzi;
                 if (dbInsert)
-                    await (new KnownWord(hanzi)).AddToList();
+                    await (new KnownWord(hanzi, addedDate)).AddToList();
             }
 
             return added;

@@ -37,7 +37,8 @@ namespace TorlaDex.Model
                 string keys = "";
                 // Consecutive radicals in enumeration order that share an English meaning are
                 // joined into one tuple. For example, two "person" radicals followed by a "knife"
-                // one add ("A B", "person", pinyin) when the knife entry arrives.
+                // one add ("A B", "person", pinyin) when the knife entry arrives; the last group
+                // is added after the loop.
                 foreach (KeyValuePair<string, Tuple<string, string>> entry in Radicals)
                 {
                     if (entry.Value.Item1 != oldEnglish)
@@ -51,6 +52,8 @@ namespace TorlaDex.Model
                     else
                         keys = keys + entry.Key + " ";
                 }
+                if (keys != "")
+                    Radicals4Display.Add(Tuple.Create(keys.Trim(), oldEnglish, oldPinyin));
             }
             catch(Exception e)
             {

@@ -44,9 +44,9 @@ namespace TorlaDex.Model
             if (addKnownChar)
             {
                 // A multi-character word marks each character of KeyTS as known only when the
-                // setting is on and every character of Key passes Hanzi.IsHanzi, so a key that
+                // setting is on and every character of KeyTS passes Hanzi.IsHanzi, so a key that
                 // mixes Hanzi with other characters marks none.
-                if (Settings.SetCharsKnownAtSetWordKnown && this.Key.Length > 1 && this.Key.All(c => Hanzi.IsHanzi(c)))
+                if (Settings.SetCharsKnownAtSetWordKnown && this.Key.Length > 1 && this.KeyTS.All(c => Hanzi.IsHanzi(c)))
                     foreach (char hanzi in this.KeyTS.ToCharArray())
                         await Settings.AddKnownChar(hanzi, true);
 

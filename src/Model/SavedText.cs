@@ -452,7 +452,7 @@ namespace TorlaDex.Model
                 SavedText item = items[i];
                 if (item.CanBeEdited)
                 {
-                    await TextInDB.GetFromID(item.ID);
+                    await (await TextInDB.GetFromID(item.ID)).Delete();
                     await DBConn.DeleteAsync(item);
                 }
                 else

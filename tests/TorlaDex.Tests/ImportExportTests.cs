@@ -45,6 +45,7 @@ namespace TorlaDex.Tests
 				Assert.Empty(await StarredWordsList.DefInst.LoadList());
 				Assert.Empty(await FCItem.GetList());
 				Assert.DoesNotContain(await SavedText.GetList(), n => n.Title == "Tea");
+				Assert.DoesNotContain(await TextInDB.GetList(), n => n.Text == "我喜欢喝茶。");
 
 				Assert.Equal("Successfully imported!", await ExportData.Import(File.ReadAllText(exported), ImportType.Add));
 				Assert.True(KnownWordsList.DefInst.IsInListSync("电脑"));

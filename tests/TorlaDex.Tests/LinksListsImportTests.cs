@@ -188,6 +188,7 @@ namespace TorlaDex.Tests
 				Assert.Contains("园", All(chars).OfType<Label>().Select(l => l.Text));
 				Tap(chars, "Clear known characters");
 				await Until(() => All(chars).OfType<Label>().Any(l => l.Text == "You know the following 0 simplified characters:"));
+				Assert.EndsWith("\t\ttall", All(await Open(new RadicalsPage())).OfType<Label>().First().Text.TrimEnd());
 			});
 		}
 

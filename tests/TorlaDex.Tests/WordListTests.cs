@@ -1,3 +1,4 @@
+using System.Linq;
 using TorlaDex.Model;
 using Xunit;
 
@@ -49,6 +50,7 @@ namespace TorlaDex.Tests
 				await list.Insert(new KnownWord('水'));
 				await list.Insert(new KnownWord('火'));
 				await list.Insert(new KnownWord("電話", "电话", "我打电话。"));
+				Assert.True(await Settings.AddKnownChar('土', System.DateTime.MinValue) && (await list.LoadList()).Single(n => n.Key == "土").LearnedAt == System.DateTime.MinValue);
 				Settings.ReadKnownChars();
 				Assert.True(Settings.IsCharKnown('水') && Settings.IsCharKnown('火'));
 				await list.DeleteAllChars();
@@ -73,6 +75,7 @@ namespace TorlaDex.Tests
 				Assert.True(KnownWordsList.DefInst.IsInListSync("北京"));
 				Assert.False(StarredWordsList.DefInst.IsInListSync("北京"));
 				Assert.True(Settings.IsCharKnown('北') && Settings.IsCharKnown('京'));
+				Assert.True(await new KnownWord("考試", "考试", "考试以前他觉得很辛苦。").ListToggle() && Settings.IsCharKnown('试'));
 
 				Assert.True(await new StarredWord("北京", "北京", "我家在北京。").ListToggle());
 				Assert.False(await KnownWordsList.DefInst.IsInListAsync("北京"));
