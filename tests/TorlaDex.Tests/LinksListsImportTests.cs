@@ -81,6 +81,7 @@ namespace TorlaDex.Tests
 		const string Feed = "<rss version=\"2.0\"><channel><title>t</title>" +
 			"<item><title>我的家</title><pubDate>Fri, 18 Dec 2026 08:00:00 GMT</pubDate><description>&lt;p&gt;我家有三个人。&lt;/p&gt;&lt;p&gt;爸爸，妈妈和我。&lt;/p&gt;</description></item>" +
 			"<item><title>我的朋友</title><pubDate>Tue, 15 Dec 2026 08:00:00 GMT</pubDate><description>我有一个朋友。</description></item>" +
+			"<item><title>English</title><pubDate>Mon, 14 Dec 2026 08:00:00 GMT</pubDate><description>No Chinese here.</description></item>" +
 			"</channel></rss>";
 
 		/// <summary>
@@ -113,8 +114,10 @@ namespace TorlaDex.Tests
 					FeedListView.FeedsUpdated = false;
 					var page = await Open(new RSSFeedPage());
 					FeedListView list = null;
-					await Until(() => (list = All(page).OfType<FeedListView>().FirstOrDefault())?.ShownFeedItems.Count == 2);
-					Assert.Equal(new[] { "我的家", "我的朋友" }, list.ShownFeedItems.Select(n => n.Title));
+					await Until(() => (list = All(page).OfType<FeedListView>().FirstOrDefault())?.ShownFeedItems.Count == 3);
+					Assert.Equal(new[] { "我的家", "我的朋友", "English" }, list.ShownFeedItems.Select(n => n.Title));
+					list.NotifyRowTapped(2, null); // "No Chinese text", answered OK: the busy overlay goes
+					await Until(() => !All(page).OfType<ActivityIndicator>().Any());
 
 					list.NotifyRowTapped(0, null);
 					await Until(() => Navigation.NavigationStack.Last() is TextPage);
@@ -123,6 +126,12 @@ namespace TorlaDex.Tests
 						await Task.Delay(50); // SaveNew writes in a later post
 					Assert.Equal("我家有三个人。\r\n爸爸，妈妈和我。", text);
 					await Navigation.PopAsync();
+					All(page).OfType<Picker>().Last().SelectedIndex = 7; // a difficulty filter keeps both rated items
+					Assert.Equal(2, list.ShownFeedItems.Count);
+					Settings.Feeds.Add(new FeedInfo(url + "two.xml", "Two"));
+					page.SendDisappearing(); // the tab shown again, as the phone does after the text
+					page.SendAppearing();
+					Assert.Equal(new[] { "All RSS feeds", "Loopback", "Two" }, All(page).OfType<Picker>().First().Items);
 
 					linkCount.SetValue(null, Licensing.FreeLinks + 1);
 					app.AnswerAlert = alert => { alerts.Add(alert.Title); return false; };

@@ -66,11 +66,6 @@ namespace TorlaDex.UI.MainPageAndHelpers
                 sl.AddChild(gDisclaimer);                
             }
 
-            var lf = new List<string>();
-            lf.Add("All RSS feeds");
-            lf.AddRange(Settings.Feeds.Select(n => n.Title));
-            pFeeds.ItemsSource = lf;
-            pFeeds.SelectedIndex = 0;
             pFeeds.SelectedIndexChanged += Picker_SelectedIndexChanged;
 
             var gFeed = PELMETRAGrid.GetColumnsGrid(new GridLength[] { GridLength.Auto, GridLength.Star});
@@ -139,6 +134,14 @@ namespace TorlaDex.UI.MainPageAndHelpers
         {
             BusyIndicator.Hide();
             CancelLoading = false;
+            inPicker = true;
+            var selFeed = pFeeds.SelectedItem as string;
+            var lf = new List<string>();
+            lf.Add("All RSS feeds");
+            lf.AddRange(Settings.Feeds.Select(n => n.Title));
+            pFeeds.ItemsSource = lf;
+            pFeeds.SelectedIndex = Math.Max(0, lf.IndexOf(selFeed));
+            inPicker = false;
             if (lvFeeds != null)
                 lvFeeds.IsVisible = true;
             await LoadList();

@@ -89,9 +89,10 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
                     {
                         if (RSSFeedPage.CancelLoading) return;
                         List<FeedItem> feedItems = await FeedService.GetFeedItems(f);
+                        List<FeedLVViewModel> feedItemVMs = feedItems.Select((n, i) => new FeedLVViewModel(n, i)).ToList();
+                        allItems.AddRange(feedItemVMs);
                         ThreadHelper.DoOnMainThread(() =>
                         {
-                            List<FeedLVViewModel> feedItemVMs = feedItems.Select((n, i) => new FeedLVViewModel(n, i)).ToList();
                             foreach (FeedLVViewModel item in feedItemVMs)
                             {
                                 if (!ShownFeedItems.Any(n => n.Item.PubDate == item.Item.PubDate && n.Item.Title == item.Item.Title))
@@ -99,7 +100,6 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
                                     AddToShownIfFitsCriteria(item);
                                 }
                             }
-                            allItems.AddRange(feedItemVMs);
                         });
                     }
                     catch (Exception ex)
@@ -189,6 +189,7 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
                                 });
                             }
                             await vm.Item.SaveNew();
+                            ThreadHelper.DoOnMainThread(() => SavedFeedItems.Add(vm));
                         }
                     }
                 }
@@ -229,6 +230,7 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
                         else
                         {
                             await Parent.DisplayAlert("No Chinese text", "This item doesn't contain any Chinese text", "OK");
+                            Parent.BusyIndicator.Hide();
                             return;
                         }
                     }
