@@ -52,5 +52,30 @@ namespace TorlaDex.Tests
 				Assert.Equal(card.CorrectAnswersCount, (await FCItem.GetList()).Single(n => n.KeyTrad == "朋友").CorrectAnswersCount);
 			});
 		}
+
+		/// <summary>With the first card blocked and no new card to add, Next after the second card ends the session.</summary>
+		[Fact]
+		public void NextWithOnlyTheShownCardLeftEndsTheSession()
+		{
+			var show = FCSettings.Review.ItemsToShow;
+			try {
+				FCSettings.Review.ItemsToShow = FCSettings.ShowItemsMode.StarredOnly;
+				app.Run(async () => {
+					await StarredWordsList.DefInst.DeleteAll();
+					await new StarredWord("朋友", "朋友", "他是我的朋友。").AddToList();
+					await new StarredWord("公園", "公园", "我每天去公园。").AddToList();
+					var deck = new ReviewFlashcardItemsCollection();
+					await deck.InitList();
+					for (int card = 0; card < 2; card++) {
+						(await deck.GetNext()).Item1.Blocked = card == 0;
+						await deck.UpdateCurrItem(true, new FCStats());
+					}
+					Assert.Equal(new Tuple<FCItem, bool>(null, true), await deck.GetNext());
+				});
+			} finally {
+				FCSettings.Review.ItemsToShow = show;
+				app.Run(() => FCItem.DeleteAll());
+			}
+		}
 	}
 }

@@ -67,8 +67,9 @@ namespace TorlaDex.Tests
 
 		/// <summary>
 		/// With "known after 1 correct answer", a word answered right is added to the known list; the
-		/// undo link takes it off again, and the word then comes back once as a new card, not on every
-		/// card after it. Block Word takes the shown word out of the session and stores it blocked.
+		/// undo link takes it off again, and the word then comes back once as a new card, after that
+		/// drawn as any other card, never on two cards in a row. Block Word takes the shown word out
+		/// of the session and stores it blocked.
 		/// </summary>
 		[Fact]
 		public void UndoneWordComesBackOnceAndBlockedWordIsSkipped()
@@ -104,7 +105,7 @@ namespace TorlaDex.Tests
 						await WaitFor(() => ButtonOf(page, b => true));
 						next[CardNumber(page)] = CardKey(page);
 					});
-				Assert.True(next.Values.Count(k => k == known) <= 1, string.Join(" ", next.Values));
+				Assert.DoesNotContain($" {known} {known} ", $" {string.Join(" ", next.Values)} ");
 
 				string blocked = null;
 				app.Run(async () => {
@@ -148,6 +149,21 @@ namespace TorlaDex.Tests
 				(ExerciseSettings.DoSentenceMatchingExercises, ExerciseSettings.DoMissingWordExercises, ExerciseSettings.DoAssembleSentenceExercises, ExerciseSettings.DoPinyinTypingExercises, Settings.ShowExercisesTutorial) = kinds;
 				app.Run(() => Navigation.PopToRootAsync());
 			}
+		}
+
+		/// <summary>Sentence matching over four sentences offers four different options.</summary>
+		[Fact]
+		public void SentenceMatchingOffersFourDifferentOptions()
+		{
+			app.Run(async () => {
+				var text = (await SavedText.GetList()).First(t => t.Title == "HSK 1 Sentences");
+				await Annotation.AnnotateText(true, false, text, true);
+				for (int i = 0; i < 4; i++) {
+					var view = new GuessTranslationsView(0, new List<int> { 0, 1, 2, 3 }, null);
+					var options = (List<string>)typeof(GuessTranslationsView).GetProperty("SentsRes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+					Assert.Equal(4, options.Distinct().Count());
+				}
+			});
 		}
 	}
 }

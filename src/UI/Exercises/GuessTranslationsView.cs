@@ -66,7 +66,7 @@ namespace TorlaDex.UI.Exercises
             var used = new List<int> { indexes.IndexOf(CorrSentIdx) };
             for (int i = 0; i < 4; i++)
             {
-                var r = Globals.GetRandomInt(indexes.Count - 1, used);
+                var r = i == CorrBtnIdx ? used[0] : Globals.GetRandomInt(indexes.Count - 1, used);
                 used.Add(r);
                 var si = indexes[r];
                 if (i == CorrBtnIdx)

@@ -374,7 +374,7 @@ namespace TorlaDex.UI.Flashcards
                 {
                     if (noItemsExist)       
                     {
-                        if (Items.Count == 1 || Items.All(n => !n.CanDisplayItem(Mode)))
+                        if (Items.Count == 1 || Items.Where((n, i) => i != CurrIndex).All(n => !n.CanDisplayItem(Mode)))
                         {
                             return new Tuple<FCItem, bool>(null, true);
                         }
