@@ -353,7 +353,7 @@ namespace TorlaDex.Model
             SavedText st = await GetItemNamedPreviousText(true);
             ClipboardInfo cbInfo = await ClipboardService.GetClipboardTextLoadUri(parent);
             st._text = cbInfo.Text;
-            st.Error = cbInfo.Error;
+            st.Error = cbInfo.Error || !cbInfo.ContainsHanzi;
             return st;
         }
 

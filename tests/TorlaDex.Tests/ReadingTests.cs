@@ -152,8 +152,8 @@ namespace TorlaDex.Tests
 
 		/// <summary>
 		/// A text read from the clipboard (as My Texts reads it): a search result opens its sentence, Save keeps the text
-		/// under the title typed, and "next" on the last page shows the end-of-text actions, of
-		/// which Restart goes back to the first sentence.
+		/// under the title typed, and "next" on the last page shows the end-of-text actions: the
+		/// vocab list of the entire text, and Restart, which goes back to the first sentence.
 		/// </summary>
 		[Fact]
 		public void SearchSaveAndEndOfText()
@@ -184,6 +184,9 @@ namespace TorlaDex.Tests
 
 				app.Run(async () => Tap(Picture(page, "next.png")));
 				Assert.Contains("Congratulations!", Screen(page));
+				app.Run(async () => Tap(LabelOf(page, "* Review the vocab list for the entire text")));
+				Assert.Contains(((VocabPage)Navigation.NavigationStack.Last()).WordsPage, w => w.Key == "学生");
+				app.Run(() => Navigation.PopAsync());
 				app.Run(async () => Tap(LabelOf(page, "* Restart from the beginning")));
 				Assert.Equal(0, Annotation.CurrSentenceIdx);
 			} finally {

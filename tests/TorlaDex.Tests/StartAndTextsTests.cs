@@ -92,12 +92,13 @@ namespace TorlaDex.Tests
 
 		void Close() => app.Run(async () => { await Navigation.PopToRootAsync(); Show(); });
 
-		/// <summary>Set-up (slider at 的) → tutorial, skipped → My Texts with 的 known; the next start shows the main page.</summary>
+		/// <summary>Set-up (slider at 的) → tutorial, skipped → My Texts with 的 known and slow audio; the next start shows the main page.</summary>
 		[Fact]
 		public void SetupLeadsThroughTutorialToMyTexts()
 		{
-			var (vocabOptions, audioSpeed, hanziSize, pinyinSize) = (Settings.VocabOptions, Settings.AudioSpeed, Settings.HanziFontSize, Settings.PinyinFontSize);
+			var (vocabOptions, audioSpeed, hanziSize, pinyinSize) = (Settings.VocabOptions, Settings.AudioSpeed1, Settings.HanziFontSize, Settings.PinyinFontSize);
 			try {
+				Settings.AudioSpeed1 = Settings.AudioSpeeds.Medium;
 				app.Run(async () => {
 					await Navigation.PushAsync(new SetupPage(true));
 					var setup = await OnTop<SetupPage>();
@@ -107,10 +108,11 @@ namespace TorlaDex.Tests
 				app.Run(async () => Tap(await OnTop<TutorialPage>(), "Skip Tutorial"));
 				app.Run(async () => await OnTop<DSMainTabbedPage>());
 				Assert.True(Settings.IsCharKnown('的'));
+				Assert.Equal(Settings.AudioSpeeds.Slow, Settings.GetAudioSpeed(1));
 				Assert.IsType<DSMainTabbedPage>(((NavigationPage)new DSMasterPage().Detail).RootPage);
 			} finally {
 				app.Run(() => Settings.RemoveKnownChar('的'));
-				(Settings.VocabOptions, Settings.AudioSpeed, Settings.HanziFontSize, Settings.PinyinFontSize) = (vocabOptions, audioSpeed, hanziSize, pinyinSize);
+				(Settings.VocabOptions, Settings.AudioSpeed1, Settings.HanziFontSize, Settings.PinyinFontSize) = (vocabOptions, audioSpeed, hanziSize, pinyinSize);
 				Close();
 			}
 		}
@@ -155,11 +157,14 @@ namespace TorlaDex.Tests
 			}
 		}
 
-		/// <summary>"Read text from clipboard" opens the text on the reading page in its sentences.</summary>
+		/// <summary>"Read text from clipboard" opens the text on the reading page in its sentences; without Chinese it stays on My Texts.</summary>
 		[Fact]
 		public void ClipboardTextOpensInSentences()
 		{
 			try {
+				ClipboardServiceHost.Text = "Meeting at 10:30, bring the slides.";
+				app.Run(async () => Tap(await MyTexts(), "Read text from clipboard"));
+				Assert.IsType<LocalTextsPage>(Top);
 				ClipboardServiceHost.Text = "你好！我是中国人。我家在北京。今天天气很好。";
 				app.Run(async () => Tap(await MyTexts(), "Read text from clipboard"));
 				app.Run(async () => Assert.Equal("Clipboard text", (await Reading()).Title));

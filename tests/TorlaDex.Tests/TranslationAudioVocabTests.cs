@@ -132,6 +132,7 @@ namespace TorlaDex.Tests
 		/// <summary>
 		/// Play speaks the sentence at the set speed; a sentence with a recording link goes to the
 		/// media player at the recording speed, and with no network the player fails and play ends.
+		/// In continue mode, leaving the page ends the speech.
 		/// </summary>
 		[Fact]
 		public void PlaySpeaksSentenceAtSpeedOrPlaysRecording()
@@ -154,6 +155,24 @@ namespace TorlaDex.Tests
 					await Until(() => ended);
 				});
 				Assert.Contains("HSK 1 Sentences/0001.mp3 @1.25", output.ToString());
+
+				app.Run(async () => {
+					page.SendAppearing();
+					Tap(Picture(page, "sentencemode.png"));
+				});
+				app.Run(async () => {
+					Tap(All(page).OfType<Label>().First(l => Text(l) == "Autoplay & continue to next sentence"));
+					await Until(() => { HostPlatform.LayOut(app.App.MainPage); return Annotation.CurrSentenceIdx == 1; });
+					HostPlatform.LayOut(app.App.MainPage);
+					await Task.Delay(500);
+					await Navigation.PopAsync();
+					page.SendDisappearing();
+					output.GetStringBuilder().Clear();
+					await Task.Delay(2000);
+					Annotation.SavedText.CurrPosCharIdx = 0;
+					await Annotation.SavedText.Save();
+				});
+				Assert.DoesNotContain("speak:", output.ToString());
 			} finally {
 				Console.SetOut(console);
 				Settings.SetAudioSpeed(1, speed);

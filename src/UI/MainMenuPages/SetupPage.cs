@@ -220,15 +220,15 @@ namespace TorlaDex.UI.MainMenuPages
 
                 if (knownChars.Length < 750)
                 {
-                    Settings.AudioSpeed = Settings.AudioSpeeds.Slow;
+                    Settings.SetAudioSpeed(1, Settings.AudioSpeeds.Slow);
                 }
                 else if (knownChars.Length < 1500)
                 {
-                    Settings.AudioSpeed = Settings.AudioSpeeds.Medium;
+                    Settings.SetAudioSpeed(1, Settings.AudioSpeeds.Medium);
                 }
                 else
                 {
-                    Settings.AudioSpeed = Settings.AudioSpeeds.Fast;
+                    Settings.SetAudioSpeed(1, Settings.AudioSpeeds.Fast);
                 }
 
                 SetFontSizes(GetMaxKnownChars().Length);

@@ -733,7 +733,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                 {
                     if (Audio.IsPlaying)
                     {
-                        Globals.StartDelayed(() => PlayPageAudio(), 1000);//wait until the size has been changed for most reliable results
+                        Globals.StartDelayed(() => { if (Audio.IsPlaying) PlayPageAudio(); }, 1000);//wait until the size has been changed for most reliable results
                     }
                 }
                 await this._onShown?.Invoke(_currIndex);

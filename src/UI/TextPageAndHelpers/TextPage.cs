@@ -937,8 +937,8 @@ namespace TorlaDex.UI.TextPageAndHelpers
 		}
 
 		/// <summary>
-		/// In full-page mode the vocab page receives the current page's words, which are null when
-		/// there is no current page. In sentence mode, declining the long-text warning returns
+		/// In full-page mode the vocab page receives the current page's words, or the entire text's
+		/// on the end page. In sentence mode, declining the long-text warning returns
 		/// without navigating.
 		/// </summary>
 		public async Task ShowVocabPage()
@@ -948,7 +948,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 			//Get Vocab From given page
 			if (Settings.FullPageMode)
 			{
-				_vocabPage.WordsPage = Annotation.CurrPage?.GetAnnWords(false);
+				_vocabPage.WordsPage = CurrPageIdx < Annotation.Pages.Count ? Annotation.CurrPage.GetAnnWords(false) : Annotation.GetAnnWords(true);
 			}
 			else
 			{
