@@ -77,7 +77,8 @@ namespace TorlaDex.Tests
 
 		/// <summary>
 		/// On a new day the free user has 10 more free sentences; a tap shows the stored English and
-		/// the translation stand-in's answer in the native language; with no server the app's error.
+		/// the translation stand-in's answer in the native language; with no server the app's error;
+		/// under the default type an English-language user gets the English.
 		/// </summary>
 		[Fact]
 		public void SentenceTranslatesThroughServiceOrShowsError()
@@ -118,6 +119,10 @@ namespace TorlaDex.Tests
 					await Until(() => Screen(page).Contains(Translation.TRANSLATION_ERROR));
 					Tap(Picture(page, "previous.png"));
 				});
+				Settings.SystemLanguage = "en";
+				Settings.TransType = TransTypes.NativeTranslation;
+				app.Run(async () => Tap(All(page).OfType<Label>().First(l => Text(l).StartsWith("Tap to show"))));
+				Assert.Contains("I am a student.", Screen(page));
 			} finally {
 				if (!server.HasExited)
 					server.Kill(true);
