@@ -113,7 +113,7 @@ namespace TorlaDex
         }
 
         /// <summary>
-        /// Upper-case hex code of the first character, e.g. "4E00" for 一.
+        /// Upper-case hex of the first character's UTF-8 bytes, e.g. "E4B880" for 一 (the key of StrokeOrderChars.txt).
         /// </summary>
         public static string GetUTF8HexCode(this string s)
         {

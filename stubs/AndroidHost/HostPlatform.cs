@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using System.IO;
 using System.Linq;
@@ -45,6 +46,9 @@ namespace TorlaDex.AndroidHost
 			if (initialized)
 				return;
 			initialized = true;
+			// A phone always has a system language; under LANG=C (invariant culture) it is English
+			if (CultureInfo.CurrentCulture.Equals(CultureInfo.InvariantCulture))
+				CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
 			// Android's runtime knows the Chinese code pages ("gbk") that the file reader asks for
 			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 			Device.PlatformServices = new HostPlatformServices();
