@@ -204,7 +204,7 @@ namespace TorlaDex.AndroidHost
 					sb.AppendLine($"     progress: {progress.Progress:P0}");
 					return;
 				case WebView web:
-					sb.AppendLine("     web: " + ((web.Source as UrlWebViewSource)?.Url ?? Shorten((web.Source as HtmlWebViewSource)?.Html)));
+					sb.AppendLine("     web: " + ((web.Source as UrlWebViewSource)?.Url ?? Shorten((web.Source as HtmlWebViewSource)?.Html, int.MaxValue)));
 					return;
 				case ListView list:
 					WalkList(list, sb);
@@ -423,7 +423,7 @@ namespace TorlaDex.AndroidHost
 		void PrintTree(Element element, int depth)
 		{
 			var visual = element as VisualElement;
-			string text = element is Label label ? " \"" + Shorten(TextOf(label)) + "\"" : element is Button button ? " [" + button.Text + "]" : "";
+			string text = element is Label label ? " \"" + Shorten(TextOf(label), int.MaxValue) + "\"" : element is Button button ? " [" + button.Text + "]" : "";
 			output.WriteLine($"{new string(' ', depth * 2)}{element.GetType().Name}{text}" + (visual == null ? "" : $" {visual.Bounds}{(visual.IsVisible ? "" : " hidden")}{(visual.Opacity > 0 ? "" : " transparent")}{(visual.IsPlatformEnabled ? "" : " !PE")}{(visual.IsNativeStateConsistent ? "" : " !NSC")}"));
 			foreach (Element child in OrderedChildren(element))
 				PrintTree(child, depth + 1);
@@ -546,10 +546,10 @@ namespace TorlaDex.AndroidHost
 
 		static string FileOf(ImageSource source) => source is FileImageSource file ? file.File : source is UriImageSource uri ? uri.Uri?.ToString() : source?.GetType().Name;
 
-		static string Shorten(string text)
+		static string Shorten(string text, int max = 400)
 		{
 			text = (text ?? "").Replace("\r", "").Replace("\n", " ⏎ ");
-			return text.Length > 400 ? text.Substring(0, 400) + "…" : text;
+			return text.Length > max ? text.Substring(0, max) + "…" : text;
 		}
 	}
 }
