@@ -1,5 +1,5 @@
 // Stand-in for Plugin.TextToSpeech: a speech engine with Mandarin (China, Taiwan) and Cantonese (Hong Kong)
-// installed that prints what it speaks and at which rate.
+// installed that prints what it speaks and at which rate; the speech ends a moment later.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -42,7 +42,7 @@ namespace Plugin.TextToSpeech
 		{
 			cancelToken.ThrowIfCancellationRequested();
 			Console.WriteLine("speak: " + text + " @" + (speakRate ?? 1).ToString(CultureInfo.InvariantCulture));
-			return Task.CompletedTask;
+			return Task.Delay(100, cancelToken);
 		}
 	}
 }

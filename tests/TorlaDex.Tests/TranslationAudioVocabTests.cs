@@ -135,7 +135,7 @@ namespace TorlaDex.Tests
 		}
 
 		/// <summary>
-		/// Play speaks the sentence at the set speed; a sentence with a recording link goes to the
+		/// Play speaks the sentence at the set speed, again at each tap; a sentence with a recording link goes to the
 		/// media player at the recording speed, and with no network the player fails and play ends.
 		/// In continue mode, leaving the page ends the speech.
 		/// </summary>
@@ -153,6 +153,13 @@ namespace TorlaDex.Tests
 				app.Run(async () => page = await OpenHsk1());
 				app.Run(async () => Tap(Picture(page, "play.png")));
 				Assert.Contains("speak: 我是学生。\n @0.75", output.ToString());
+				app.Run(async () => {
+					for (int tap = 0; tap < 2; tap++) {
+						await Task.Delay(400); // the button takes no tap for 300 ms after one
+						Tap(Picture(page, "play.png"));
+					}
+				});
+				Assert.Equal(4, output.ToString().Split("speak: 我是学生。").Length);
 
 				bool ended = false;
 				app.Run(async () => {
@@ -188,7 +195,7 @@ namespace TorlaDex.Tests
 
 		/// <summary>
 		/// The reading page menu's Vocab List shows the words the vocabulary filters let through,
-		/// sorted by frequency or by HSK, and exports them to a .csv file.
+		/// sorted by frequency or by HSK, and exports them to a .csv file; a text opened on a later page lists that page's words.
 		/// </summary>
 		[Fact]
 		public void VocabListFiltersSortsAndExports()
@@ -231,6 +238,29 @@ namespace TorlaDex.Tests
 				app.Run(async () => Tap(All(vocab).OfType<Button>().First(b => b.Text == "Export to .csv (for Anki)")));
 				string path = saved.Substring("The file was saved to ".Length);
 				Assert.Contains("\n下雨,xià yŭ - to rain", File.ReadAllText(path));
+
+				Settings.PageMode = PageModes.FullPage;
+				app.Run(async () => {
+					await Navigation.PopToRootAsync();
+					SavedText text = await SavedText.GetExistingOrCreateNew("Vocab test", string.Concat(Enumerable.Repeat("我们明天去图书馆看书。", 60)) + "周末我们坐飞机去爬山。");
+					text.CurrPosCharIdx = 662;
+					await text.Save();
+					TextPage page = null;
+					for (int opening = 0; opening < 2; opening++) { // reopened, it annotates only the pages it shows
+						await Navigation.PopToRootAsync();
+						page?.SendDisappearing();
+						Annotation.SavedText = (await SavedText.GetList()).First(t => t.Title == "Vocab test");
+						await Navigation.PushAsync(page = new TextPage());
+						await Until(() => { HostPlatform.LayOut(app.App.MainPage); return All(page).OfType<HanziFramedLabel>().Any(); });
+					}
+					page.GetMenuItems(true).First(m => m.Text == "Vocab List").OnClicked();
+					await Until(() => Navigation.NavigationStack.Last() is VocabPage);
+					vocab = (VocabPage)Navigation.NavigationStack.Last();
+					HostPlatform.EnableTree(vocab);
+					vocab.SendAppearing();
+					await Loaded();
+				});
+				Assert.Contains("爬山", Words());
 			} finally {
 				app.AnswerAlert = answer;
 				Settings.VocabOptions = options;

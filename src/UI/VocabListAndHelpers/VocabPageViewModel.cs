@@ -282,6 +282,7 @@ namespace TorlaDex.UI.VocabListAndHelpers
                     {
                         for (int i = 0; i < Annotation.AnnSentences.Length; i++)
                         {
+                            if (Annotation.AnnSentences[i] == null) continue; // not annotated yet: not on a shown page
                             foreach (var dictEntry in Annotation.AnnSentences[i])
                             {
                                 if (dictEntry.Key == word.Key)
