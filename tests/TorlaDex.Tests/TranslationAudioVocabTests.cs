@@ -241,7 +241,6 @@ namespace TorlaDex.Tests
 
 				Settings.PageMode = PageModes.FullPage;
 				app.Run(async () => {
-					await Navigation.PopToRootAsync();
 					SavedText text = await SavedText.GetExistingOrCreateNew("Vocab test", string.Concat(Enumerable.Repeat("我们明天去图书馆看书。", 60)) + "周末我们坐飞机去爬山。");
 					text.CurrPosCharIdx = 662;
 					await text.Save();
