@@ -298,7 +298,7 @@ namespace TorlaDex
 
         public static async Task<bool> AnnotateText(bool forceReAnnotation, bool loadPages, SavedText st, bool dontAnnotateSents = false)
         {
-            string text = await st.GetText();
+            string text = st != null ? await st.GetText() : Text;
 
             bool containsHanzi = Hanzi.ContainsHanzi(text);
             if (forceReAnnotation && !containsHanzi)
@@ -387,6 +387,7 @@ namespace TorlaDex
                         await SavedText.SaveEdit(null, null);
 
                     Settings.AnnotationCount++;
+                    IsAnnotating = false;
                     return true;                    
                 }
             }
@@ -406,7 +407,7 @@ namespace TorlaDex
             DsTextTrans = new DSTextTrans();
             DsTextTrans.ReadTransFileIfAvailable(SavedText.Title);
 
-            for (int i = 0; i < DsTextTrans.Translations.Count; i++)
+            for (int i = 0; i < DsTextTrans.Translations.Count && i < SentenceTranslationsLan2.Length; i++)
             {
                 SentenceTranslationsLan2[i] = DsTextTrans.Translations[i].Sent;
 
@@ -649,7 +650,7 @@ namespace TorlaDex
         }
         public static string GetToneMarkedPinyin(int sentIdx, bool spaceBetweenAllSyllables = false)
         {
-            return GetSentPinyin(sentIdx, false, false);
+            return GetSentPinyin(sentIdx, false, spaceBetweenAllSyllables);
         }
 
         private static string GetSentPinyin(int sentIdx, bool pretty, bool spaceBetweenAllSyllables = false)
