@@ -276,6 +276,7 @@ namespace TorlaDex
                     }
                     else
                     {
+                        await DSDatabase.Database.dbConn.InsertOrReplaceAsync(fi);
                         sb.Append("->not in dict!!");
                     }
                     sb.AppendLine();
@@ -310,10 +311,12 @@ namespace TorlaDex
                         Settings.AudioSpeed2 = Settings.AudioSpeeds.Fast;
                         break;
                     case Settings.AudioModes.FastSlow:
+                        Settings.AudioPlayCnt = 2;
                         Settings.AudioSpeed1 = Settings.AudioSpeeds.Fast;
                         Settings.AudioSpeed2 = Settings.AudioSpeeds.Slow;
                         break;
                     case Settings.AudioModes.FastSlowFast:
+                        Settings.AudioPlayCnt = 3;
                         Settings.AudioSpeed1 = Settings.AudioSpeeds.Fast;
                         Settings.AudioSpeed2 = Settings.AudioSpeeds.Slow;
                         Settings.AudioSpeed3 = Settings.AudioSpeeds.Fast;
@@ -440,7 +443,7 @@ namespace TorlaDex
 
                 string source = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), filename);
                 string destination = OsDepHelpers.GetExternalFilesDir() + "/" + filename;
-                File.Copy(source, destination);
+                File.Copy(source, destination, true);
             }
             catch (Exception ex)
             {
