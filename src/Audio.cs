@@ -46,6 +46,7 @@ namespace TorlaDex
 				}
 				else
 				{
+					toolbar?.ShowPlayButton();
 					return;
 				}
 			}
@@ -57,14 +58,19 @@ namespace TorlaDex
 
 		public static async Task PlayText(string text, Action onCompleted, PELMETRAContentPage page)
 		{
+			bool shouldPlayOld = false;
 			if (text.Trim(SOUNDLESS_CHARS.ToCharArray()) != "")
 			{
-				bool shouldPlayOld = !Settings.UseNewAudioMethod;
+				shouldPlayOld = !Settings.UseNewAudioMethod;
 				if (Settings.UseNewAudioMethod)
 				{
 					for (int i = 1; i <= Settings.AudioPlayCnt; i++)
 					{
 						shouldPlayOld = !await PlayNew(text, Settings.GetAudioSpeedVal(i), page);
+						if (shouldPlayOld)
+						{
+							break;
+						}
 					}
 				}
 				if (shouldPlayOld)
@@ -73,7 +79,7 @@ namespace TorlaDex
 				}
 			}
 
-			if (Settings.UseNewAudioMethod)
+			if (!shouldPlayOld)
 			{
 				onCompleted?.Invoke();
 			}
@@ -126,6 +132,7 @@ namespace TorlaDex
 			catch (Exception ex)
 			{
 				Logger.LogException(ex, Logger.LogType.Error, nameof(PlayNew));
+				return false;
 			}
 			return true;
 		}
