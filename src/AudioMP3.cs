@@ -208,11 +208,13 @@ namespace TorlaDex
 		{
 			try
 			{
-				WebClient wc = new WebClient();
-				const string httpEmptyMp3 = "https://downloads.example/empty.mp3";
-				if (!File.Exists(EmptyMp3File))
+				using (WebClient wc = new WebClient())
 				{
-					await wc.DownloadFileTaskAsync(new Uri(httpEmptyMp3), EmptyMp3File);
+					const string httpEmptyMp3 = "https://downloads.example/empty.mp3";
+					if (!File.Exists(EmptyMp3File))
+					{
+						await wc.DownloadFileTaskAsync(new Uri(httpEmptyMp3), EmptyMp3File);
+					}
 				}
 			}
 			catch (Exception ex)
@@ -225,11 +227,13 @@ namespace TorlaDex
 		{
 			try
 			{
-				WebClient wc = new WebClient();
-				string fullPath = GetMP3FileFullPath(sentIdx);
-				if (!File.Exists(fullPath))
+				using (WebClient wc = new WebClient())
 				{
-					await wc.DownloadFileTaskAsync(new Uri(url), fullPath);
+					string fullPath = GetMP3FileFullPath(sentIdx);
+					if (!File.Exists(fullPath))
+					{
+						await wc.DownloadFileTaskAsync(new Uri(url), fullPath);
+					}
 				}
 			}
 			catch (Exception ex)
