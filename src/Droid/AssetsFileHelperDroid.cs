@@ -26,7 +26,7 @@ namespace TorlaDex.Droid
 		/// base stream, so no text decoding happens.
 		/// </summary>
 		public byte[] ReadBytes(string filename) {
-			var sr = new StreamReader(Application.Context.Assets.Open(filename));
+			using (var sr = new StreamReader(Application.Context.Assets.Open(filename))) {
 			byte[] bytes2 = null;
 			using (MemoryStream ms = new MemoryStream()) {
 				byte[] b = new byte[512];
@@ -37,6 +37,7 @@ namespace TorlaDex.Droid
 				bytes2 = ms.ToArray();
 			}
 			return bytes2;
+			}
 		}
 
 		public string[] ReadLines(string filename) {
