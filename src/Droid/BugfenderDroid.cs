@@ -21,7 +21,10 @@ namespace TorlaDex.Droid
 
         private static void WriteLine(string msg)
         {
-            sbSessionLog.AppendLine(DateTime.Now.ToString() + ": " + msg);
+            lock (sbSessionLog)
+            {
+                sbSessionLog.AppendLine(DateTime.Now.ToString() + ": " + msg);
+            }
         }
 
         public void LogError(string msg)
@@ -71,7 +74,10 @@ namespace TorlaDex.Droid
 
         public string GetSessionLog()
         {
-            return sbSessionLog.ToString();
+            lock (sbSessionLog)
+            {
+                return sbSessionLog.ToString();
+            }
         }
 
         public BugfenderDroid()
