@@ -47,6 +47,7 @@ namespace TorlaDex.Droid
         {
             Intent intent = new Intent();
             intent.SetAction("android.settings.INPUT_METHOD_SUBTYPE_SETTINGS");
+            intent.SetFlags(ActivityFlags.NewTask);
             Android.App.Application.Context.StartActivity(intent);
         }
 
