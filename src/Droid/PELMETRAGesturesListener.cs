@@ -17,7 +17,7 @@ namespace TorlaDex.Droid
 		public Func<double> Width { get; internal set; }
 		public override bool OnSingleTapUp(MotionEvent e)
 		{
-			float x = e.GetX();
+			float x = e.GetX() / Android.App.Application.Context.Resources.DisplayMetrics.Density;
 			double width = Width?.Invoke() ?? 0;
 			if (width > 0) {
 				// With a width of 400, taps at x >= 360 go right and x <= 40 go left; OnTap then
@@ -35,7 +35,10 @@ namespace TorlaDex.Droid
 		public override bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY)
 		{
 			Console.WriteLine("OnFling");
-			if (velocityX < 0) {
+			if (Math.Abs(velocityY) > Math.Abs(velocityX)) {
+				// Mostly vertical fling: not a horizontal swipe.
+			}
+			else if (velocityX < 0) {
 				swipeable?.OnLeftSwipe?.Invoke();
 			}
 			else {
