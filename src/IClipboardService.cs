@@ -53,6 +53,7 @@ namespace TorlaDex
 			var res = new ClipboardInfo();
             res.Text = OSDepInst.GetClipboard();
             Uri uri = null;
+            if (Uri.TryCreate(res.Text, UriKind.Absolute, out uri) && uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps) uri = null;
             res.IsURI = uri != null;
             res.ContainsHanzi = res.IsURI || Hanzi.ContainsHanzi(res.Text);
             return res;
@@ -70,9 +71,12 @@ namespace TorlaDex
                 try
                 {                  
 					var resp = WebRequest.Create(uri);
-					var reader = new StreamReader(resp.GetResponse().GetResponseStream());
-					var content = await reader.ReadToEndAsync();
-					res.Text = HtmlToText.ConvertHtml (content);
+					using (var response = resp.GetResponse())
+					using (var reader = new StreamReader(response.GetResponseStream()))
+					{
+						var content = await reader.ReadToEndAsync();
+						res.Text = HtmlToText.ConvertHtml (content);
+					}
 				} catch (Exception) {
 					await parent.DisplayAlert ("Error", "Couldn't load text from "+url+". Make sure that you're connected to the internet and the URL is correct", "OK");
 					res.Error = true;
