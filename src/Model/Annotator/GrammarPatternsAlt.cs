@@ -25,7 +25,7 @@ namespace TorlaDex.Model.Annotator
 
             try
             {
-                List<string> interestingWords = "一 一個 就 連 連一個 也 都 也沒 也不 都沒 都不 生 的氣 只要 如果 的話 從 到 為 而 又 邊 一邊 越 離 近 遠 雖然 但 但是 可 可是 不但 而且".Split(' ').ToList();
+                List<string> interestingWords = "一 一個 好 就 連 連一個 也 都 也沒 也不 都沒 都不 生 的氣 只要 如果 的話 從 到 為 而 又 邊 一邊 越 離 近 遠 雖然 但 但是 可 可是 不但 而且".Split(' ').ToList();
 
                 Dictionary<string, int> indexOfLast = new Dictionary<string, int>();
 
@@ -72,6 +72,8 @@ namespace TorlaDex.Model.Annotator
                             {
                                 DoAddToDict(grammarPoints, "一邊A一邊B", "yi bian A yi bian B", "110110", "doing A and B at the same time", "邊A邊B");
                                 indexOfLast.Remove(currentWord);
+                                indexOfLast.Remove(currentWord2);
+                                indexOfLast.Remove("邊");
                             }
                             else
                             {
@@ -85,16 +87,16 @@ namespace TorlaDex.Model.Annotator
                     }
                     if (interestingWords.Contains(currentWord3))
                     {
-                        indexOfLast.Add(currentWord3, i);
+                        indexOfLast[currentWord3] = i;
                     }
 
-                    if (ShouldAddToDict("一", "就", indexOfLast))
-                    {
-                        DoAddToDict(grammarPoints, "一A就B", "yi A jiu B", "1040", "as soon as A, B; when A happens, B will happen too; when A becomes true, B becomes true too");
-                    }
                     if (ShouldAddToDict("一", "好", "就", indexOfLast))
                     {
                         DoAddToDict(grammarPoints, "一A好就B", "yi A hao jiu B", "10340", "as soon as A is finished, B will happen; as soon as A is finished, B becomes true too");
+                    }
+                    if (ShouldAddToDict("一", "就", indexOfLast))
+                    {
+                        DoAddToDict(grammarPoints, "一A就B", "yi A jiu B", "1040", "as soon as A, B; when A happens, B will happen too; when A becomes true, B becomes true too");
                     }
                     if (ShouldAddToDict("只要", "就", indexOfLast))
                     {
@@ -228,7 +230,7 @@ namespace TorlaDex.Model.Annotator
 
             try
             {
-                List<string> interestingWords = "一 一个 就 连 连一个 也 都 也没 也不 都没 都不 生 的气 只要 如果 的话 从 到 为 而 又 边 一边 越 离 近 远 虽然 但 但是 可 可是 不但 而且".Split(' ').ToList();
+                List<string> interestingWords = "一 一个 好 就 连 连一个 也 都 也没 也不 都没 都不 生 的气 只要 如果 的话 从 到 为 而 又 边 一边 越 离 近 远 虽然 但 但是 可 可是 不但 而且".Split(' ').ToList();
 
                 Dictionary<string, int> indexOfLast = new Dictionary<string, int>();
 
@@ -275,6 +277,8 @@ namespace TorlaDex.Model.Annotator
                             {
                                 DoAddToDict(grammarPoints, "一边A一边B", "yi bian A yi bian B", "110110", "doing A and B at the same time", "边A边B");
                                 indexOfLast.Remove(currentWord);
+                                indexOfLast.Remove(currentWord2);
+                                indexOfLast.Remove("边");
                             }
                             else
                             {
@@ -288,16 +292,16 @@ namespace TorlaDex.Model.Annotator
                     }
                     if (interestingWords.Contains(currentWord3))
                     {
-                        indexOfLast.Add(currentWord3, i);
+                        indexOfLast[currentWord3] = i;
                     }
 
-                    if (ShouldAddToDict("一", "就", indexOfLast))
-                    {
-                        DoAddToDict(grammarPoints, "一A就B", "yi A jiu B", "1040", "as soon as A, B; when A happens, B will happen too; when A becomes true, B becomes true too");
-                    }
                     if (ShouldAddToDict("一", "好", "就", indexOfLast))
                     {
                         DoAddToDict(grammarPoints, "一A好就B", "yi A hao jiu B", "10340", "as soon as A is finished, B will happen; as soon as A is finished, B becomes true too");
+                    }
+                    if (ShouldAddToDict("一", "就", indexOfLast))
+                    {
+                        DoAddToDict(grammarPoints, "一A就B", "yi A jiu B", "1040", "as soon as A, B; when A happens, B will happen too; when A becomes true, B becomes true too");
                     }
                     if (ShouldAddToDict("只要", "就", indexOfLast))
                     {
