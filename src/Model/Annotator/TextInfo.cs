@@ -137,6 +137,8 @@ namespace TorlaDex.Model.Annotator
                     }
                 }
 
+                if (uniqueCnt == 0)
+                    return 0;
                 var avgByUniqueFinal = avgByUnique / uniqueCnt;
                 var avgByTotalFinal = avgByTotal / totalCnt;
 
@@ -261,7 +263,7 @@ namespace TorlaDex.Model.Annotator
             // Calc VocabProgress
             var avgProgress = (double)UniqueKnownCharCnt / (double)UniqueCharCnt;
             // Distinct known characters over all distinct characters, e.g. 30 of 40 gives 75.
-            KnownCharsPercent = avgProgress * 100;
+            KnownCharsPercent = UniqueCharCnt > 0 ? avgProgress * 100 : 0;
         }
 
         /// <summary>
