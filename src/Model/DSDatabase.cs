@@ -91,7 +91,8 @@ namespace TorlaDex.Model
 
             if (pathDD != "")
             {
-                System.Net.WebClient wc = new System.Net.WebClient();
+                using (System.Net.WebClient wc = new System.Net.WebClient())
+                {
                 string dic = Encoding.UTF8.GetString(wc.DownloadData(pathDD));
                 PersonalFileIO.DeleteIfExists(Settings.CurrDictDBFilename);
                 PersonalFileIO.WriteFile(Settings.CurrDictDBFilename, dic);
@@ -112,6 +113,7 @@ namespace TorlaDex.Model
                 diWordsSimpl = Encoding.UTF8.GetString(wc.DownloadData(pathWordsTrad));
                 PersonalFileIO.DeleteIfExists(Settings.CurrDictWordsTradFilename);
                 PersonalFileIO.WriteFile(Settings.CurrDictWordsTradFilename, diWordsSimpl);
+                }
             }
         }
     }
