@@ -97,7 +97,7 @@ namespace TorlaDex.Model
         public List<MiniDictEntry> AnnotateSentence(int idx)
         {
             if (string.IsNullOrEmpty(PinyinLines[idx]))
-                return new Segmenter(false).Segment(SimplLines[idx]);
+                return new Segmenter(false).Segment(GetCharLineAt(idx));
 
 
             string pinyinx = PinyinLines[idx].Replace("   ", " ° ");
@@ -225,8 +225,8 @@ namespace TorlaDex.Model
                                             me.AllowEntryHiding = false;
                                         else
                                         {
-                                            me.OriginalPinyin += newpinyinarr[i] + " ";
-                                            me.OriginalTones += tones[i].ToString();
+                                            me.OriginalPinyin += newpinyinarr[thisform - chararr.Length + i] + " ";
+                                            me.OriginalTones += tones[thisform - chararr.Length + i].ToString();
                                         }
                                     }
 
@@ -246,8 +246,10 @@ namespace TorlaDex.Model
                                     resultEntries.Add(x);
                             }
                         }
-                        catch(Exception)
-                        { }
+                        catch(Exception ex)
+                        {
+                            Logger.LogException(ex);
+                        }
                     }
                 }
             }
