@@ -83,6 +83,7 @@ namespace TorlaDex.Model
                     if (index < 0)
                     {
                         Globals.DoNothing();
+                        continue;
                     }
 
                     string key = n.Substring(0, index), value = n.Substring(index + 1);
