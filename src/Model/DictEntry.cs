@@ -43,7 +43,7 @@ namespace TorlaDex.Model
                 KeySimpl = split[0];
             else
                 KeySimpl = "?";
-            if (split.Length > 2)
+            if (split.Length > 1)
                 KeyTrad = split[1];
             else
                 KeyTrad = "?";
@@ -310,9 +310,9 @@ namespace TorlaDex.Model
             }
             set
             {
-                _definition = value;
                 if (_definition == null)
-                    _originalDefinition = _definition;
+                    _originalDefinition = value;
+                _definition = value;
             }
         }
 
@@ -473,7 +473,7 @@ namespace TorlaDex.Model
                     {
                         if (this.Key.Length > 1)
                         {
-                            List<MiniDictEntry> data1 = new Segmenter(false).Segment(Key.Substring(0, Key.Length - 2));
+                            List<MiniDictEntry> data1 = new Segmenter(false).Segment(Key.Substring(0, Key.Length - 1));
                             List<MiniDictEntry> data2 = new Segmenter(false).Segment(Key.Substring(1, Key.Length - 1));
                             List<string> l = data1.Where(n => n.Key.Length > 1).Select(n => n.Key).ToList();
                             l.AddRange(data2.Where(n => n.Key.Length > 1).Select(n => n.Key));
