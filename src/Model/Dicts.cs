@@ -133,6 +133,7 @@ namespace TorlaDex.Model
             }
             catch (Exception ex)
             {
+                WordTypes = WordTypes ?? new Dictionary<string, string>();
             }
             var dictFile = Settings.LanguageISO3 + "/" + Settings.LanguageISO2 + ".txt";
             ReadDict(dictFile, false);
@@ -454,13 +455,13 @@ namespace TorlaDex.Model
             {
                 if (Dict[nde.Key].Definition.EndsWith(wordTypeString))
                     Dict[nde.Key].Definition = Dict[nde.Key].Definition.Substring(0, Dict[nde.Key].Definition.Length - wordTypeString.Length);
-                Dict[nde.Key].Definition += "; " + nde.Definition + wordTypeString;
+                Dict[nde.Key].Definition += "; " + nde.Definition;
             }
-            if (nde.WordTypes == null)
-                nde.WordTypes = new List<string>();
+            if (Dict[nde.Key].WordTypes == null)
+                Dict[nde.Key].WordTypes = new List<string>();
 
-            if (!nde.WordTypes.Contains(wordType))
-                nde.WordTypes.Add(wordType);
+            if (!Dict[nde.Key].WordTypes.Contains(wordType))
+                Dict[nde.Key].WordTypes.Add(wordType);
         }
 
         void ReadAdditions()
