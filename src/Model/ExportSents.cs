@@ -17,6 +17,15 @@ namespace TorlaDex.Model
             {
                 var sentLines = sents[i].Split('|');
                 var sent = sentLines[0];
+                if (exportPinyin)
+                {
+                    if (type == ExportTypes.Anki)
+                        sent += ";" + sentLines[1];
+                    else {
+                        if (!string.IsNullOrEmpty(sentLines[1]))
+                            sent += "\r\n" + sentLines[1];
+                    }
+                }
                 if (exportTrans)
                 {
                     if (type == ExportTypes.Anki)
