@@ -190,17 +190,16 @@ namespace TorlaDex.Model
             }
 
             /// <summary>
-            /// Each string is parsed as a hexadecimal number by DoubleFromHexString before the
-            /// Color is built.
+            /// Each string is parsed as a hex colour by Color.FromHex before the Color is built.
             /// </summary>
             public ColorScheme(string duoYin, string t1, string t2, string t3, string t4, string t5) :
                 this(
-                new Color(DoubleFromHexString(duoYin)),
-                new Color(DoubleFromHexString(t1)),
-                new Color(DoubleFromHexString(t2)),
-                new Color(DoubleFromHexString(t3)),
-                new Color(DoubleFromHexString(t4)),
-                new Color(DoubleFromHexString(t5))
+                Color.FromHex(duoYin),
+                Color.FromHex(t1),
+                Color.FromHex(t2),
+                Color.FromHex(t3),
+                Color.FromHex(t4),
+                Color.FromHex(t5)
                 )
             {
             }
