@@ -560,7 +560,7 @@ namespace TorlaDex.Model
 				AnnotationTones = charToneMarked[0] + charToneMarked[0] + charToneMarked[1] + charToneMarked[1];
 				Definition = Trans.Affix("{this.OriginalKey} is repeated, possibly indicating the action {this.OriginalKey} was executed briefly or as an attempt (if verb), or to empasize it (if adjective)", OriginalKey);
 				Pinyin = Pinyin.ToLowerInvariant();
-				Pinyin = AnnotationPinyin.ToLowerInvariant();
+				AnnotationPinyin = AnnotationPinyin.ToLowerInvariant();
 				return true;
 			}
 			return false;
@@ -1103,7 +1103,7 @@ namespace TorlaDex.Model
                 AnnotationTones = charToneMarked[0] + charToneMarked[0] + charToneMarked[1] + charToneMarked[1];
                 Definition = Trans.Affix("{this.OriginalKey} is repeated, possibly indicating the action {this.OriginalKey} was executed briefly or as an attempt (if verb), or to empasize it (if adjective)", OriginalKey);
                 Pinyin = Pinyin.ToLowerInvariant();
-                Pinyin = AnnotationPinyin.ToLowerInvariant();
+                AnnotationPinyin = AnnotationPinyin.ToLowerInvariant();
                 return true;
             }
             return false;
@@ -1479,15 +1479,15 @@ namespace TorlaDex.Model
 					}
 				}
 
-				// Duplicate folding: compare each candidate with every earlier one by key (and in
+				// Duplicate folding: compare each candidate with every entry already kept by key (and in
 				// simplified mode also by simplified key). When pinyin and tones match as well,
 				// its definition is appended to ret[j] with "; " and it is not added itself.
 				for (int i = 0; i < retEntries.Count; i++) {
 					bool add = true;
 
-					for (int j = 0; j < i; j++) {
-						if (retEntries[j].Key == retEntries[i].Key || (!Settings.Traditional && retEntries[j].KeySimpl == retEntries[i].KeySimpl)) {
-							if (retEntries[j].Pinyin == retEntries[i].Pinyin && retEntries[j].Tones == retEntries[i].Tones) {
+					for (int j = 0; j < ret.Count; j++) {
+						if (ret[j].Key == retEntries[i].Key || (!Settings.Traditional && ret[j].KeySimpl == retEntries[i].KeySimpl)) {
+							if (ret[j].Pinyin == retEntries[i].Pinyin && ret[j].Tones == retEntries[i].Tones) {
 								ret[j].Definition += ("; " + retEntries[i].Definition);
 								add = false;
 								break;
@@ -1523,7 +1523,7 @@ namespace TorlaDex.Model
 		}
 
         /// <summary>
-        /// Fills _dbEntries; the pronunciation getters await this before they read the field.
+        /// Fills _dbEntries when the lookup succeeds.
         /// </summary>
         public async Task PreloadEntriesFromDB()
         {
@@ -1539,7 +1539,7 @@ namespace TorlaDex.Model
         {
             var ret = new List<string>();
 
-            await PreloadEntriesFromDB();
+            var _dbEntries = await GetEntriesFromDB();
 
             for (int i = 0; i < _dbEntries.Count; i++)
             {
@@ -1562,7 +1562,7 @@ namespace TorlaDex.Model
 		public async Task<List<string>> GetAllPrettyPinyins()
         {
 			var ret = new List<string>();
-			await PreloadEntriesFromDB();
+			var _dbEntries = await GetEntriesFromDB();
 
 			for (int i = 0; i < _dbEntries.Count; i++) {
 				var pr = TorlaDex.Model.Pinyin.GetPrettyPinyin(_dbEntries[i].Pinyin.ToLowerInvariant(), _dbEntries[i].Tones);
@@ -1582,7 +1582,7 @@ namespace TorlaDex.Model
 		public async Task<List<string>> GetAllPinyins()
         {
 			var ret = new List<string>();
-			await PreloadEntriesFromDB();
+			var _dbEntries = await GetEntriesFromDB();
 
 			for (int i = 0; i < _dbEntries.Count; i++) {
 				var pr = _dbEntries[i].Pinyin.ToLowerInvariant();
