@@ -73,8 +73,11 @@ namespace TorlaDex.Model
                 if (!PersonalFileIO.FileExists(DictFile) || Settings.DeveloperOrDebug)
                     Task.Run(() =>
                     {
-                        if (inDownloadDictAsyncIfNecessary) return;
-                        inDownloadDictAsyncIfNecessary = true;
+                        lock (downloadLock)
+                        {
+                            if (inDownloadDictAsyncIfNecessary) return;
+                            inDownloadDictAsyncIfNecessary = true;
+                        }
                         try
                         {
                             
@@ -98,6 +101,8 @@ namespace TorlaDex.Model
 
         public bool inDownloadDictAsyncIfNecessary = false;
 
+        private readonly object downloadLock = new object();
+
         public void ReadTransDict()
         {
             if (TransLangs.ContainsKey(Settings.SystemLanguage) && TransURLs.ContainsKey(Settings.SystemLanguage))
@@ -109,7 +114,7 @@ namespace TorlaDex.Model
 
                     if (f)
                     {
-                        TransDict.Clear();
+                        var newDict = new Dictionary<string, string>();
                         var lines = PersonalFileIO.ReadFile(DictFile).GetLines(true).ToArray();
 
                         for (int i = 0; i < lines.Length; i++)
@@ -117,17 +122,19 @@ namespace TorlaDex.Model
                             try
                             {
                                 var bits = lines[i].Split('\t');
-                                TransDict.Add(bits[0], bits[1]);
+                                newDict.Add(bits[0], bits[1]);
                             }
                             catch (Exception e)
                             {
                                 Logger.LogException(e, Logger.LogType.Error, "ReadTransDict");
                             }
                         }
+                        TransDict = newDict;
                     }
                 }
                 catch (Exception e)
                 {
+                    Logger.LogException(e, Logger.LogType.Error, "ReadTransDict");
                 }
             }
         }
@@ -401,7 +408,7 @@ namespace TorlaDex.Model
             foreach (var k in dict)
             {
                 //add individual chars
-                if (k.Value.Hsk >= minFreq)
+                if (k.Value.FrequencyRating >= minFreq)
                     l.Add(k.Value);
                 //add entries that start with char
                 l.AddRange(k.Value.dict.Where(n => n.Value.FrequencyRating >= minFreq && n.Value.Key.Length < 4)
