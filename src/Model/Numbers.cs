@@ -29,6 +29,8 @@ namespace TorlaDex.Model
 
             long n = 0;
             var o = new List<long>();
+            var u = new List<long>();
+            long unit = 1;
             for (var j = 0; j <= chars.Length - 1; j++)
             {
                 var q = chars.Substring(j, 1);
@@ -36,21 +38,26 @@ namespace TorlaDex.Model
                 if (p < n)
                 {
                     o.Add(n);
+                    u.Add(unit);
                     n = p;
+                    unit = p >= 10 ? p : 1;
                 }
                 else
                 {
                     if (n == 0)
                         n = 1;
                     n *= p;
+                    if (p >= 10)
+                        unit = p;
                 }
             }
 
             o.Add(n);
+            u.Add(unit);
             n = 0;
 
             //fixup
-            var lastDigits = (long)Math.Pow(10, o[o.Count - 1].ToString().Length - 1);
+            var lastDigits = u[u.Count - 1];
 
             for (var j = o.Count - 2; j >= 0; j += -1)
             {
@@ -59,7 +66,7 @@ namespace TorlaDex.Model
                     if (o[j] < o[j + 1])
                         o[j] = o[j] * lastDigits;
                     else
-                        lastDigits = (long)Math.Pow(10, o[j].ToString().Length - 1);
+                        lastDigits = u[j];
                 }
                 catch (Exception e)
                 {
