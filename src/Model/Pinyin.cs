@@ -395,7 +395,9 @@ namespace TorlaDex.Model
                         {
                             var j = Globals.GetRandomInt(l.Count - 1);
                             var similarPinyin = l[j];
-                            newPinyin = newPinyin.Replace(origPy, similarPinyin);
+                            var pys = mde.Pinyin.Split(' ');
+                            pys[i] = pys[i].Replace(origPy, similarPinyin);
+                            newPinyin = Pinyin.GetToneMarkedPinyin(String.Join(" ", pys), mde.Tones);
                             return newPinyin;
                         }
                     }
@@ -414,9 +416,9 @@ namespace TorlaDex.Model
 
         public static string GetRandomToneChangedPinyinWord(MiniDictEntry mde)
         {
-            var randIndex = Globals.GetRandomInt(mde.Key.Length);
+            var randIndex = Globals.GetRandomInt(mde.Tones.Length - 1);
             var randTone = Globals.GetRandomInt(3, (mde.GetTone(randIndex) - 1)) + 1;
-            var newTones = mde.Tones.Replace(mde.GetTone(randIndex).ToString(), randTone.ToString());
+            var newTones = mde.Tones.Substring(0, randIndex) + randTone.ToString() + mde.Tones.Substring(randIndex + 1);
             return Pinyin.GetToneMarkedPinyin(mde.Pinyin, newTones);
         }
 
@@ -441,8 +443,8 @@ namespace TorlaDex.Model
                     arrPinyin[p] = arrPinyin[p].Replace("j", "q");
                     arrPinyin[p] = arrPinyin[p].Replace("l", "n");
                     arrPinyin[p] = arrPinyin[p].Replace("r", "n");
-                    arrPinyin[p] = arrPinyin[p].Replace("n", "m");
                     arrPinyin[p] = arrPinyin[p].Replace("ng", "n");
+                    arrPinyin[p] = arrPinyin[p].Replace("n", "m");
                     arrPinyin[p] = arrPinyin[p].Replace("d", "t");
                     arrPinyin[p] = arrPinyin[p].Replace("b", "p");
                     arrPinyin[p] = arrPinyin[p].Replace("g", "k");
@@ -453,7 +455,7 @@ namespace TorlaDex.Model
                 }
 
                 if (arrPinyin[0] == arrPinyin[1] ||
-                        (Math.Abs(arrPinyin[0].Length - arrPinyin[1].Length) <= 2 && pinyin1.Contains(pinyin2) || pinyin1.Contains(pinyin2)))
+                        (Math.Abs(arrPinyin[0].Length - arrPinyin[1].Length) <= 2 && (pinyin1.Contains(pinyin2) || pinyin2.Contains(pinyin1))))
                     return true;
 
                 return false;
@@ -484,7 +486,7 @@ namespace TorlaDex.Model
                         arrPinyin[p].StartsWith("c") ||
                         arrPinyin[p].StartsWith("r"))
                     {
-                        if (arrPinyin[p].Length > 2 && arrPinyin[p].Substring(1, 1) == "i")
+                        if (arrPinyin[p].Length >= 2 && arrPinyin[p].Substring(1, 1) == "i")
                             arrPinyin[p] = arrPinyin[p].Replace("i", "$");
 
                         if (arrPinyin[p].Length >= 3 && arrPinyin[p].Substring(1, 2) == "hi")
