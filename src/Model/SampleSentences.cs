@@ -73,6 +73,7 @@ namespace TorlaDex.Model
                         {
                             return sampleSents;
                         }
+                        break;
                     }
             }
             return sampleSents;
