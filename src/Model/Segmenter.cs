@@ -25,13 +25,13 @@ namespace TorlaDex.Model
             Queue<int> dediTone = GetDeDiList(words);
             if (words[index].Key == "只" & !Settings.Traditional)
             {
-                string dd = zhiTone.Dequeue().ToString();
+                string dd = zhiTone.ElementAt(words.Take(index).Count(w => w.Key == "只")).ToString();
                 words[index].Tones = dd;
                 words[index].Pinyin = "zhi";
             }
             else if (words[index].Key == "为")
             {
-                string dd = weiTone.Dequeue().ToString();
+                string dd = weiTone.ElementAt(words.Take(index).Count(w => w.Key == "为")).ToString();
                 words[index].Tones = dd;
                 words[index].Pinyin = "wei";
             }
@@ -414,14 +414,14 @@ namespace TorlaDex.Model
                     for (int j = 0; j <= paths[i].Count - 1; j++)
                     {
                         int f = Globals.MiniDict.GetEntry(paths[i][j]).FreqForSegmentation;
-                        wordCosts[i] += f;
+                        wordCosts[i] = (int)Math.Min(Int32.MaxValue, (long)wordCosts[i] + f);
                     }
                 }
                 for (int i = 0; i <= paths.Count - 1; i++)
                 {
                     try
                     {
-                        wordCosts[i] *= (int)Math.Pow(paths[i].Count, 4);
+                        wordCosts[i] = checked(wordCosts[i] * (int)Math.Pow(paths[i].Count, 4));
                     }
                     catch (Exception)
                     {
@@ -431,7 +431,7 @@ namespace TorlaDex.Model
                 int index = 0;
                 for (int i = 0; i <= paths.Count - 1; i++)
                 {
-                    if (wordCosts[i] <= wordCosts[index])
+                    if (lens[i] == text.Length && (lens[index] != text.Length || wordCosts[i] <= wordCosts[index]))
                     {
                         index = i;
                     }
@@ -463,7 +463,7 @@ namespace TorlaDex.Model
             catch (Exception ex)
             {
                 Logger.LogException(ex, Logger.LogType.Error, "GetDisambiguitionSolution");
-                return new List<MiniDictEntry>();
+                return new List<MiniDictEntry> { MiniDictEntry.CreateNonHanziEntry(text) };
             }
         }
 
@@ -664,7 +664,7 @@ namespace TorlaDex.Model
                         }
 
                     }
-                    else if (index < words.Count - 1 && ("着们者".Contains(words[index + 1].Key) || words[index + 1].Key == "地" && getDediTone() == 5 || words[index + 1].Key == "得" && getDediTone() == 5 || ((words[index].Key.EndsWith(words[index + 1].Key) || words[index + 1].Key.StartsWith(words[index].Key)) && (words[index].Key.Length == 1 | words[index + 1].Key.Length == 1 && curr != "一" & words[index + 1].Key != "一")) || wordTypesIsV(".v.") && " 过 了 完 得上 得了 得着 得住 不上 不到 不了 不着 不住 不出 不成 出来 儿 下来 上来 起了 起来 起 ".Contains(" " + words[index + 1].Key + " ") || ((wordTypesIsV(".v.") & curr.EndsWith("不") & curr.StartsWith(words[index + 1].Key)) || wordTypesIsV(".n.") | wordTypesIsV(".g.") && " 子 儿 ".Contains(" " + words[index + 1].Key + " "))))
+                    else if (index < words.Count - 1 && ("着们者".Contains(words[index + 1].Key) || words[index + 1].Key == "地" && getDediTone() == 5 || words[index + 1].Key == "得" && ((ForDSText || deiTones.Count == 0) ? 5 : deiTones.Peek()) == 5 || ((words[index].Key.EndsWith(words[index + 1].Key) || words[index + 1].Key.StartsWith(words[index].Key)) && (words[index].Key.Length == 1 | words[index + 1].Key.Length == 1 && curr != "一" & words[index + 1].Key != "一")) || wordTypesIsV(".v.") && " 过 了 完 得上 得了 得着 得住 不上 不到 不了 不着 不住 不出 不成 出来 儿 下来 上来 起了 起来 起 ".Contains(" " + words[index + 1].Key + " ") || ((wordTypesIsV(".v.") & curr.EndsWith("不") & curr.StartsWith(words[index + 1].Key)) || wordTypesIsV(".n.") | wordTypesIsV(".g.") && " 子 儿 ".Contains(" " + words[index + 1].Key + " "))))
                     {
                         if (words[index].AddSuffix(words[index + 1]))
                         {
@@ -760,7 +760,7 @@ namespace TorlaDex.Model
                         }
 
                     }
-                    else if (index < words.Count - 1 && ("著們者".Contains(words[index + 1].Key) || words[index + 1].Key == "地" && getDediTone() == 5 || words[index + 1].Key == "得" && getDediTone() == 5 || ((words[index].Key.EndsWith(words[index + 1].Key) || words[index + 1].Key.StartsWith(words[index].Key)) && (words[index].Key.Length == 1 | words[index + 1].Key.Length == 1 && curr != "一" & words[index + 1].Key != "一")) || wordTypesIsV(".v.") && " 過 了 完 得上 得了 得著 得住 不上 不到 不了 不著 不住 不出 不成 出來 兒 下來 上來 起了 起來 起 ".Contains(" " + words[index + 1].Key + " ") || ((wordTypesIsV(".v.") & curr.EndsWith("不") & curr.StartsWith(words[index + 1].Key)) || wordTypesIsV(".n.") | wordTypesIsV(".g.") && " 子 兒 ".Contains(" " + words[index + 1].Key + " "))))
+                    else if (index < words.Count - 1 && ("著們者".Contains(words[index + 1].Key) || words[index + 1].Key == "地" && getDediTone() == 5 || words[index + 1].Key == "得" && ((ForDSText || deiTones.Count == 0) ? 5 : deiTones.Peek()) == 5 || ((words[index].Key.EndsWith(words[index + 1].Key) || words[index + 1].Key.StartsWith(words[index].Key)) && (words[index].Key.Length == 1 | words[index + 1].Key.Length == 1 && curr != "一" & words[index + 1].Key != "一")) || wordTypesIsV(".v.") && " 過 了 完 得上 得了 得著 得住 不上 不到 不了 不著 不住 不出 不成 出來 兒 下來 上來 起了 起來 起 ".Contains(" " + words[index + 1].Key + " ") || ((wordTypesIsV(".v.") & curr.EndsWith("不") & curr.StartsWith(words[index + 1].Key)) || wordTypesIsV(".n.") | wordTypesIsV(".g.") && " 子 兒 ".Contains(" " + words[index + 1].Key + " "))))
                     {
                         if (words[index].AddSuffix(words[index + 1]))
                         {
@@ -896,18 +896,18 @@ namespace TorlaDex.Model
                     int sentBreakAft = Math.Min(words.Count - 1, i + 20);
                     for (int j = i; j <= Math.Min(words.Count - 1, i + 20); j++)
                     {
-                        if (",.;:!\"?‘。？！\r\n".Contains(words[i].Key))
+                        if (",.;:!\"?‘。？！\r\n".Contains(words[j].Key))
                         {
                             sentBreakAft = j;
                             break;
                         }
                     }
                     targetCheckBef = Math.Max(0, i - 20);
-                    for (int j = i; j <= Math.Min(words.Count - 1, i + 20); j++)
+                    for (int j = i; j >= targetCheckBef; j--)
                     {
-                        if (",.;:!\"?‘。？！\r\n".Contains(words[i].Key))
+                        if (",.;:!\"?‘。？！\r\n".Contains(words[j].Key))
                         {
-                            sentBreakAft = j + 1;
+                            targetCheckBef = j + 1;
                             break;
                         }
                     }
@@ -964,7 +964,7 @@ namespace TorlaDex.Model
                         int lookUntil = -1;
                         for (int j = i; j <= Math.Min(words.Count - 1, i + 4); j++)
                         {
-                            if (words[i].Key.Contains(",.;:!\"?‘。？！"))
+                            if (",.;:!\"?‘。？！".Contains(words[j].Key))
                             {
                                 break;
                             }
