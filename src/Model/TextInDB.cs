@@ -117,7 +117,7 @@ namespace TorlaDex.Model
 
         public static async Task DeleteAll()
         {
-            foreach (TextInDB tin in await GetList())
+            foreach (TextInDB tin in await GetList() ?? new List<TextInDB>())
             {
                 await DBConn.DeleteAsync(tin as object);
             }
