@@ -41,7 +41,7 @@ namespace TorlaDex.Model
             }
             else
             {
-                if(".html".Contains(ext))
+                if(!string.IsNullOrEmpty(ext) && ".html".Contains(ext.ToLowerInvariant()))
                     txt = GetCorrectEncoding(resList.Select(n => HtmlToText.ConvertHtml(n)).ToList());
                 else
                     txt = GetCorrectEncoding(resList);
