@@ -43,11 +43,13 @@ namespace TorlaDex
 
         public static async Task GetHskLevels()
         {
+            StreamWriter[] sw = null;
+            StreamWriter[] swEn = null;
             try
             {
                 var sents = new List<string>[7];
-                var sw = new StreamWriter[sents.Length];
-                var swEn = new StreamWriter[sents.Length];
+                sw = new StreamWriter[sents.Length];
+                swEn = new StreamWriter[sents.Length];
                 var path = DependencyService.Get<IAssetsFileHelper>().GetDocumentsPath();
                 for (int i = 0; i < sw.Length; i++)
                 {
@@ -102,6 +104,14 @@ namespace TorlaDex
             catch (Exception ex)
             {
                 Logger.LogException(ex, Logger.LogType.Error);
+            }
+            finally
+            {
+                for (int j = 0; sw != null && j < sw.Length; j++)
+                {
+                    sw[j]?.Close();
+                    swEn?[j]?.Close();
+                }
             }
         }
 
