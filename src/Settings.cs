@@ -398,9 +398,9 @@ namespace TorlaDex
             set { Save("TransDetail", (int)value); }
         }
 
-        public static bool DoLogUsageData => LogUsageDataSetting && LogUsageDataSetting;
+        public static bool DoLogUsageData => LogUsageDataSetting && LogUsageDataThisSession;
 
-        public static bool LogUsageDataThisSession { get; set; }
+        public static bool LogUsageDataThisSession { get; set; } = true;
 
         public static bool LogUsageDataSetting
         {
@@ -1018,7 +1018,7 @@ namespace TorlaDex
 
         public static async Task RemoveKnownChar(string hanzi, bool dbDelete = true)
         {
-            await RemoveKnownChar(hanzi.ToCharArray()[0]);
+            await RemoveKnownChar(hanzi.ToCharArray()[0], dbDelete);
         }
 
         public static async Task RemoveKnownChar(char hanzi, bool dbDelete = true)
