@@ -164,6 +164,8 @@ namespace TorlaDex.UI.CustomControls
 
             g.SetTapRecognizer(() =>
             {
+                if (_alwaysOpen)
+                    return;
                 _isOpen = !_isOpen;
                 imgSort.IsVisible = _isOpen;
 
