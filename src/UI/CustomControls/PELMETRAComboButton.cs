@@ -89,8 +89,9 @@ namespace TorlaDex.UI.CustomControls
             // the layout is rebuilt from scratch.
             if (MenuItems != null)
             {
-                for(int i = 0;i<MenuItems.Length;i++)
-                    MenuItems[i] = null;
+                if (!ReferenceEquals(MenuItems, items))
+                    for(int i = 0;i<MenuItems.Length;i++)
+                        MenuItems[i] = null;
                 MenuItems = null;
                 if (svMain != null)
                 {
