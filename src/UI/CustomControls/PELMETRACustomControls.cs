@@ -259,7 +259,7 @@ namespace TorlaDex.UI.CustomControls
 
             this.SetTapRecognizer(() =>
             {
-                parent.DisplayAlert(header, infoText, "OK");
+                (parent ?? Application.Current?.MainPage)?.DisplayAlert(header, infoText, "OK");
                 return;
             });
         }
@@ -634,7 +634,7 @@ namespace TorlaDex.UI.CustomControls
             }
         }
 
-        bool _isEnabled = false;
+        bool _isEnabled = true;
         public new bool IsEnabled
         {
             get
