@@ -16,7 +16,7 @@ namespace TorlaDex.UI.CustomControls
 				double db = Math.Pow(freq, 2);
 				double green = 1 - (db / 10000);
 				double red = db / 10000;
-				BackgroundColor = new Color(green, red, 0);
+				BackgroundColor = new Color(red, green, 0);
 			}
 		}
 	}
