@@ -20,6 +20,7 @@ namespace TorlaDex.UI.Exercises
         int SentIdx { get; }
         string ExcludedChars { get; set; }
         string skippedEndChar = "";
+        bool withPinyin = ExerciseSettings.AlwaysShowPinyin;
 
         public bool CanDo { get; }
 
@@ -259,7 +260,7 @@ namespace TorlaDex.UI.Exercises
             if (!btn.IsEnabled)
                 return null;
 
-            string btnCleanTxt = btn.Text;
+            string btnCleanTxt = withPinyin ? btn.Text.Split(' ')[0] : btn.Text;
 
             string sentCleanTxt = Annotation.Sentences[SentIdx].ReplaceAll(ExcludedChars, "");
 
@@ -271,7 +272,7 @@ namespace TorlaDex.UI.Exercises
 
                     string assembleTxt = lblAssembledText.Text + txt;
 
-                    if (sentCleanTxt.StartsWith(assembleTxt.ReplaceAll(ExcludedChars, "")) && txt.Length > btnCleanTxt.Length)
+                    if (item.IsEnabled && sentCleanTxt.StartsWith(assembleTxt.ReplaceAll(ExcludedChars, "")) && txt.Length > btnCleanTxt.Length)
                     {
                         if (showMsg)
                         {
