@@ -66,7 +66,7 @@ namespace TorlaDex.UI.Exercises
                 mainStackLayout.AddChild(lblAssembledText);
                 PinyinSent = Annotation.GetPrettyPinyin(SentIdx).RemoveNewLine();
 
-                string[] arr = PinyinSent.Split(' ');
+                string[] arr = MergePunctuationTokens(PinyinSent.Split(' '));
                 int colAmount = ExerciseSettings.AlwaysShowPinyin ? 2 : 3;
 
                 int currRow = 0;
@@ -218,6 +218,26 @@ namespace TorlaDex.UI.Exercises
             return false;
         }
 
+
+        private static string[] MergePunctuationTokens(string[] words)
+        {
+            var tokens = new List<string>();
+            string pending = null;
+            foreach (var w in words)
+            {
+                if (string.IsNullOrEmpty(w.Trim(",;.:?!\"'\r\n\t ".ToCharArray())))
+                {
+                    if (tokens.Count > 0)
+                        tokens[tokens.Count - 1] += " " + w;
+                    else
+                        pending = pending == null ? w : pending + " " + w;
+                    continue;
+                }
+                tokens.Add(pending == null ? w : pending + " " + w);
+                pending = null;
+            }
+            return tokens.ToArray();
+        }
 
         protected override void OnSizeAllocated(double width, double height)
         {
