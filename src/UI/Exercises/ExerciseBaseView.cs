@@ -57,10 +57,11 @@ namespace TorlaDex.UI.Exercises
         {
             Skipped = false;
             
+            int col = Grid.GetColumn(btnSkip), row = Grid.GetRow(btnSkip);
             gMain.Children.Remove(btnSkip);
             
             
-            gMain.AddChild(btnContinue, 1);
+            gMain.AddChild(btnContinue, col, row);
         }
 
         
