@@ -157,7 +157,11 @@ namespace TorlaDex.UI.Exercises
                 }
                 InitExcersisedToDo();
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                Logger.LogException(e, Logger.LogType.Error, "Init");
+                return false;
+            }
             if (ExercisesToDo.Count == 0)
                 ShowAllDisabledView();
             else if (Content == null)
