@@ -20,6 +20,8 @@ namespace TorlaDex.UI.Exercises
 
     PELMETRAComboButton cbMenu = new PELMETRAComboButton();
 
+    private bool exercisesStarted;
+
     public ExercisesPage(Action onClosed) : base(true)
     {
       vExercises = new ExercisesMainView(this, onClosed);
@@ -42,6 +44,9 @@ namespace TorlaDex.UI.Exercises
     protected override async void OnAppearing()
     {
       base.OnAppearing();
+
+      if (exercisesStarted)
+        return;
 
       Title = "Exercises for " + Annotation.TextTitle;
 
@@ -105,7 +110,8 @@ namespace TorlaDex.UI.Exercises
         if ((Settings.FullPageMode &&
           Annotation.CurrPageIdx + 1 < ExerciseSettings.ExerciseIntervalPage && 
           Annotation.CurrPageIdx < Annotation.Pages.Count - 1) ||
-          (Annotation.CurrSentenceIdx + 1 < ExerciseSettings.ExerciseIntervalSent && 
+          (!Settings.FullPageMode &&
+          Annotation.CurrSentenceIdx + 1 < ExerciseSettings.ExerciseIntervalSent && 
           Annotation.CurrSentenceIdx < Annotation.Sentences.Length - 1))
           layout.AddChild(new PELMETRALabel("\r\nWe recommend reading more of this text before you do exercises")
           {
@@ -191,6 +197,7 @@ namespace TorlaDex.UI.Exercises
         if (vExercises.ExercisesToDo.Count == 0)
           vExercises.Init(selectionShown);
 
+        exercisesStarted = true;
         await vExercises.Start(0);
       }
       else
