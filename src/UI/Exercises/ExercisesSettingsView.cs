@@ -108,7 +108,7 @@ namespace TorlaDex.UI.Exercises
       };
 
       pageBlocksizeGrid.AddChild(pPageBlocksize, 1, 0);
-      pageBlocksizeGrid.AddChild(new Label() { Text = "pages", VerticalOptions = LayoutOptions.Center }, 2, 0);
+      pageBlocksizeGrid.AddChild(new Label() { Text = "pages", TextColor = Color.White, VerticalOptions = LayoutOptions.Center }, 2, 0);
       PELMETRAInfoButton btnPageInfo = new PELMETRAInfoButton("Info", "This applies only when you're reading in \"full-page mode\".", ParentPage);
       pageBlocksizeGrid.AddChild(btnPageInfo, 3, 0);
       layout.AddChild(pageBlocksizeGrid);
