@@ -166,7 +166,10 @@ namespace TorlaDex.UI.Exercises
 		void Lbl_SizeChanged (object sender, EventArgs e)
 		{
 			if ((sender as PELMETRALabel).Height > 0)
+			{
+				(sender as PELMETRALabel).SizeChanged -= Lbl_SizeChanged;
 				heightsSetCount++;
+			}
 			if (heightsSetCount == 2 * SentsCh.Count)
 			{
 				StackLayout sl = new StackLayout ();
