@@ -194,7 +194,8 @@ namespace TorlaDex.UI.Exercises
                         if (editedText.Length <= SentHanzi.Length && SentHanzi[editedText.Length - 1] != '？' && SentHanzi[editedText.Length - 1] != '?')
                         {
                             await CorrectHanzi(true, true);
-                            txtInput.Text = txtInput.Text.Substring(0, txtInput.Text.Length - 1);
+                            if (txtInput.Text.EndsWithAny("？?"))
+                                txtInput.Text = txtInput.Text.Substring(0, txtInput.Text.Length - 1);
                         }
                     }
                     else // type pinyin or pinyin and chars
