@@ -80,10 +80,12 @@ namespace TorlaDex.UI.Flashcards.Data
                                 {
                                     await VocabPageViewModel.ShouldAddToList(false, null, mde);
                                     string key = w;
-                                    SetAddedWordsUpToSentIdxToMax(sentIdx);
                                     var ret = new FCItem(key, FCGroups.Words, 0, TheText.ID, sentIdx, Annotation.GetSentenceFullLine(sentIdx));
-                                    if (ret.CanDisplayItem(FCMode.Text))
+                                    if (ret.CanDisplayItem(FCMode.Text) && await AddItemIsPermissible(ret))
+                                    {
+                                        SetAddedWordsUpToSentIdxToMax(sentIdx);
                                         return ret;
+                                    }
                                 }
                             }
    
