@@ -46,7 +46,9 @@ namespace TorlaDex.UI.Flashcards.Data
             {
                 // If item doesn't exist in review list...
                 await DB.dbConn.CreateTableAsync<FCItem>();
-                return (await DB.dbConn.Table<FCItem>().Where(n => n.Group == item.Group && n.TextID == Guid.Empty).ToListAsync()).Count > 0;
+                var group = item.Group;
+                var dbKey = item.DBKey;
+                return (await DB.dbConn.Table<FCItem>().Where(n => n.Group == group && n.DBKey == dbKey && n.TextID == Guid.Empty).ToListAsync()).Count > 0;
             }
             catch (Exception ex)
             {
