@@ -102,7 +102,7 @@ namespace TorlaDex.UI.Flashcards
             if (textID != null)
                 this.TextID = textID.Value;
 
-            if(sentIdx > 0)
+            if(sentIdx >= 0)
                 this.SentIdx = sentIdx;
 
             this.SampleSent = sent;
@@ -110,6 +110,7 @@ namespace TorlaDex.UI.Flashcards
 
         #region Methods
         public bool? _canDisplayItem = null;
+        private FCMode _canDisplayItemMode;
         public bool CanDisplayItem(FCMode mode)
         {
             if (this.Blocked)
@@ -118,8 +119,11 @@ namespace TorlaDex.UI.Flashcards
             if (BlockedWordsList.DefInst.IsInListSync(this.KeyTrad))
                 return false;
 
-            if (_canDisplayItem == null)
+            if (_canDisplayItem == null || !_canDisplayItemMode.Equals(mode))
+            {
                 _canDisplayItem = CanDisplayItemHelper(mode);
+                _canDisplayItemMode = mode;
+            }
 
             return _canDisplayItem.Value;
         }
