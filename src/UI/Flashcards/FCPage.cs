@@ -202,7 +202,7 @@ namespace TorlaDex.UI.Flashcards
                     Logger.LogException(e, Logger.LogType.Error);
                 }
             }
-            else
+            else if (ItemColl == null)
             {
                 await Start();
             }
