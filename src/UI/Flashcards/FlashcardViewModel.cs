@@ -159,7 +159,7 @@ namespace TorlaDex.UI.Flashcards
                     hanzi = FCItem.SampleSent;
                 if (hanzi != null)
                 {
-                    var line = new Model.DSTextLine(FCItem.SampleSent, false);
+                    var line = new Model.DSTextLine(hanzi, false);
                     samples.Insert(0, line);
                     // Drops the first later copy of the same sentence so it is not shown twice;
                     // the loop stops after one removal.
