@@ -259,7 +259,7 @@ namespace TorlaDex.UI.Flashcards
             int cnt = 0;
             while (cnt++ < 500)
             {
-                int RdIdx = new Random().Next(pinyinOptions.Count - 1);
+                int RdIdx = new Random().Next(pinyinOptions.Count);
                 string sp = pinyinOptions[RdIdx];
                 int rdTone = new Random().Next(1, 5);
                 string pp = TorlaDex.Model.Pinyin.GetPrettyPinyin(sp, rdTone);
@@ -272,7 +272,7 @@ namespace TorlaDex.UI.Flashcards
             cnt = 0;
             while (cnt++ < 500) //fallback
             {
-                int RdIdx = new Random().Next(TorlaDex.Model.Pinyin.CleanPinyinList.Count - 1);
+                int RdIdx = new Random().Next(TorlaDex.Model.Pinyin.CleanPinyinList.Count);
                 string sp = TorlaDex.Model.Pinyin.CleanPinyinList[RdIdx];
                 int rdTone = new Random().Next(1, 5);
                 string pp = TorlaDex.Model.Pinyin.GetPrettyPinyin(sp, rdTone);
@@ -301,7 +301,7 @@ namespace TorlaDex.UI.Flashcards
 
             if (Settings.KnownChars.Length >= 10 && this.FCItem.CorrectAnswersCount < FCSettings.DifficultOptionsTreshold) // for not-so-advanced users show a couple of easier char options that they learned
             {
-                int rdIdx = (new Random(DateTime.Now.Millisecond)).Next(Settings.KnownChars.Length - 1);
+                int rdIdx = (new Random(DateTime.Now.Millisecond)).Next(Settings.KnownChars.Length);
                 return Settings.KnownChars.Substring(rdIdx, 1);
             }
 
