@@ -99,7 +99,7 @@ namespace TorlaDex.UI.Flashcards
 
             for (int i = 0; i < 4; i++)
             {
-                Tuple<string, string, string> rdm = Globals.CharAnalysis.Radicals4Display[new Random().Next(0, Globals.CharAnalysis.Radicals4Display.Count - 1)];
+                Tuple<string, string, string> rdm = Globals.CharAnalysis.Radicals4Display[new Random().Next(0, Globals.CharAnalysis.Radicals4Display.Count)];
                 if (i == correctIdx)
                 {
                     try
