@@ -267,7 +267,7 @@ namespace TorlaDex.UI.Flashcards
             {
                 count++;
 
-                int rand = new Random().Next(pinyinOptions.Count - 1);
+                int rand = new Random().Next(pinyinOptions.Count);
                 MiniDictEntry optMde = Globals.MiniDict.GetEntry(pinyinOptions[rand]);
                 if (optMde != null)
                 {
@@ -288,7 +288,7 @@ namespace TorlaDex.UI.Flashcards
             if (hskWords.Count < 10)
                 hskWords = HSK.DefInst.AllHSKWords;
 
-            int rand = new Random(DateTime.Now.Millisecond).Next(hskWords.Count - 1);
+            int rand = new Random(DateTime.Now.Millisecond).Next(hskWords.Count);
             return hskWords[rand];
         }
 
