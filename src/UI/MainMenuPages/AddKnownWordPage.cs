@@ -70,6 +70,7 @@ namespace TorlaDex.UI.MainMenuPages
             {
                 chkFromList.Checked = true;
             };
+            rootLayout.Children.Add(chkFromList);
             rootLayout.Children.Add(eCharlist);
             chkFromList.CheckedChanged += (o, e) =>
             {
@@ -103,6 +104,7 @@ namespace TorlaDex.UI.MainMenuPages
                    
 
                     var ls = l.Split(new char[] { ' ', '\t' });
+                    s += ls[0];
 
                 }
 
@@ -116,6 +118,10 @@ namespace TorlaDex.UI.MainMenuPages
                 PELMETRAToast.Show(string.Format("{0} characters added to known list", cntAdded), false);
 
                 await Navigation.PopAsync();
+            }
+            else
+            {
+                btnContinue.IsEnabled = true;
             }
         }
     }
