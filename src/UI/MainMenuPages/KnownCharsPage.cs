@@ -3,8 +3,8 @@
  * levels. It also offers buttons to add characters, import them from the clipboard and clear the
  * list. The constructor builds the layout once, and OnAppearing, the import and clear handlers,
  * and the dictionary switch refill the labels through SetLabelsText, which reads
- * Settings.KnownChars afresh each time. Export works on a character list captured when the page is
- * built, while the Android share callback reads Settings.KnownChars when it runs.
+ * Settings.KnownChars afresh each time. Export and the Android share callback read
+ * Settings.KnownChars when they run.
  */
 using TorlaDex.Model;
 using TorlaDex.UI.CustomControls;
@@ -41,10 +41,8 @@ namespace TorlaDex.UI.MainMenuPages
             dislbl.AddChild(lblCnt);
             lblChars.BackgroundColor = Settings.BackgroundColor;
             dislbl.AddChild(lblChars);
-            // The second list's labels are placed only if Settings.KnownCharsTrad was non-empty
-            // when the page was built, so characters that land there later stay invisible until
-            // the page is recreated.
-            if (Settings.KnownCharsTrad.Length > 0)
+            // The second list's labels are always placed; SetLabelsText leaves them empty when no
+            // characters fall into that list.
             {
                 dislbl.AddChild(lblCntTrad);
                 lblCharsTrad.BackgroundColor = Settings.BackgroundColor;
@@ -64,11 +62,11 @@ namespace TorlaDex.UI.MainMenuPages
             btnDelete.PELMETRAClicked += BtnClear_Clicked;
             sl.AddChild(btnDelete);
 
-            // This list is a snapshot taken at construction, so characters added or cleared while
-            // the page is open do not reach the text or CSV export.
-            List<string> chars = Settings.KnownChars.ToCharArray().Select(c => c.ToString()).ToList();
-            async void txtExp() => await ExportVocab.Export(chars, ExportTypes.Txt, this);
-            async void csvExp() => await ExportVocab.Export(chars, ExportTypes.Csv, this);
+            // This list is read afresh on each export, so characters added or cleared while the
+            // page is open reach the text or CSV export.
+            List<string> chars() => Settings.KnownChars.ToCharArray().Select(c => c.ToString()).ToList();
+            async void txtExp() => await ExportVocab.Export(chars(), ExportTypes.Txt, this);
+            async void csvExp() => await ExportVocab.Export(chars(), ExportTypes.Csv, this);
 
             ScrollView sv = new ScrollView { Content = sl };
 
