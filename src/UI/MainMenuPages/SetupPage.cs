@@ -117,6 +117,7 @@ namespace TorlaDex.UI.MainMenuPages
 
                 sl.Children.Add(lblDictInfo);
                 SetLblDictText();
+                pDict.SelectedIndexChanged += (s, e) => SetLblDictText();
             }
             sl.AddChild(btnContinue);
             btnContinue.PELMETRAClicked += BtnContinue_PELMETRAClicked;
@@ -179,8 +180,11 @@ namespace TorlaDex.UI.MainMenuPages
                 knownChars += sliCharsTrad.SelChars;
             }
 
-            Settings.CurrDict = Dicts.CCCE;
-            if (ShowDeFrDicts)
+            if (InitialSetup)
+            {
+                Settings.CurrDict = Dicts.CCCE;
+            }
+            if (InitialSetup && ShowDeFrDicts)
             {
                 if (pDict.SelectedItem?.ToString() == "CFDict (French)")
                 {
@@ -208,7 +212,7 @@ namespace TorlaDex.UI.MainMenuPages
             if (InitialSetup)
             {
                 vo.ByFreq = true;
-                if (knownChars.Length > 0)
+                if (GetMaxKnownChars().Length > 0)
                 {
                     vo.MaxFreq = Hanzi.GetFrequencyRating(GetMaxKnownChars().Last());
                 }
@@ -328,8 +332,16 @@ namespace TorlaDex.UI.MainMenuPages
             btnContinue.IsEnabled = true;
             if (InitialSetup)
             {
+                Settings.OnDBInitialized -= Settings_OnDBInitialized;
+                Settings.OnDBInitialized += Settings_OnDBInitialized;
                 Globals.MiniDict.DownloadDictAsyncIfNecessary();
             }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            Settings.OnDBInitialized -= Settings_OnDBInitialized;
         }
 
         private void SetFontSizes(int knownCharsCount)
