@@ -67,7 +67,7 @@ namespace TorlaDex.UI.MainMenuPages
 
             if (sentlist.Count == 0)
             {
-                await DisplayActionSheet("No starred sentences",
+                await DisplayAlert("No starred sentences",
                 "You haven't starred any sentences yet",
                 "OK");
 
