@@ -135,8 +135,11 @@ namespace TorlaDex.UI.MainMenuPages.Tutorial
                     g = PELMETRAGrid.GetRowsGrid(GridLength.Star, GridLength.Auto);
                     if (IsSetup)
                     {
-                        vInit = new InitializationView(true);
-                        vInit.InitializationCompleted += VInit_InitializationCompleted;
+                        if (vInit == null)
+                        {
+                            vInit = new InitializationView(true);
+                            vInit.InitializationCompleted += VInit_InitializationCompleted;
+                        }
                         g.AddChild(vInit, 0);
                         g.AddChild(lblRedirect, 1);
                     }
@@ -234,6 +237,7 @@ namespace TorlaDex.UI.MainMenuPages.Tutorial
 
         private async void Settings_OnDBInitialized(object sender, EventArgs e)
         {
+            Settings.OnDBInitialized -= Settings_OnDBInitialized;
             if (localInitComplete && skipPressed)
             {
                 await ClosePage();
