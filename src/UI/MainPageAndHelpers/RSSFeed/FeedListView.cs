@@ -87,7 +87,11 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
                 {
                     try
                     {
-                        if (RSSFeedPage.CancelLoading) return;
+                        if (RSSFeedPage.CancelLoading)
+                        {
+                            ThreadHelper.DoOnMainThread(() => Parent.IsBusy = false);
+                            return;
+                        }
                         List<FeedItem> feedItems = await FeedService.GetFeedItems(f);
                         List<FeedLVViewModel> feedItemVMs = feedItems.Select((n, i) => new FeedLVViewModel(n, i)).ToList();
                         allItems.AddRange(feedItemVMs);
@@ -125,6 +129,14 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
             foreach (var itemVM in SavedFeedItems)
             {
                 AddToShownIfFitsCriteria(itemVM);
+            }
+            if (OnlineFeedItems != null)
+            {
+                foreach (var itemVM in OnlineFeedItems.ToList())
+                {
+                    if (!ShownFeedItems.Any(n => n.Item.PubDate == itemVM.Item.PubDate && n.Item.Title == itemVM.Item.Title))
+                        AddToShownIfFitsCriteria(itemVM);
+                }
             }
             await LoadFeeds();
             return ShownFeedItems.Count > 0;
@@ -186,6 +198,14 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
                                 ThreadHelper.DoOnMainThread(() =>
                                 {
                                     ShownFeedItems.ReportItemChange(vm);
+                                });
+                            }
+                            else
+                            {
+                                ThreadHelper.DoOnMainThread(() =>
+                                {
+                                    if (!ShownFeedItems.Contains(vm) && !ShownFeedItems.Any(n => n.Item.PubDate == vm.Item.PubDate && n.Item.Title == vm.Item.Title))
+                                        AddToShownIfFitsCriteria(vm);
                                 });
                             }
                             await vm.Item.SaveNew();
