@@ -58,7 +58,8 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
 
 					if (rssNodes[i].SelectSingleNode("pubDate") != null)
 					{
-						item.PubDate = Convert.ToDateTime(rssNodes[i].SelectSingleNode("pubDate").InnerText);
+						if (DateTime.TryParse(rssNodes[i].SelectSingleNode("pubDate").InnerText, out DateTime pubDate))
+							item.PubDate = pubDate;
 					}
 
 					if (rssNodes[i].SelectSingleNode("dc:creator", xmlnsManager) != null)
