@@ -42,6 +42,7 @@ namespace TorlaDex.UI.MainPageAndHelpers.RSSFeed
 				Settings.Feeds.Remove(vm.FeedInfo);
 				Entries.Remove(vm);
 				Settings.Feeds = Settings.Feeds;
+				ResetList();
 			};
 
 
