@@ -372,12 +372,12 @@ namespace TorlaDex.UI.SettingsPages
                 lblHanzi = new Label[SampleText.Length];
                 char[] hanzi = SampleText.ToCharArray();
                 for (int i = 0; i < SampleText.Length; i++)
-                    lblHanzi[i] = new Label() { FontSize = (int)sdHanzi.Value, Text = hanzi[i].ToString() };
+                    lblHanzi[i] = new Label() { FontSize = (int)sdHanzi.Value, Text = hanzi[i].ToString(), TextColor = Settings.TextColor, BackgroundColor = Settings.BackgroundColor };
 
                 var pinyin = Pinyin.GetPrettyPinyin("wo3 xi3 huan5 du2 shu1", false).Split(' ');
                 lblPinyin = new Label[pinyin.Length];
                 for (int i = 0; i < pinyin.Length; i++)
-                    lblPinyin[i] = new Label() { FontSize = (int)sdPinyin.Value, Text = pinyin[i], HorizontalTextAlignment = TextAlignment.Center };
+                    lblPinyin[i] = new Label() { FontSize = (int)sdPinyin.Value, Text = pinyin[i], HorizontalTextAlignment = TextAlignment.Center, TextColor = Settings.TextColor, BackgroundColor = Settings.BackgroundColor };
 
                 gSampleText.RowSpacing = 0;
                 gSampleText.ColumnDefinitions.Clear();
@@ -451,7 +451,7 @@ namespace TorlaDex.UI.SettingsPages
                 else
                     Settings.MaxSentencesPerText = newVal;
             }
-            else
+            else if (!string.IsNullOrEmpty(txtSplit.Text))
                 await ParentPage.DisplayAlert("Error", "Please enter a number (an integer above 0)", "OK");
         }
 
