@@ -17,6 +17,7 @@ namespace TorlaDex.UI.SettingsPages
             var btn = new Button { Text = "Add Feed" };
             grid.AddChild(btn);
             grid.AddChildInRow(lvFeeds, 1);
+            Content = grid;
         }
 
         protected override async void OnAppearing()
