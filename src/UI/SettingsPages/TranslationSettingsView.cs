@@ -125,11 +125,12 @@ namespace TorlaDex.UI.SettingsPages
                         if (!await fC.DownloadDictAndCreateSQLiteDB(ParentPage))
                         {
                             await ParentPage.DisplayAlert("Error", "The file could not be downloaded or installed. Please make sure you're connected to the internet.", "OK");
+                            RevertDict(oldDict);
                         }
                     }
                     else
                     {
-                        Settings.CurrDict = oldDict;
+                        RevertDict(oldDict);
                     }
                 }
                 else
@@ -144,6 +145,14 @@ namespace TorlaDex.UI.SettingsPages
                 await Task.Run(() => { Globals.MiniDict = new MiniDictionary(); return Globals.MiniDict; });
                 ParentPage.BusyIndicator.Hide();
             }
+        }
+
+        private void RevertDict(Dicts oldDict)
+        {
+            Settings.CurrDict = oldDict;
+            pDict.SelectedIndexChanged -= PDict_SelectedIndexChanged;
+            pDict.SelectedIndex = (int)oldDict;
+            pDict.SelectedIndexChanged += PDict_SelectedIndexChanged;
         }
 
         private void PShowTransDetails_SelectedIndexChanged(object sender, EventArgs e)
