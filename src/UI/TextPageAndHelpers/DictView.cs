@@ -79,7 +79,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
             {
                 if (btnSentenceHeader.IsSelected && Annotation.CurrPage.ToSentenceIndex == SentenceIdx)
                     isNextXabled = false;
-                else if (btnWordHeader.IsSelected && Annotation.CurrPage.ToWordIndex == WordIdx)
+                else if (btnWordHeader.IsSelected && Annotation.CurrPage.ToSentenceIndex == SentenceIdx && Annotation.CurrPage.ToWordIndex == WordIdx)
                     isNextXabled = false;
                 else if (btnCharHeader.IsSelected && Annotation.CurrPage.ToSentenceIndex == SentenceIdx && Annotation.CurrPage.ToWordIndex == WordIdx && CharIndex == AnnWord.Key.Length - 1)
                     isNextXabled = false;
@@ -127,6 +127,9 @@ namespace TorlaDex.UI.TextPageAndHelpers
                         SentenceIdx--;
                     if (SentenceIdx == 0)
                         this.btnPrev.IsEnabled = false;
+                    WordIdx = Math.Max(0, Annotation.GetAnnSentence(SentenceIdx).FindIndex(w => w.IsHanziEntry));
+                    CharIndex = 0;
+                    AnnWord = Annotation.GetAnnSentence(SentenceIdx)[WordIdx];
                 }
                 else
                 {
@@ -194,6 +197,9 @@ namespace TorlaDex.UI.TextPageAndHelpers
                         SentenceIdx++;
                     if (SentenceIdx == Annotation.Sentences.Length - 1)
                         this.btnNext.IsEnabled = false;
+                    WordIdx = Math.Max(0, Annotation.GetAnnSentence(SentenceIdx).FindIndex(w => w.IsHanziEntry));
+                    CharIndex = 0;
+                    AnnWord = Annotation.GetAnnSentence(SentenceIdx)[WordIdx];
                 }
                 else
                 {
@@ -353,6 +359,13 @@ namespace TorlaDex.UI.TextPageAndHelpers
         {
             TranslationView.GetTranslation(Annotation.SavedText.ID, SentenceIdx, lblTrans, imgGT);
             lblSent.Text = "Original:\r\n" + Annotation.Sentences[SentenceIdx];
+            var sentStar = gMain.Children.OfType<PELMETRAStarIcon>().FirstOrDefault();
+            if (sentStar != null)
+            {
+                sentStar.KeyTrad = sentStar.KeySimpl = Annotation.Sentences[SentenceIdx];
+                sentStar.Sentence = Annotation.GetSentenceFullLine(SentenceIdx);
+                sentStar.IsStarred = StarredSentsList.DefInst.IsInListSync(Annotation.Sentences[SentenceIdx]);
+            }
         }
 
         private async Task OnWordClicked()
