@@ -105,8 +105,13 @@ namespace TorlaDex.UI.TextPageAndHelpers {
         PELMETRAButton btnReview = new PELMETRAButton("Public Review", false) { Large = true, IsVisible=false };
 
         FeedbackType Mode;
+        bool _defaultChecked = false;
         protected override void OnSizeAllocated(double width, double height) {
             base.OnSizeAllocated(width, height);
+            if (_defaultChecked) {
+                return;
+            }
+            _defaultChecked = true;
             rbExercises.Checked = Mode == FeedbackType.Exercises;
             rbFlashcards.Checked = Mode == FeedbackType.Flashcards;
         }
@@ -157,7 +162,7 @@ namespace TorlaDex.UI.TextPageAndHelpers {
             }
             _inCheckedChanged = true;
             btnReview.IsVisible = false;
-            if (Mode != FeedbackType.FeedbackPage) {
+            if (Mode != FeedbackType.Text) {
                 lblNote.Text = "Your feedback:";
             } else if (sender == rbOther) {
                 lblNote.Text = "Please give us some more details about the issue.";
