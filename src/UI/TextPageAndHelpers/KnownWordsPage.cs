@@ -77,7 +77,9 @@ namespace TorlaDex.UI.TextPageAndHelpers
             };
             
             var grid = PELMETRAGrid.GetColumnsGrid(GridLength.Star, GridLength.Auto);            
+            chkLearnedAfter.Checked -= ChkLearnedAfter_Checked;
             chkLearnedAfter.Checked += ChkLearnedAfter_Checked;
+            chkChars.Checked -= ChkChars_Checked1;
             chkChars.Checked += ChkChars_Checked1;
 
             grid.AddChild(chkLearnedAfter);
@@ -118,6 +120,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
             stackL.Children.Add(stButtons);
             stackL.Margin = PELMETRAContentPage.DEFAULT_PAGE_MARGIN;
 
+            gMain.Children.Clear();
             gMain.AddChild(stackL);
 
             Content = gMain; 
@@ -255,9 +258,16 @@ namespace TorlaDex.UI.TextPageAndHelpers
                 string title = "Words learned ";
                 try
                 {
-                    title += dpFrom.Date.ToShortDateString();
-                    title += "-";
-                    title += System.DateTime.Now.ToShortDateString();
+                    if (chkLearnedAfter.IsChecked)
+                    {
+                        title += dpFrom.Date.ToShortDateString();
+                        title += "-";
+                        title += System.DateTime.Now.ToShortDateString();
+                    }
+                    else
+                    {
+                        title = "All known words";
+                    }
                 }
                 catch (Exception)
                 {
