@@ -225,6 +225,11 @@ namespace TorlaDex.UI.TextPageAndHelpers
 						{
 							break;
 						}
+						if (mode == PageModes.Sentence && currSentenceIdx != initSentenceIdx)
+						{
+							ret.GetPreviousWord(ref currWordIdx, ref currSentenceIdx);	// moved into the next sentence, so revert it back
+							break;
+						}
 					}
 				}
 				while (mode != PageModes.Sentence || currSentenceIdx == initSentenceIdx);
