@@ -69,6 +69,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
         public void CleanUp()
         {
+            Parent.OnDictClosed -= Parent_OnDictClosed;
             try
             {
                 alText.Children.Clear();
