@@ -51,10 +51,12 @@ namespace TorlaDex.UI.TextPageAndHelpers
 				var btnSave = new PELMETRAButton("Save", false) { Large = true };
 				btnSave.Clicked += async (o, e) =>
 				{
+					var keepOpen = false;
 					try
 					{
 						if (string.IsNullOrWhiteSpace(ent.Text)) {
 							PELMETRAToast.Show("Please enter a title", true);
+							keepOpen = true;
 							return;
 						}
 						if (Annotation.SavedText.Title == ent.Text)
@@ -64,6 +66,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 						if (allTexts.Any(n => n.Title == ent.Text))
 						{
 							PELMETRAToast.Show("A text with this title already exists. Please choose another title", true);
+							keepOpen = true;
 							return;
 						}
 
@@ -92,7 +95,8 @@ namespace TorlaDex.UI.TextPageAndHelpers
 					{
 						await pParent.ShowErrorMessage("Error - text could not be saved", ex);
 					} finally { 
-						HideSaveDialog();
+						if (!keepOpen)
+							HideSaveDialog();
 					}
 				};
 
