@@ -29,6 +29,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
         TextPage Parent { get; }
         List<int> _selIndexes;
+        bool _starredShown;
 
         public SearchPage(TextPage parent)
             : base(true)
@@ -191,6 +192,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
         void Search(bool findStarredSents = false)
         {
+            _starredShown = findStarredSents;
             if (findStarredSents)
             {
                 _selIndexes = Annotation.GetStarredSents();
@@ -233,7 +235,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
             try
             {
                 var title = "";
-                if (string.IsNullOrEmpty(txtSearch.Text))
+                if (_starredShown || string.IsNullOrEmpty(txtSearch.Text))
                 {
                     title += "Favorites";
                 }
@@ -251,6 +253,8 @@ namespace TorlaDex.UI.TextPageAndHelpers
             catch (Exception ex)
             {
                 Logger.LogException(ex, Logger.LogType.Error, "BtnNewText_Clicked");
+                BusyIndicator.Hide();
+                await DisplayAlert("Error", "The results could not be opened as new text.", "OK");
             }
         }
 
