@@ -65,6 +65,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
             };
 
             Grid grid = CustomControls.PELMETRAGrid.GetColumnsGrid(new GridLength[] { GridLength.Star, GridLength.Auto });
+            chkStarredAfter.Checked -= ChkLearnedAfter_Checked;
             chkStarredAfter.Checked += ChkLearnedAfter_Checked;
             grid.AddChild(chkStarredAfter);
             grid.AddChild(dpFrom, 1);
@@ -103,6 +104,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
             rootStack.Children.Add(lvVocab);
             rootStack.Children.Add(exportStack);
             rootStack.Margin = DEFAULT_PAGE_MARGIN;
+            gMain.Children.Clear();
             gMain.AddChild(rootStack);
             Content = gMain;
         }
@@ -189,13 +191,24 @@ namespace TorlaDex.UI.TextPageAndHelpers
                 Model.SavedText st = new Model.SavedText(name, 0, Model.DSTextType.DSText, true);
                 st.NoSplit = true;
                 string txt = string.Join("\n",sentences);
-                await st.Save(txt);
+                try
+                {
+                    await st.Save(txt);
+                }
+                catch
+                {
+                    BusyIndicator.Hide();
+                    throw;
+                }
                 Annotation.SavedText = st;
                 BusyIndicator.Hide();
                 await Navigation.PushAsync(new TextPage());
             }
             else
+            {
+                BusyIndicator.Hide();
                 await DisplayAlert("Error", "Sorry, we couldn't find sample sentences for any of your starred words", "OK");
+            }
             
         }
         List<Model.DictEntry> GetVocabList()
