@@ -8,6 +8,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
     public class TextInfoPage : PELMETRAContentPage
     {
         Model.Annotator.TextInfo info;
+        bool initStarted;
         Grid gInfo = CustomControls.PELMETRAGrid.GetColumnsGrid(new GridLength[] { GridLength.Auto, GridLength.Star });
 
         public TextInfoPage() : base(true)
@@ -20,6 +21,8 @@ namespace TorlaDex.UI.TextPageAndHelpers
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+            if (initStarted) return;
+            initStarted = true;
             Globals.StartDelayed(async () => { await Init(); }, 500);
         }
 
@@ -59,7 +62,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                     AddLine($"{info.UniqueCharCnt - info.UniqueKnownCharCnt}/{(100 - info.KnownCharsPercent).ToString("#0")}%", "unknown characters");
                     AddLine(info.DifficultyText + "\r\n" + info.Difficulty.ToString("#0.0") + "/10", "Difficulty rating\n\r(based on the word frequency)");
                     await info.LoadHskLevels(allAnnWords);
-                    Func<int, string> f = (int i) => { return "/" + ((double)info.HSKWordsCnt[i] / allAnnWords.Count * 100).ToString("#0") + "%"; };
+                    Func<int, string> f = (int i) => { return "/" + ((double)info.HSKWordsCnt[i] / Math.Max(1, allAnnWords.Count) * 100).ToString("#0") + "%"; };
                     for (int i = 1; i <= 6; i++)
                     {
                         AddLine(info.HSKWordsCnt[i] + f(i), $"Words in HSK{i}");
