@@ -752,6 +752,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 			var save = new PELMETRAMenuItem("save", "Save Text", async () =>
 			{
 				Audio.StopPlaying(false, vToolbar);
+				vSaveText.TextSaved -= Stv_TextSaved;
 				vSaveText.TextSaved += Stv_TextSaved;
 				await vSaveText.ShowSaveDialog(this, alMain);
 			}, "");
