@@ -676,7 +676,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
 		public void SwitchToSentenceMode()
 		{
-			SwitchToMode(PageModes.AutoPlay);
+			SwitchToMode(PageModes.Sentence);
 		}
 	}
 }
