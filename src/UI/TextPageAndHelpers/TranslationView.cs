@@ -552,7 +552,10 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
                             var trans2 = await Translation.Translate(Annotation.Sentences[sentIdx], "en");
 
-                            Annotation.SentenceTranslationsEn[sentIdx] = trans2;
+                            if (Annotation.SentenceTranslationsEn.Length > sentIdx)
+                            {
+                                Annotation.SentenceTranslationsEn[sentIdx] = trans2;
+                            }
                         }
                     }
 
@@ -594,7 +597,8 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
             if (Settings.TransType != TransTypes.SysLang)
             {
-                if (!string.IsNullOrEmpty(Annotation.SentenceTranslationsEn[sentIdx]))
+                if (Annotation.SentenceTranslationsEn.Length > sentIdx &&
+                    !string.IsNullOrEmpty(Annotation.SentenceTranslationsEn[sentIdx]))
                 {
                     lblTrans.FormattedText.Spans.Add(new Span()
                     {
