@@ -14,6 +14,7 @@ namespace TorlaDex.UI.VocabListAndHelpers
 
             //Move column to left
             g.Children.Remove(vKnown);
+            g.Children.Remove(vStar);
             vStar.Margin = new Thickness(4, 0, 0, 0);
             g.Children.Add(vStar, 0, 0);
         }
