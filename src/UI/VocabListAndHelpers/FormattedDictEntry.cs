@@ -114,7 +114,7 @@ namespace TorlaDex.UI.VocabListAndHelpers
                 }
 
                 Hsk = de.Hsk > 0 ? de.Hsk.ToString() : "/";
-                Freq = de.FrequencyRating < 0 ? "?" : de.FrequencyRating.ToString();
+                Freq = de.FrequencyRating <= 0 ? "?" : de.FrequencyRating.ToString();
                 Definition = de.Definition;
                 KeyTrad = de.IsExtendedEntry ? de.GrammarPointName : de.KeyTrad;
                 KeySimpl = de.IsExtendedEntry ? de.GrammarPointName : de.KeySimpl;
