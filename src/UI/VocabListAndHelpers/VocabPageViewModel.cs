@@ -268,6 +268,7 @@ namespace TorlaDex.UI.VocabListAndHelpers
             List<string> existingEntries = new List<string>();
             
             int progress = 0;
+            var searchSentence = sentence == null;
             foreach (var word in vocabList)
             {
                 try
@@ -278,9 +279,10 @@ namespace TorlaDex.UI.VocabListAndHelpers
 
                     if (existingEntries.Contains(showExtendedEntries ? word.Key : word.OriginalKey)) continue;
                     
-                    if (sentence == null) // search for the sentence that contains this word
+                    if (searchSentence) // search for the sentence that contains this word
                     {
-                        for (int i = 0; i < Annotation.AnnSentences.Length; i++)
+                        sentence = null;
+                        for (int i = 0; i < Annotation.AnnSentences.Length && sentence == null; i++)
                         {
                             if (Annotation.AnnSentences[i] == null) continue; // not annotated yet: not on a shown page
                             foreach (var dictEntry in Annotation.AnnSentences[i])
