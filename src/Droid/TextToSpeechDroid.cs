@@ -138,7 +138,7 @@ namespace TorlaDex.Droid {
                 PELMETRAAlert.ShowAlert("Install Google TTS", "You need to install Google text-to-speech for this to work. Please make sure you're connected to the internet.",
                     () => {
                         var uri = Android.Net.Uri.Parse("market://details?id=com.google.android.tts");
-                        MainActivity.TheInstance.ApplicationContext.StartActivity(new Android.Content.Intent(Android.Content.Intent.ActionView, uri));
+                        MainActivity.TheInstance.StartActivity(new Android.Content.Intent(Android.Content.Intent.ActionView, uri));
                     },
                     () => {
                         Toast.MakeText(MainActivity.TheInstance.ApplicationContext, "Audio won't work until you install this", ToastLength.Long).Show();
