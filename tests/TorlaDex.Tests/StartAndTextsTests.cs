@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using TorlaDex.AndroidHost;
@@ -157,10 +159,11 @@ namespace TorlaDex.Tests
 			}
 		}
 
-		/// <summary>"Read text from clipboard" opens the text on the reading page in its sentences; without Chinese it stays on My Texts.</summary>
+		/// <summary>"Read text from clipboard" opens the text on the reading page in its sentences; without Chinese it stays on My Texts; a web address opens the page's text.</summary>
 		[Fact]
 		public void ClipboardTextOpensInSentences()
 		{
+			var server = new HttpListener();
 			try {
 				ClipboardServiceHost.Text = "Meeting at 10:30, bring the slides.";
 				app.Run(async () => Tap(await MyTexts(), "Read text from clipboard"));
@@ -169,7 +172,23 @@ namespace TorlaDex.Tests
 				app.Run(async () => Tap(await MyTexts(), "Read text from clipboard"));
 				app.Run(async () => Assert.Equal("Clipboard text", (await Reading()).Title));
 				Assert.Equal(new[] { "你好！", "我是中国人。", "我家在北京。", "今天天气很好。" }, Annotation.Sentences);
+				Close();
+
+				var port = new TcpListener(IPAddress.Loopback, 0);
+				port.Start();
+				ClipboardServiceHost.Text = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+				port.Stop();
+				server.Prefixes.Add(ClipboardServiceHost.Text);
+				server.Start();
+				_ = server.GetContextAsync().ContinueWith(c => {
+					c.Result.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<html><body><p>我是学生。</p></body></html>"));
+					c.Result.Response.Close();
+				});
+				app.Run(async () => Tap(await MyTexts(), "Read text from clipboard"));
+				app.Run(async () => await Reading());
+				Assert.Equal(new[] { "我是学生。" }, Annotation.Sentences);
 			} finally {
+				server.Close();
 				Close();
 			}
 		}
