@@ -146,6 +146,7 @@ namespace TorlaDex.Tests
 			var output = new StringWriter();
 			Settings.AudioSpeeds speed = Settings.GetAudioSpeed(1);
 			PageModes mode = Settings.PageMode;
+			(bool newAudio, bool askAudio, var answer) = (Settings.UseNewAudioMethod, Settings.AskAboutAudioNewMethod, app.AnswerAlert);
 			TextPage page = null;
 			try {
 				Console.SetOut(output);
@@ -185,9 +186,16 @@ namespace TorlaDex.Tests
 					await Annotation.SavedText.Save();
 				});
 				Assert.DoesNotContain("speak:", output.ToString());
+
+				int ends = 0; // "No" to the new speech: the old one plays, and play ends once
+				Settings.AskAboutAudioNewMethod = true;
+				app.AnswerAlert = alert => alert.Message != "Did you hear the spoken audio?";
+				app.Run(async () => { await Audio.PlayText("我是学生。", () => ends++, page); await Task.Delay(1000); });
+				Assert.Equal(1, ends);
 			} finally {
 				Console.SetOut(console);
 				Settings.SetAudioSpeed(1, speed);
+				(Settings.UseNewAudioMethod, Settings.AskAboutAudioNewMethod, app.AnswerAlert) = (newAudio, askAudio, answer);
 				Settings.PageMode = mode;
 				Close();
 			}
