@@ -311,7 +311,7 @@ namespace TorlaDex.UI
 				}
 				string text = "";
 				string title = Path.GetFileNameWithoutExtension(fileName);
-				string ext = Path.GetExtension(fileName);
+				string ext = Path.GetExtension(fileName).ToLowerInvariant();
 				if (ext == ".epub")
 				{
 					var chapters = E2KEPubReader.ReadChapters(fileName, fileData);// fileData is necessary on Android
