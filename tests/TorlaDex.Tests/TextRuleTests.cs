@@ -25,8 +25,9 @@ namespace TorlaDex.Tests
 
 		/// <summary>
 		/// A text of one's own (clipboard, file) is split into sentences and each is cut into the
-		/// longest dictionary words, with their pinyin; 得, 地 and 为 take their tone from the
-		/// words around them; traditional characters are read as simplified in simplified mode.
+		/// longest dictionary words, with their pinyin; 得, 地, 为 and 只 take their tone from the
+		/// words around them in their own sentence; traditional characters are read as simplified in
+		/// simplified mode.
 		/// </summary>
 		[Theory]
 		[InlineData("你好！我是中国人，我家在北京。", "你好 ！ | 我 是 中国人 ， 我 家 在 北京 。", "ni3hao3 ！ | wo3 shi4 zhong1guo2ren2 ， wo3 jia1 zai4 bei3jing1 。")]
@@ -35,6 +36,8 @@ namespace TorlaDex.Tests
 		[InlineData("我在地上。", "我 在 地 上 。", "wo3 zai4 di4 shang4 。")]
 		[InlineData("你为什么不去？", "你 为 什么 不 去 ？", "ni3 wei4 shen2me5 bu4 qu4 ？")]
 		[InlineData("我是學生。", "我 是 学生 。", "wo3 shi4 xue2sheng5 。")]
+		[InlineData("他只买了一只狗。", "他 只 买了 一 只 狗 。", "ta1 zhi3 mai3le5 yi1 zhi1 gou3 。")]
+		[InlineData("他变了,我为你高兴。", "他 变了 , 我 为 你 高兴 。", "ta1 bian4le5 , wo3 wei4 ni3 gao1xing4 。")]
 		public void OwnTextIsSegmentedWithPinyin(string text, string words, string pinyin)
 		{
 			app.Run(async () => {
