@@ -208,7 +208,7 @@ namespace TorlaDex.Tests
 			return opened;
 		}
 
-		/// <summary>A GBK .txt is decoded; an .epub offers its chapters, the second premium only; a long text comes in parts.</summary>
+		/// <summary>A GBK .txt is decoded, an .HTML read as text; an .epub offers its chapters, the second premium only; a long text comes in parts.</summary>
 		[Fact]
 		public void FilesOpenAsTextsChaptersAndParts()
 		{
@@ -218,6 +218,9 @@ namespace TorlaDex.Tests
 				var page = OpenFile("故事.txt", CodePagesEncodingProvider.Instance.GetEncoding("gbk").GetBytes("我每天早上六点起床。这件衣服太贵了。"));
 				Assert.Equal("故事", page.Title);
 				Assert.Equal(new[] { "我每天早上六点起床。", "这件衣服太贵了。" }, Annotation.Sentences);
+				Close();
+				Assert.Equal("页", OpenFile("页.HTML", Encoding.UTF8.GetBytes("<html><body><p>我是学生。</p></body></html>")).Title);
+				Assert.Equal(new[] { "我是学生。" }, Annotation.Sentences);
 				Close();
 
 				var epub = new MemoryStream();
