@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using TorlaDex.Model;
 using TorlaDex.UI.Flashcards;
 using TorlaDex.UI.Flashcards.Config;
@@ -50,6 +52,29 @@ namespace TorlaDex.Tests
 				Assert.False(await KnownWordsList.DefInst.IsInListAsync("朋友"));
 				Assert.Equal(new[] { "朋友" }, stats.WordsSetUnknown);
 				Assert.Equal(card.CorrectAnswersCount, (await FCItem.GetList()).Single(n => n.KeyTrad == "朋友").CorrectAnswersCount);
+			});
+		}
+
+		/// <summary>
+		/// A text's new character counts as already in the review list only when that character's
+		/// card is there, not when any other card of its group is.
+		/// </summary>
+		[Fact]
+		public void TextDeckLooksForTheSameCardInTheReviewList()
+		{
+			app.Run(async () => {
+				try {
+					await FCItem.CreateTable();
+					await new ReviewFlashcardItemsCollection().Save(new FCItem('朋', FlashcardGroups.Hanzi, 1));
+					var text = (await SavedText.GetList()).First(t => t.Title == "HSK 1 Sentences");
+					await Annotation.AnnotateText(true, false, text, true);
+					var deck = new TextFlashcardItemsCollection(text);
+					var inReview = typeof(TextFlashcardItemsCollection).GetMethod("ItemIsInReviewList", BindingFlags.NonPublic | BindingFlags.Instance);
+					Assert.True(await (Task<bool>)inReview.Invoke(deck, new object[] { new FCItem('朋', FlashcardGroups.Hanzi, 0, text.ID) }));
+					Assert.False(await (Task<bool>)inReview.Invoke(deck, new object[] { new FCItem('友', FlashcardGroups.Hanzi, 0, text.ID) }));
+				} finally {
+					await FCItem.DeleteAll();
+				}
 			});
 		}
 
