@@ -194,7 +194,7 @@ namespace TorlaDex.UI.Exercises
       if (Licensing.CanDoExercises)
       {
         InitMenu();
-        if (vExercises.ExercisesToDo.Count == 0)
+        if (vExercises.ExercisesToDo == null || vExercises.ExercisesToDo.Count == 0)
           vExercises.Init(selectionShown);
 
         exercisesStarted = true;
