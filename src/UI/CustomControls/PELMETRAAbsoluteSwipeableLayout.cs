@@ -15,7 +15,7 @@ namespace TorlaDex.UI.CustomControls
         public Action OnTap { get; set; }
         public void AddFillingChild(View v)
         {
-            Children.Add(v, new Rectangle(new Point(0, 0), new Size(Width, Height)), AbsoluteLayoutFlags.None);
+            Children.Add(v, new Rectangle(new Point(0, 0), new Size(1, 1)), AbsoluteLayoutFlags.All);
         }
 
         public void SetTapRecognizer(Action onClick)
