@@ -107,6 +107,10 @@ namespace TorlaDex.Tests
 					});
 				Assert.DoesNotContain($" {known} {known} ", $" {string.Join(" ", next.Values)} ");
 
+				int shown = CardNumber(page);
+				app.Run(() => { page.SendDisappearing(); page.SendAppearing(); return Task.CompletedTask; }); // to Settings or Feedback and back
+				Assert.Equal(shown, CardNumber(page));
+
 				string blocked = null;
 				app.Run(async () => {
 					blocked = CardKey(page);
@@ -143,6 +147,8 @@ namespace TorlaDex.Tests
 					Assert.NotNull(LabelOf(page, "Correct!"));
 					((IButtonController)ButtonOf(page, b => b.Text == "Continue")).SendClicked();
 					await WaitFor(() => page.Title.StartsWith("2/2") ? page : null);
+					Assert.StartsWith("2/2", page.Title);
+					page.SendDisappearing(); page.SendAppearing(); // to Settings or Feedback and back
 					Assert.StartsWith("2/2", page.Title);
 				});
 			} finally {
