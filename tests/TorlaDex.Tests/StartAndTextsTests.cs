@@ -119,6 +119,26 @@ namespace TorlaDex.Tests
 			}
 		}
 
+		/// <summary>Set-up with an HSK level picked, then traditional characters with the slider left at 0: Continue leads on to the tutorial.</summary>
+		[Fact]
+		public void SetupForTraditionalAfterAnHSKLevel()
+		{
+			var saved = (Settings.VocabOptions, Settings.AudioSpeed1, Settings.HanziFontSize, Settings.PinyinFontSize, Settings.Traditional, Settings.ShowSimplAndTradInDictionary);
+			try {
+				app.Run(async () => {
+					await Navigation.PushAsync(new SetupPage(true));
+					var setup = await OnTop<SetupPage>();
+					Shown(setup).OfType<Picker>().ElementAt(1).SelectedIndex = 1;
+					Shown(setup).OfType<Picker>().First().SelectedIndex = 1;
+					Tap(setup, "Continue");
+				});
+				Assert.IsType<TutorialPage>(Top);
+			} finally {
+				(Settings.VocabOptions, Settings.AudioSpeed1, Settings.HanziFontSize, Settings.PinyinFontSize, Settings.Traditional, Settings.ShowSimplAndTradInDictionary) = saved;
+				Close();
+			}
+		}
+
 		/// <summary>A text opens, moves on, shows its progress, reopens there; the trash deletes it. The Texts tab follows its setting.</summary>
 		[Fact]
 		public void MyTextsResumeAndDelete()
