@@ -147,7 +147,7 @@ namespace TorlaDex.Tests
 			}
 		}
 
-		/// <summary>A feed added in the settings joins the feeds; "Restore defaults" puts back the app's own list.</summary>
+		/// <summary>A feed added in the settings joins the feeds; "Restore defaults" puts back the app's own list; after a removal the next feed opens.</summary>
 		[Fact]
 		public void FeedsAreAddedAndRestoredFromTheSettings()
 		{
@@ -163,6 +163,14 @@ namespace TorlaDex.Tests
 				await Navigation.PopAsync();
 				Tap(settings, "Restore defaults");
 				Assert.Equal(Settings.DefaultFeeds.Select(n => n.URL), Settings.Feeds.Select(n => n.URL));
+				Settings.Feeds = new List<FeedInfo> { new FeedInfo("http://127.0.0.1:1/a.xml", "A"), new FeedInfo("http://127.0.0.1:1/b.xml", "B") };
+				settings.SendDisappearing();
+				settings.SendAppearing();
+				CustomCellFeedConfig.OnRemove(settings.Entries[0]); // the feed after a removed one opens
+				All(settings).OfType<ListView>().Single().NotifyRowTapped(0, null);
+				await Until(() => Navigation.NavigationStack.Last() is EditFeedPage);
+				Assert.Equal("B", All(Navigation.NavigationStack.Last()).OfType<Entry>().ElementAt(1).Text);
+				await Navigation.PopAsync();
 				Settings.Feeds = new List<FeedInfo>();
 			});
 		}
