@@ -147,6 +147,15 @@ namespace TorlaDex.Tests
 			}
 		}
 
+		/// <summary>A feed whose first item dates itself with a zone name keeps that item and the ones after it.</summary>
+		[Fact]
+		public void FeedItemsAfterADateWithAZoneName()
+		{
+			string file = Path.Combine(app.DataDir, "zone.xml");
+			File.WriteAllText(file, Feed.Replace("08:00:00 GMT</pubDate><description>&lt;p&gt;", "08:00:00 EST</pubDate><description>&lt;p&gt;"));
+			app.Run(async () => Assert.Equal(3, (await FeedService.GetFeedItems(new FeedInfo(new Uri(file).AbsoluteUri, "Zone"))).Count));
+		}
+
 		/// <summary>A feed added in the settings joins the feeds; "Restore defaults" puts back the app's own list; after a removal the next feed opens.</summary>
 		[Fact]
 		public void FeedsAreAddedAndRestoredFromTheSettings()
