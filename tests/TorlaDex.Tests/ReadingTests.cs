@@ -140,6 +140,12 @@ namespace TorlaDex.Tests
 
 				app.Run(async () => Menu(page, "Copy Sentence"));
 				Assert.Equal("我是学生。", DependencyService.Get<IClipboardService>().GetClipboard());
+
+				app.Run(async () => Tap(Picture(page, "forward.png")));
+				app.Run(async () => Tap(Picture(page, "notstarred.png")));
+				Assert.Equal(new List<int> { 0, 1 }, Annotation.GetStarredSents());
+				app.Run(async () => Tap(Shown(page).OfType<Button>().First(b => b.Text == "Word")));
+				Assert.Contains("HSK Level: 1 Frequency: 98/100\r\nyou", Screen(page));
 			} finally {
 				app.Run(async () => {
 					await KnownWordsList.DefInst.DeleteAll();
