@@ -235,6 +235,7 @@ namespace TorlaDex.Tests
 				});
 				Assert.Equal(new[] { "下雨", "商店", "水果", "饭馆" }, Words());
 				Assert.Equal(new[] { "一边A一边B", "一A好就B" }, TorlaDex.Model.Annotator.GrammarPatterns.GetGrammarPoints("他一边吃饭一边看书，一做好作业就去玩。", new List<MiniDictEntry>()).Select(g => g.Key));
+				Assert.Contains("下雨", ((IEnumerable<FormattedDictEntry>)All(vocab).OfType<ListView>().First().ItemsSource).First(e => e.DictEntry.KeyTS == "下雨").Sentence);
 
 				Settings.VocabOptions.IncludeNotInHSK = true;
 				app.Run(async () => {
