@@ -33,6 +33,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 				var st = new StackLayout() { BackgroundColor = Color.Black, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Start };
 
 				
+				this.Children.Clear();
 				this.AddChild(st);
 
 				var ent = new Entry{ };
