@@ -48,6 +48,7 @@ namespace TorlaDex.Tests
 				MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => alert.SetResult(AnswerAlert(alert)));
 				App = new App();
 				App.SendStart();
+				Settings.ShowRateReminder = false; // else every 20th opened text asks to rate the app, and a Yes opens a page
 				return Task.CompletedTask;
 			});
 			Run(async () => {
