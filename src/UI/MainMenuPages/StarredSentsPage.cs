@@ -104,8 +104,8 @@ namespace TorlaDex.UI.MainMenuPages
         private async Task<List<string>> GetSentenceList()
         {
             List<string> sents = new List<string>();
-            List<StarredSent> orders = await StarredSentsList.DefInst.LoadList();
-            foreach (StarredSent ss in orders)
+            List<StarredSent> starredSents = await StarredSentsList.DefInst.LoadList();
+            foreach (StarredSent ss in starredSents)
             {
                 if (ss.LearnedAt >= dpFrom.Date)
                 {
@@ -122,17 +122,17 @@ namespace TorlaDex.UI.MainMenuPages
         private async void RemoveEntry(string key)
         {
             string[] part = key.Split('\n');
-            string pz = part[0];
-            pz = pz.Replace("\r", "");
+            string sentence = part[0];
+            sentence = sentence.Replace("\r", "");
 
-            if (StarredSentsList.DefInst.IsInListSync(pz))
+            if (StarredSentsList.DefInst.IsInListSync(sentence))
             {
-                await StarredSentsList.DefInst.Delete(pz);
+                await StarredSentsList.DefInst.Delete(sentence);
             }
             else
             {
-                StarredSent sls = new StarredSent(pz, key);
-                await sls.AddToList();
+                StarredSent starredSent = new StarredSent(sentence, key);
+                await starredSent.AddToList();
             }
         }
 
@@ -168,14 +168,14 @@ namespace TorlaDex.UI.MainMenuPages
 
         public async Task ShowList()
         {
-            List<StarredSent> orders = await StarredSentsList.DefInst.LoadList();
+            List<StarredSent> starredSents = await StarredSentsList.DefInst.LoadList();
 
-            IOrderedEnumerable<StarredSent> novel = (from c in orders
+            IOrderedEnumerable<StarredSent> shown = (from c in starredSents
                                                      where c.LearnedAt >= dpFrom.Date
                                                      orderby c.LearnedAt descending
                                                      select c) as IOrderedEnumerable<StarredSent>;
 
-            Entries = new ObservableCollection<StarredSent>(novel);
+            Entries = new ObservableCollection<StarredSent>(shown);
             lvVocab.ItemsSource = Entries;
 
             lblNoKnownSents.IsVisible = Entries.Count == 0;
