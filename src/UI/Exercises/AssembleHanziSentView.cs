@@ -31,9 +31,9 @@ namespace TorlaDex.UI.Exercises
 
             int entryCnt = Annotation.AnnSentences[sentIdx].Where((n) => n.IsHanziEntry).Count();
 
-            var lastHziEntry = Annotation.AnnSentences[sentIdx].Where((n) => n.IsHanziEntry).FirstOrDefault();
+            var firstHanziEntry = Annotation.AnnSentences[sentIdx].Where((n) => n.IsHanziEntry).FirstOrDefault();
             
-            if (lastHziEntry == null || entryCnt < 2 && lastHziEntry?.Key.Length < 2)
+            if (firstHanziEntry == null || entryCnt < 2 && firstHanziEntry?.Key.Length < 2)
             {
                 CanDo = false;
                 return;

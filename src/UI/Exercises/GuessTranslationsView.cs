@@ -132,29 +132,29 @@ namespace TorlaDex.UI.Exercises
                     btnRes.PELMETRAClicked += BtnCh_PELMETRAClicked;
                 }                
 
-                string event1 = "";
-                string event2 = "sentence";
+                string answerKind = "";
+                string questionKind = "sentence";
                 switch (MatchType)
                 {
                     case GuessType.HanziSentToPinyin:
-                        event1 = "Pinyin";
+                        answerKind = "Pinyin";
                         break;
                     case GuessType.PinyinToHanzi:
-                        event1 = "sentence";
-                        event2 = "Pinyin";
+                        answerKind = "sentence";
+                        questionKind = "Pinyin";
                         break;
                     case GuessType.HanziSentToTrans:
-                        event1 = "translation";
+                        answerKind = "translation";
                         break;
                     case GuessType.TransToHanziSent:
-                        event1 = "sentence";
-                        event2 = "translation";
+                        answerKind = "sentence";
+                        questionKind = "translation";
                         break;
                     case GuessType.TransToPinyin:
-                        event1 = "Pinyin";
+                        answerKind = "Pinyin";
                         break;
                 }
-                var s = "Which " + event1 + " matches this " + event2 + "?";
+                var s = "Which " + answerKind + " matches this " + questionKind + "?";
                 cc.AddChild(new PELMETRALabel(s) { CentralHorizontalAlignment = true });
 
                 if (MatchType == GuessType.HanziSentToPinyin || MatchType == GuessType.HanziSentToTrans)
