@@ -120,19 +120,19 @@ namespace TorlaDex.Model
                 string x = GetNewCharAnalysis(key);
                 if (string.IsNullOrEmpty(x))
                     return Array.Empty<CharAnalysisEntry>();
-                List<string> entry_sublist = x.Split('\t').ToList();
+                List<string> fields = x.Split('\t').ToList();
                 // More than four tab fields means the entry holds two decompositions, read from
                 // fields 1–2 and 3–4.
-                int fakeLoops = (entry_sublist.Count > 4) ? 2 : 1;
+                int decompositionCount = (fields.Count > 4) ? 2 : 1;
                 var ret = new List<CharAnalysisEntry>();
-                for (int i = 0; i < fakeLoops; i++)
+                for (int i = 0; i < decompositionCount; i++)
                 {
                     CharAnalysisEntry newEntry = new CharAnalysisEntry();
                     newEntry.Key = key.ToCharArray()[0];
-                    newEntry.Components = entry_sublist[i * 2 + 1].ToCharArray();
+                    newEntry.Components = fields[i * 2 + 1].ToCharArray();
                     // Names are space-separated, so multi-word names are stored with underscores
                     // and restored to spaces further down.
-                    newEntry.Names = entry_sublist[i * 2 + 2].Split(' ').ToArray();
+                    newEntry.Names = fields[i * 2 + 2].Split(' ').ToArray();
                     newEntry.PhoneticPinyin = new string[newEntry.Names.Length];
                     for (int j = 0; j < newEntry.Names.Length; j++)
                     {

@@ -137,8 +137,8 @@ namespace TorlaDex.UI
             {
                 try
                 {
-                    var itemTupple = e.Item as SavedTextViewModel;
-                    parent.NavigateToTextPage(itemTupple.SavedText); 
+                    var vm = e.Item as SavedTextViewModel;
+                    parent.NavigateToTextPage(vm.SavedText); 
 
                 }
                 catch (Exception ex)

@@ -103,8 +103,8 @@ namespace TorlaDex.UI.VocabListAndHelpers
                         lblDef.FormattedText.Spans.RemoveAt(i);
                     }
 
-                    var ik = lblDef.FormattedText.Spans.Count - 1;
-                    lblDef.FormattedText.Spans[ik].Text = lblDef.FormattedText.Spans[ik].Text.Replace("▲", "▼");
+                    var lastSpan = lblDef.FormattedText.Spans.Count - 1;
+                    lblDef.FormattedText.Spans[lastSpan].Text = lblDef.FormattedText.Spans[lastSpan].Text.Replace("▲", "▼");
                     expanded = false;
                     return;
                 }
@@ -114,8 +114,8 @@ namespace TorlaDex.UI.VocabListAndHelpers
                     vKnown.VerticalOptions = LayoutOptions.Start;
 
                     expanded = true;
-                    var iii = lblDef.FormattedText.Spans.Count - 1;
-                    lblDef.FormattedText.Spans[iii].Text = lblDef.FormattedText.Spans[iii].Text.Replace("▼", "▲");
+                    var lastSpan = lblDef.FormattedText.Spans.Count - 1;
+                    lblDef.FormattedText.Spans[lastSpan].Text = lblDef.FormattedText.Spans[lastSpan].Text.Replace("▼", "▲");
                 }
 
 
