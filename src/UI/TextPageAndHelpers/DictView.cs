@@ -345,9 +345,9 @@ namespace TorlaDex.UI.TextPageAndHelpers
             gMain.AddChildInRow(lblSent, 2);
             ShowSentence();
 
-            PELMETRAStarIcon vStar = new PELMETRAStarIcon(false, async (starred, sent, foo, sentFull) => 
+            PELMETRAStarIcon vStar = new PELMETRAStarIcon(false, async (starred, keyTrad, keySimpl, sentFull) => 
             {
-                StarredSent starredSent = new StarredSent(sent, sentFull);
+                StarredSent starredSent = new StarredSent(keyTrad, sentFull);
                 await starredSent.ListToggle();
             });
             gMain.AddChild(vStar, gMain.ColumnDefinitions.Count - 1, 0);

@@ -370,7 +370,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
         private async Task<PELMETRAStarIcon> GetSentStarrer()
         {
-            Func<bool, string, string, string, Task> onTapped = async (bool starred, string key, string foo, string sent) =>
+            Func<bool, string, string, string, Task> onTapped = async (bool starred, string key, string keySimpl, string sent) =>
             {
                 key = Annotation.Sentences[SentenceIdx].ReplaceAll("\r\n", "");
 
