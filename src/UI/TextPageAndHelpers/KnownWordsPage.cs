@@ -148,12 +148,12 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
         List<DictEntry> GetVocabList() => (from n in vm.Entries select n.DictEntry).ToList();
 
-        public void ResetList(bool test = false)
+        public void ResetList(bool quiet = false)
         {
             try
             {                
-                test = false;
-                if (!test)
+                quiet = false;
+                if (!quiet)
                 {
                     BusyIndicator.Show("Loading known words list...");
                 }
@@ -182,7 +182,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                         lblEmpty.IsVisible = vm.Entries.Count == 0;
 
                         lvVocab.ItemsSource = vm.Entries;
-                        if (!test)
+                        if (!quiet)
                         {
                             BusyIndicator.Hide();
                         }

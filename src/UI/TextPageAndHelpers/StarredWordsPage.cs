@@ -216,11 +216,11 @@ namespace TorlaDex.UI.TextPageAndHelpers
             return vm.Entries.Select(n => n.DictEntry).ToList();
         }
 
-        public void ResetList(bool test = false)
+        public void ResetList(bool quiet = false)
         {
             try
             {
-                if (!test)
+                if (!quiet)
                 {
                     BusyIndicator.Show("Loading starred words list...");
                 }
@@ -243,7 +243,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                         lblEmpty.IsVisible = vm.Entries.Count == 0;
 
                         lvVocab.ItemsSource = vm.Entries;
-                        if (!test) BusyIndicator.Hide();
+                        if (!quiet) BusyIndicator.Hide();
                     }
                     catch (Exception ex)
                     {
