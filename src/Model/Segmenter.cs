@@ -25,21 +25,21 @@ namespace TorlaDex.Model
             Queue<int> dediTone = GetDeDiList(words);
             if (words[index].Key == "只" & !Settings.Traditional)
             {
-                string dd = zhiTone.ElementAt(words.Take(index).Count(w => w.Key == "只")).ToString();
-                words[index].Tones = dd;
+                string tone = zhiTone.ElementAt(words.Take(index).Count(w => w.Key == "只")).ToString();
+                words[index].Tones = tone;
                 words[index].Pinyin = "zhi";
             }
             else if (words[index].Key == "为")
             {
-                string dd = weiTone.ElementAt(words.Take(index).Count(w => w.Key == "为")).ToString();
-                words[index].Tones = dd;
+                string tone = weiTone.ElementAt(words.Take(index).Count(w => w.Key == "为")).ToString();
+                words[index].Tones = tone;
                 words[index].Pinyin = "wei";
             }
             else if (words[index].Key == "得")
             {
-                string dd = deiTone.Dequeue().ToString();
-                words[index].Tones = dd;
-                switch (dd)
+                string tone = deiTone.Dequeue().ToString();
+                words[index].Tones = tone;
+                switch (tone)
                 {
                     case "2":
                         words[index].Pinyin = "de";
@@ -54,9 +54,9 @@ namespace TorlaDex.Model
             }
             else if (words[index].Key == "地")
             {
-                string dd = dediTone.Dequeue().ToString();
-                words[index].Tones = dd;
-                switch (dd)
+                string tone = dediTone.Dequeue().ToString();
+                words[index].Tones = tone;
+                switch (tone)
                 {
                     case "4":
                         words[index].Pinyin = "di";
