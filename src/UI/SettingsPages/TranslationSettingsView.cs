@@ -116,9 +116,9 @@ namespace TorlaDex.UI.SettingsPages
             {
                 if (pDict.SelectedIndex > 0)
                 {
-                    bool yes2buy = await ParentPage.DisplayAlert("Download required",
+                    bool download = await ParentPage.DisplayAlert("Download required",
             "This dictionary is not installed yet - a download of ~40mb is required. Download now?", "Download", "Cancel");
-                    if (yes2buy)
+                    if (download)
                     {
                         ParentPage.BusyIndicator.Show("Downloading...");
                         FileCEDict fC = new FileCEDict();
