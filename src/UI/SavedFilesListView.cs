@@ -155,7 +155,7 @@ namespace TorlaDex.UI
 
         public async Task Load(bool stories)
         {
-            var list = (await SavedText.GetList()).ToList();
+            var list = await SavedText.GetList();
 			var listTemp = 	stories ?	list.Where(n=> n.IsStory): list.Where(n=>n.IsSaved && !n.IsStory);
 			List<SavedTextViewModel> temp = listTemp.Select((n, i) => new SavedTextViewModel(n, i)).ToList();
 
