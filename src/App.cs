@@ -413,8 +413,7 @@ namespace TorlaDex
         }
         public static string ReadFile(string filename)
         {
-            string text = File.ReadAllText(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), filename));
-            return text;
+            return File.ReadAllText(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), filename));
         }
         public static string[] ReadAllLines(string filename)
         {

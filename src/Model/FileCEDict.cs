@@ -221,8 +221,7 @@ namespace TorlaDex.Model
         {
             try
             {
-                var b = await DSDatabase.Database.dbConn.Table<MiniDictEntry>().FirstOrDefaultAsync();
-                return b;
+                return await DSDatabase.Database.dbConn.Table<MiniDictEntry>().FirstOrDefaultAsync();
             }
             catch (Exception e)
             {

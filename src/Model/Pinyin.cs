@@ -46,8 +46,7 @@ namespace TorlaDex.Model
             {
                 var pys = pinyin.Split(' ');
                 pinyinRes = String.Join(" ", pys.Select(s => s.Substring(0, s.Length - 1)));
-                var tones = String.Join("", pys.Select(s => s.Substring(s.Length - 1)));
-                return tones;
+                return String.Join("", pys.Select(s => s.Substring(s.Length - 1)));
             }
             catch (Exception ex)
             {

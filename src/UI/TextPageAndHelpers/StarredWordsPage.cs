@@ -88,8 +88,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
 
             Func<Task<string>> getClipContents = async () =>
             {
-                var export = Model.ExportVocab.GetExportString(GetVocabList(), Model.ExportTypes.Clipboard);
-                return export;
+                return Model.ExportVocab.GetExportString(GetVocabList(), Model.ExportTypes.Clipboard);
             };
             Action txt = async () => { await Model.ExportVocab.Export(GetVocabList(), Model.ExportTypes.Txt, this); };
             Action csv = async () => { await Model.ExportVocab.Export(GetVocabList(), Model.ExportTypes.Csv, this); };

@@ -19,8 +19,7 @@ namespace TorlaDex.UI.VocabListAndHelpers
 
         public static VocabOptions GetDefault()
         {
-            var vo = new VocabOptions() { ByFreq = true, MaxFreq = 90, IncludeUnknownChars = true, IncludeUnknownFreq = true, ByHSK = false, MinHSK=1, SortOrder = SortOrder.Text };
-            return vo;
+            return new VocabOptions() { ByFreq = true, MaxFreq = 90, IncludeUnknownChars = true, IncludeUnknownFreq = true, ByHSK = false, MinHSK=1, SortOrder = SortOrder.Text };
         }
     }
 }
