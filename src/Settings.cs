@@ -762,7 +762,7 @@ namespace TorlaDex
         public static int AudioPlayCnt
         {
             get => Load("AudioPlayCnt", 1);
-            set { Save("AudioPlayCnt", (int)value); }
+            set { Save("AudioPlayCnt", value); }
         }
 
         public static float GetAudioSpeedVal(int idx) =>

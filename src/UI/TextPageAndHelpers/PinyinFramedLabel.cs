@@ -90,7 +90,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
             }
         }
         Label lblPinyin = new Label { };
-        Span TextSpan { get; set; } = new Span { FontSize = (double)Settings.PinyinFontSize };
+        Span TextSpan { get; set; } = new Span { FontSize = Settings.PinyinFontSize };
 
         public void Init(MiniDictEntry annWord, int posInWord, bool forcePinyin = false)
         {
@@ -139,7 +139,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                     }
                 }
                 TextSpan.ForegroundColor = tempColor;
-                this.lblPinyin.FormattedText = new FormattedString() { Spans = { new Span { Text = txt, FontSize = (double)Settings.PinyinFontSize, ForegroundColor = tempColor } } };
+                this.lblPinyin.FormattedText = new FormattedString() { Spans = { new Span { Text = txt, FontSize = Settings.PinyinFontSize, ForegroundColor = tempColor } } };
             } catch (Exception ex)
                 {
                 Logger.LogException(ex,Logger.LogType.Error, "Init");

@@ -549,8 +549,8 @@ namespace TorlaDex.UI.TextPageAndHelpers
 				StopPlaying(true, false);
 				var currCharIdx = Annotation.CurrCharIndex;
                 Globals.InPortraitMode = Orientation == ScreenOrientation.Portrait;
-                var mainHeight = (double)Height;
-				var toolbarHeight = (double)vToolbar.Height;
+                var mainHeight = Height;
+				var toolbarHeight = vToolbar.Height;
 				Settings.PageHeight = alMain.Height;
 				Settings.PageWidth = alMain.Width;
 
