@@ -107,7 +107,7 @@ namespace TorlaDex.Model
         {
             try
             {
-                await DBConn.DeleteAsync(this as object);
+                await DBConn.DeleteAsync(this);
             }
             catch (Exception ex)
             {
@@ -119,7 +119,7 @@ namespace TorlaDex.Model
         {
             foreach (TextInDB tin in await GetList() ?? new List<TextInDB>())
             {
-                await DBConn.DeleteAsync(tin as object);
+                await DBConn.DeleteAsync(tin);
             }
         }
         #endregion

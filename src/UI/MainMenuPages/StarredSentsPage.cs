@@ -173,7 +173,7 @@ namespace TorlaDex.UI.MainMenuPages
             IOrderedEnumerable<StarredSent> shown = (from c in starredSents
                                                      where c.LearnedAt >= dpFrom.Date
                                                      orderby c.LearnedAt descending
-                                                     select c) as IOrderedEnumerable<StarredSent>;
+                                                     select c);
 
             Entries = new ObservableCollection<StarredSent>(shown);
             lvVocab.ItemsSource = Entries;

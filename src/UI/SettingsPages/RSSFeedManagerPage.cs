@@ -34,8 +34,8 @@ namespace TorlaDex.UI.SettingsPages
             public RSSFeed.FeedInfo FeedInfo { get; set; }
             public Color BackgroundColor { get;set; }
 
-            public ImageSource RemoveImage => (ImageSource)"remove.png";
-            public ImageSource EditImage => (ImageSource)"edit.png";
+            public ImageSource RemoveImage => "remove.png";
+            public ImageSource EditImage => "edit.png";
             public FeedInfoViewModel(RSSFeed.FeedInfo feedInfo, int index)
             {
                 FeedInfo = feedInfo;

@@ -161,7 +161,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                 lvVocab.ItemsSource = null;
                 vm.Entries.Clear();
                 
-                Globals.StartDelayed((Action)(async () => 
+                Globals.StartDelayed(async () => 
                 {
                     try
                     {
@@ -192,7 +192,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
                         Logger.LogException(ex, Logger.LogType.Error, "ResetList");
                     }
 
-                }), 400);
+                }, 400);
 
             }
             catch (Exception ex)
