@@ -271,7 +271,7 @@ namespace TorlaDex.Model
                                     }
                                     else
                                     {
-                                        freqF += 62500;
+                                        freqF += DictEntry.MAX_FREQ;
                                     }
                                     segLenF += wordsF[curF].len;
                                     segF += sWordsF[curF];
@@ -288,7 +288,7 @@ namespace TorlaDex.Model
                                     }
                                     else
                                     {
-                                        freqF += 62500;
+                                        freqF += DictEntry.MAX_FREQ;
                                     }
                                     segLenR += wordsR[curR].len;
                                     segR += sWordsR[curR];
