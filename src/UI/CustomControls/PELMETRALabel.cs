@@ -230,7 +230,7 @@ namespace TorlaDex.UI.CustomControls
             // The base size is 50 on large screens and 36 otherwise. The multiplication reads
             // WidthRequest back through the getter, so a large button is 66.5 (radius 33) on a
             // large screen and 47.88 (radius 23) on a small one.
-            RadiusRequest = (Settings.IsLargeScreenTmp) ? 50 : 36;
+            RadiusRequest = StandardHeight;
             if (largeButton)
             {
                 RadiusRequest *= 1.33;

@@ -69,7 +69,7 @@ namespace TorlaDex.UI.Flashcards
         private async Task DrawCenterSide(StackLayout slContent) {
             try
             {
-                PELMETRALabel lblKey = new PELMETRALabel(Key) { FontSize = 70, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+                PELMETRALabel lblKey = new PELMETRALabel(Key) { FontSize = HEADWORD_FONT_SIZE, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 slContent.AddChild(lblKey);
 
                 var lblDef = new PELMETRALabel() { HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center };
@@ -99,13 +99,13 @@ namespace TorlaDex.UI.Flashcards
                 PELMETRALabel lblTopWord = new PELMETRALabel() { VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center, FormattedText = new FormattedString() };
                 if (((Settings.SimplTrad == TradSimpl.SimpOnly) || (Settings.SimplTrad == TradSimpl.TradOnly)) || (Mde.KeySimpl == Mde.KeyTrad))
                 {
-                    lblTopWord.FormattedText.Spans.Add(new Span() { Text = Key, FontSize = 70, ForegroundColor = this.Mde.HasMultipleTones() ? Settings.TextColor : Hanzi.GetToneColor(this.Mde, 0, false) });
+                    lblTopWord.FormattedText.Spans.Add(new Span() { Text = Key, FontSize = HEADWORD_FONT_SIZE, ForegroundColor = this.Mde.HasMultipleTones() ? Settings.TextColor : Hanzi.GetToneColor(this.Mde, 0, false) });
                 }
                 else
                 {
-                    lblTopWord.FormattedText.Spans.Add(new Span() { Text = Mde.KeySimpl, FontSize = 70, ForegroundColor = this.Mde.HasMultipleTones() ? Settings.TextColor : Hanzi.GetToneColor(this.Mde, 0, false) });
+                    lblTopWord.FormattedText.Spans.Add(new Span() { Text = Mde.KeySimpl, FontSize = HEADWORD_FONT_SIZE, ForegroundColor = this.Mde.HasMultipleTones() ? Settings.TextColor : Hanzi.GetToneColor(this.Mde, 0, false) });
                     lblTopWord.FormattedText.Spans.Add(new Span() { Text = "     " });
-                    lblTopWord.FormattedText.Spans.Add(new Span() { Text = Mde.KeyTrad, FontSize = 70, ForegroundColor = this.Mde.HasMultipleTones() ? Settings.TextColor : Hanzi.GetToneColor(this.Mde, 0, false) });
+                    lblTopWord.FormattedText.Spans.Add(new Span() { Text = Mde.KeyTrad, FontSize = HEADWORD_FONT_SIZE, ForegroundColor = this.Mde.HasMultipleTones() ? Settings.TextColor : Hanzi.GetToneColor(this.Mde, 0, false) });
                 }
 
                 lblTopWord.SetTapRecognizer(() => this.Mde.Speak(this.Parent));

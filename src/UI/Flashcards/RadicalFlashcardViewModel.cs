@@ -31,7 +31,7 @@ namespace TorlaDex.UI.Flashcards
             {
                 if (side == FCPage.Sides.Back)
                 {
-                    PELMETRALabel lblDef = new PELMETRALabel(Definition) { FontSize = 70, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center,};
+                    PELMETRALabel lblDef = new PELMETRALabel(Definition) { FontSize = HEADWORD_FONT_SIZE, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center,};
                     slContent.AddChild(lblDef);
                 }
                 else
@@ -42,7 +42,7 @@ namespace TorlaDex.UI.Flashcards
                         slContent.AddChild(lblRadical);
                     }
 
-                    PELMETRALabel lblKey = new PELMETRALabel(Key) { FontSize = 70, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+                    PELMETRALabel lblKey = new PELMETRALabel(Key) { FontSize = HEADWORD_FONT_SIZE, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                     slContent.AddChild(lblKey);
 
                     if (Globals.InDebugMode)

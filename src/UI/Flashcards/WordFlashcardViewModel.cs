@@ -67,7 +67,7 @@ namespace TorlaDex.UI.Flashcards
         {
             try
             {
-                var lblKey = new PELMETRALabel(Key) { FontSize = 70, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+                var lblKey = new PELMETRALabel(Key) { FontSize = HEADWORD_FONT_SIZE, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 slContent.AddChild(lblKey);
 
                 PELMETRALabel lblDef = new PELMETRALabel() { HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center };
@@ -90,21 +90,21 @@ namespace TorlaDex.UI.Flashcards
                 {
                     for (int i = 0; i < Key.Length; i++)
                     {
-                        lblKey.FormattedText.Spans.Add(new Span { Text = Key.Substring(i, 1), FontSize = 70, ForegroundColor = GetHanziColor(i) });
+                        lblKey.FormattedText.Spans.Add(new Span { Text = Key.Substring(i, 1), FontSize = HEADWORD_FONT_SIZE, ForegroundColor = GetHanziColor(i) });
                     }
                 }
                 else
                 {
                     for (int i = 0; i < FCItem.KeySimpl.Length; i++)
                     {
-                        lblKey.FormattedText.Spans.Add(new Span { Text = FCItem.KeySimpl.Substring(i, 1), FontSize = 70, ForegroundColor = GetHanziColor(i) });
+                        lblKey.FormattedText.Spans.Add(new Span { Text = FCItem.KeySimpl.Substring(i, 1), FontSize = HEADWORD_FONT_SIZE, ForegroundColor = GetHanziColor(i) });
                     }
 
                     lblKey.FormattedText.Spans.Add(new Span { Text = "\n" });
 
                     for (int i = 0; i < FCItem.KeyTrad.Length; i++)
                     {
-                        lblKey.FormattedText.Spans.Add(new Span { Text = FCItem.KeyTrad.Substring(i, 1), FontSize = 70, ForegroundColor = GetHanziColor(i) });
+                        lblKey.FormattedText.Spans.Add(new Span { Text = FCItem.KeyTrad.Substring(i, 1), FontSize = HEADWORD_FONT_SIZE, ForegroundColor = GetHanziColor(i) });
                     }
                 }
 

@@ -55,7 +55,7 @@ namespace TorlaDex.UI.TextPageAndHelpers
         StackLayout slFooter;
         private Grid gMain = new Grid();
         Color GrayText = Color.FromRgb(130, 130, 130);
-        private Label lblAnnotate = new Label { Text = "Annotate X with pinyin", VerticalOptions = LayoutOptions.Center, FontSize = 17, FontAttributes = Settings.DarkMode? FontAttributes.Bold : FontAttributes.None, TextColor = Color.White };
+        private Label lblAnnotate = new Label { Text = "Annotate X with pinyin", VerticalOptions = LayoutOptions.Center, FontSize = TOGGLE_LABEL_FONT_SIZE, FontAttributes = Settings.DarkMode? FontAttributes.Bold : FontAttributes.None, TextColor = Color.White };
         private Switch swAnnotate = new Switch() ;
         PELMETRALabel lblTrans = new PELMETRALabel() { Text = "Loading..." };
         CachedImage imgGT = new CachedImage() { Source = Settings.DarkMode ? "gtwhite.png": "gtgrey.png" };
@@ -824,18 +824,18 @@ namespace TorlaDex.UI.TextPageAndHelpers
                         {
                             Color c = Hanzi.GetToneColor(entry.GetTone(j), entry.GetPinyinChar(j,false));
                             string extraSpace = j == entry.KeyTS.Length - 1 ? " " : "";
-                            fs.Spans.Add(new Span() { Text = entry.KeyTS.Substring(j, 1) + extraSpace, FontSize = 18, ForegroundColor = c });
+                            fs.Spans.Add(new Span() { Text = entry.KeyTS.Substring(j, 1) + extraSpace, FontSize = ENTRY_FONT_SIZE, ForegroundColor = c });
                         }
-                        AddPinyinSpan(ref fs, entry, 18);
-                        fs.Spans.Add(new Span() { Text = " ", FontSize = 18, ForegroundColor = Settings.TextColor });
+                        AddPinyinSpan(ref fs, entry, PINYIN_FONT_SIZE);
+                        fs.Spans.Add(new Span() { Text = " ", FontSize = ENTRY_FONT_SIZE, ForegroundColor = Settings.TextColor });
                     }
                     string text = forQuestion ? FormatForQuestion(key, entry) : entry.GetDefTrans();
-                    fs.Spans.Add(new Span() { Text = text, FontSize = 18, ForegroundColor = Settings.TextColor });
+                    fs.Spans.Add(new Span() { Text = text, FontSize = ENTRY_FONT_SIZE, ForegroundColor = Settings.TextColor });
                     if (i < defs.Count - 1)
                         fs.Spans.Add(new Span() { Text = "\r\n" });
                 }
                 if(fs.Spans.Count == 0)
-                    fs.Spans.Add(new Span() { Text = defs[0].GetDefTrans(), FontSize = 18, ForegroundColor = Settings.TextColor });
+                    fs.Spans.Add(new Span() { Text = defs[0].GetDefTrans(), FontSize = ENTRY_FONT_SIZE, ForegroundColor = Settings.TextColor });
 
                 if(showConfusingChars && mde.OriginalKey.Length == 1)
                 {
