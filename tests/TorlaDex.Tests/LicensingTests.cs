@@ -82,7 +82,7 @@ namespace TorlaDex.Tests
 			});
 		}
 
-		/// <summary>Runs the body, then puts the count of free uses back, so that the other tests' jobs still have theirs.</summary>
+		/// <summary>Runs the body, then puts the count of free uses back, so that the other tests still have theirs.</summary>
 		static void KeepCount(string countProperty, Action body)
 		{
 			var count = typeof(Licensing).GetProperty(countProperty);
