@@ -592,6 +592,7 @@ namespace TorlaDex.Model
             Queue<int> dediTones = GetDeDiList(words);
 
             Func<int> getDediTone = () => (ForDSText || dediTones.Count == 0) ? 5 : dediTones.Peek();
+            Func<int> getDeiTone = () => (ForDSText || deiTones.Count == 0) ? 5 : deiTones.Peek();
 
             for (int index = 0; index <= words.Count - 1; index++)
             {
@@ -664,7 +665,7 @@ namespace TorlaDex.Model
                         }
 
                     }
-                    else if (index < words.Count - 1 && ("着们者".Contains(words[index + 1].Key) || words[index + 1].Key == "地" && getDediTone() == 5 || words[index + 1].Key == "得" && ((ForDSText || deiTones.Count == 0) ? 5 : deiTones.Peek()) == 5 || ((words[index].Key.EndsWith(words[index + 1].Key) || words[index + 1].Key.StartsWith(words[index].Key)) && (words[index].Key.Length == 1 | words[index + 1].Key.Length == 1 && curr != "一" & words[index + 1].Key != "一")) || wordTypesIsV(".v.") && " 过 了 完 得上 得了 得着 得住 不上 不到 不了 不着 不住 不出 不成 出来 儿 下来 上来 起了 起来 起 ".Contains(" " + words[index + 1].Key + " ") || ((wordTypesIsV(".v.") & curr.EndsWith("不") & curr.StartsWith(words[index + 1].Key)) || wordTypesIsV(".n.") | wordTypesIsV(".g.") && " 子 儿 ".Contains(" " + words[index + 1].Key + " "))))
+                    else if (index < words.Count - 1 && ("着们者".Contains(words[index + 1].Key) || words[index + 1].Key == "地" && getDediTone() == 5 || words[index + 1].Key == "得" && getDeiTone() == 5 || ((words[index].Key.EndsWith(words[index + 1].Key) || words[index + 1].Key.StartsWith(words[index].Key)) && (words[index].Key.Length == 1 | words[index + 1].Key.Length == 1 && curr != "一" & words[index + 1].Key != "一")) || wordTypesIsV(".v.") && " 过 了 完 得上 得了 得着 得住 不上 不到 不了 不着 不住 不出 不成 出来 儿 下来 上来 起了 起来 起 ".Contains(" " + words[index + 1].Key + " ") || ((wordTypesIsV(".v.") & curr.EndsWith("不") & curr.StartsWith(words[index + 1].Key)) || wordTypesIsV(".n.") | wordTypesIsV(".g.") && " 子 儿 ".Contains(" " + words[index + 1].Key + " "))))
                     {
                         if (words[index].AddSuffix(words[index + 1]))
                         {
@@ -688,6 +689,7 @@ namespace TorlaDex.Model
             Queue<int> dediTones = GetDeDiList(words);
 
             Func<int> getDediTone = () => (ForDSText || dediTones.Count == 0) ? 5 : dediTones.Peek();
+            Func<int> getDeiTone = () => (ForDSText || deiTones.Count == 0) ? 5 : deiTones.Peek();
 
             for (int index = 0; index <= words.Count - 1; index++)
             {
@@ -760,7 +762,7 @@ namespace TorlaDex.Model
                         }
 
                     }
-                    else if (index < words.Count - 1 && ("著們者".Contains(words[index + 1].Key) || words[index + 1].Key == "地" && getDediTone() == 5 || words[index + 1].Key == "得" && ((ForDSText || deiTones.Count == 0) ? 5 : deiTones.Peek()) == 5 || ((words[index].Key.EndsWith(words[index + 1].Key) || words[index + 1].Key.StartsWith(words[index].Key)) && (words[index].Key.Length == 1 | words[index + 1].Key.Length == 1 && curr != "一" & words[index + 1].Key != "一")) || wordTypesIsV(".v.") && " 過 了 完 得上 得了 得著 得住 不上 不到 不了 不著 不住 不出 不成 出來 兒 下來 上來 起了 起來 起 ".Contains(" " + words[index + 1].Key + " ") || ((wordTypesIsV(".v.") & curr.EndsWith("不") & curr.StartsWith(words[index + 1].Key)) || wordTypesIsV(".n.") | wordTypesIsV(".g.") && " 子 兒 ".Contains(" " + words[index + 1].Key + " "))))
+                    else if (index < words.Count - 1 && ("著們者".Contains(words[index + 1].Key) || words[index + 1].Key == "地" && getDediTone() == 5 || words[index + 1].Key == "得" && getDeiTone() == 5 || ((words[index].Key.EndsWith(words[index + 1].Key) || words[index + 1].Key.StartsWith(words[index].Key)) && (words[index].Key.Length == 1 | words[index + 1].Key.Length == 1 && curr != "一" & words[index + 1].Key != "一")) || wordTypesIsV(".v.") && " 過 了 完 得上 得了 得著 得住 不上 不到 不了 不著 不住 不出 不成 出來 兒 下來 上來 起了 起來 起 ".Contains(" " + words[index + 1].Key + " ") || ((wordTypesIsV(".v.") & curr.EndsWith("不") & curr.StartsWith(words[index + 1].Key)) || wordTypesIsV(".n.") | wordTypesIsV(".g.") && " 子 兒 ".Contains(" " + words[index + 1].Key + " "))))
                     {
                         if (words[index].AddSuffix(words[index + 1]))
                         {
