@@ -267,7 +267,6 @@ namespace TorlaDex.UI.CustomControls
 
         public void ShowPopUp(StackLayout v)
         {
-            v = new StackLayout();
             v.VerticalOptions = LayoutOptions.FillAndExpand;
             v.BackgroundColor = Color.FromHex("#ff610000");
             v.Opacity = 0.5;
@@ -282,6 +281,8 @@ namespace TorlaDex.UI.CustomControls
             AbsoluteLayout.SetLayoutBounds(v, new Rectangle(0.5, .5, .8, .8));
             AbsoluteLayout.SetLayoutFlags(v, AbsoluteLayoutFlags.All);
             al.Children.Add(v);
+            if (al.Parent == null)
+                gContent.Children.Add(al);
         }
 
         public async Task<bool> CheckIfHasModuleAndShowMsgIfNot(Modules module)
