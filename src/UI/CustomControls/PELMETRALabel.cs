@@ -313,8 +313,8 @@ namespace TorlaDex.UI.CustomControls
                 {
                     _text = Trans.GUIString(value);
                 }
-
-                _text = value;
+                else
+                    _text = value;
                 base.Text = _text;
             }
         }
