@@ -40,8 +40,6 @@ namespace TorlaDex.UI.Flashcards.Config
             r3.Children.Add(new PELMETRASettingsLabel() { Text = "Mode", VerticalOptions = LayoutOptions.Center });
             pMode.Items.Add("Multiple Choice");
             pMode.Items.Add("Test from word");
-            pMode.Items.Add("Test from definition");
-            pMode.Items.Add("Smart test (increasing difficulty)");
             pMode.Items.Add("Study");
             pMode.SelectedIndex = (int)FCSettings.FCType;
             pMode.SelectedIndexChanged += PMode_SelectedIndexChanged;
