@@ -448,10 +448,12 @@ namespace TorlaDex.UI.Flashcards
         {
             try
             {
-                await DB.dbConn.DropTableAsync<FCItem>();
-                await DB.dbConn.CreateTableAsync<FCItem>();
-                foreach (FCItem it in Items)
-                    await DB.dbConn.InsertAsync(it);
+                await DB.dbConn.RunInTransactionAsync(conn =>
+                {
+                    conn.CreateTable<FCItem>();
+                    conn.Table<FCItem>().Delete(n => n.Group == Group);
+                    conn.InsertAll(Items, false);
+                });
             }
             catch (Exception exc)
             {
