@@ -10,9 +10,9 @@ namespace TorlaDex.Model.Annotator
         static Dictionary<string, string> GrammarPoints;
         static Dictionary<string, string> Affixes;
         private static string lang = "";
-        public static void AppendGUIString(this string oldText, string text, params string[] vars)
+        public static string AppendGUIString(this string oldText, string text, params string[] vars)
         {
-            oldText += GUIString(text, vars);
+            return oldText + GUIString(text, vars);
         }
 
         public static void Init()
