@@ -289,7 +289,7 @@ namespace TorlaDex.Model
 
         public async Task SaveNew(string text)
         {
-            ThreadHelper.DoOnMainThread(async () =>
+            await Device.InvokeOnMainThreadAsync(async () =>
             {
                 try
                 {
