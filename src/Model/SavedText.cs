@@ -496,18 +496,18 @@ namespace TorlaDex.Model
             string fileName = Annotation.SavedText.ID.ToString() + "_vocab2";
             if (Settings.Traditional)
             {
-                if (includeSentNrs && _wordListSentIdxesSimpl != null)
-                    return _wordListSentIdxesSimpl;
+                if (includeSentNrs && _wordListSentIdxesTrad != null)
+                    return _wordListSentIdxesTrad;
                 else if (!includeSentNrs && _wordListTrad != null)
                     return _wordListTrad;
                 fileName += "trad.txt";
             }
             else
             {
-                if (includeSentNrs && _wordListSentIdxesTrad != null)
+                if (includeSentNrs && _wordListSentIdxesSimpl != null)
                     return _wordListSentIdxesSimpl;
-                else if (!includeSentNrs && _wordListTrad != null)
-                    return _wordListTrad;
+                else if (!includeSentNrs && _wordListSimpl != null)
+                    return _wordListSimpl;
                 fileName += ".txt";
             }
             if (PersonalFileIO.FileExists(fileName) && Title != UnnamedTextTitle)
@@ -548,10 +548,14 @@ namespace TorlaDex.Model
                     words[i] = words[i].Split(' ')[0];
                 }
             }
-            if (includeSentNrs)
+            if (includeSentNrs && Settings.Traditional)
+                _wordListSentIdxesTrad = words;
+            else if (includeSentNrs)
                 _wordListSentIdxesSimpl = words;
-            else
+            else if (Settings.Traditional)
                 _wordListTrad = words;
+            else
+                _wordListSimpl = words;
             return words;
         }
         string[] _wordListSentIdxesSimpl, _wordListSimpl, _wordListSentIdxesTrad, _wordListTrad;
