@@ -40,7 +40,6 @@ namespace TorlaDex.UI.MainMenuPages
             }
             .AddChild(btnTut)
             .AddChild(btnExportMr)
-            .AddChild(btnDelete)
             .AddChild(pImportType)
             .AddChild(btnImportMr);
 
