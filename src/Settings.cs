@@ -128,10 +128,11 @@ namespace TorlaDex
         public static double GetPageTextPartWidth(PageModes mode, ScreenOrientation orientation)
         {
             var hasSettingsBar = mode != default(PageModes);
-            var isLandscape = Globals.InLandscapeMode;
+            var isLandscape = orientation == ScreenOrientation.Landscape;
+            var pageWidth = isLandscape ? PageWidthLandscape : PageWidthPortrait;
 
-            if (hasSettingsBar && isLandscape) return PageWidth / 2;
-            else return !IsLargeScreenTmp ? PageWidth : PageWidth * 0.6;
+            if (hasSettingsBar && isLandscape) return pageWidth / 2;
+            else return !IsLargeScreenTmp ? pageWidth : pageWidth * 0.6;
         }
 
         public static double XOffset =>
