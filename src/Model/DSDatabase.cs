@@ -82,11 +82,11 @@ namespace TorlaDex.Model
             }
             else if(Settings.CurrDict == Dicts.CF)
 			{
-                pathDD = "https://downloads.example/HanDe.txt";
-                pathCharsSimpl = "https://downloads.example/HanDeTonePinyinCharDict.txt";
-                pathWordsSimpl = "https://downloads.example/HanDeTonePinyinWordDict.txt";
-                pathCharsTrad = "https://downloads.example/HanDeTonePinyinCharDict.txt";
-                pathWordsTrad = "https://downloads.example/HanDeTonePinyinWordDict.txt";
+                pathDD = "https://downloads.example/CF.txt";
+                pathCharsSimpl = "https://downloads.example/CFTonePinyinCharDict.txt";
+                pathWordsSimpl = "https://downloads.example/CFTonePinyinWordDict.txt";
+                pathCharsTrad = "https://downloads.example/CFTonePinyinCharDict.txt";
+                pathWordsTrad = "https://downloads.example/CFTonePinyinWordDict.txt";
             }
 
             if (pathDD != "")
